@@ -1,7 +1,6 @@
 using System.Windows;
 using Elrivia.OptiToolsStudio.Resources.Branding_Resources;
 using Microsoft.Win32;
-using Elrivia.OptiToolsStudio.Resources.StringResources;
 
 namespace Elrivia.OptiToolsStudio
 {
