@@ -223,7 +223,7 @@ namespace BLE
 
         private async Task<ConnectionStatus> ConnectToDeviceAsync(OptiStickProperty selectedDevice, string pin)
         {
-            var ret = await SetupBtCommsAsync();
+            var ret = await SetupBtCommsAsync(selectedDevice);
 
             // Any result other than PairingRequired, including Success, is returned as it is, so a
             // PIN is only used when the stick is not yet paired.
@@ -259,7 +259,7 @@ namespace BLE
             {
                 case DevicePairingResultStatus.Paired:
                     // After a successful pairing the connection setup runs again from the start.
-                    return await SetupBtCommsAsync(); //try to connect again
+                    return await SetupBtCommsAsync(selectedDevice); //try to connect again
                 // A Failed pairing is reported as a wrong PIN. Every other non-Paired status
                 // becomes CannotPair.
                 case DevicePairingResultStatus.Failed:
@@ -269,7 +269,7 @@ namespace BLE
             }
         }
 
-        private async Task<ConnectionStatus> SetupBtCommsAsync(bool extraLog = true)
+        private async Task<ConnectionStatus> SetupBtCommsAsync(OptiStickProperty selectedDevice, bool extraLog = true)
         {
             try
             {
@@ -284,7 +284,7 @@ namespace BLE
             if (extraLog) PrintMsg("Setup Bluetooth");
             if (extraLog) sw.Start();
 
-            currentBleDevice = await BluetoothLEDevice.FromBluetoothAddressAsync(BleSelectedDeviceProperty.BTAddress);
+            currentBleDevice = await BluetoothLEDevice.FromBluetoothAddressAsync(selectedDevice.BTAddress);
             if (extraLog) PrintMsg("Ble Device: " + sw.Elapsed.TotalSeconds.ToString("F2"));
 
             if (currentBleDevice == null)
@@ -329,13 +329,13 @@ namespace BLE
 
             if (servicesResult.Services == null)
             {
-                BleStatusChanged?.Invoke(4, "No Services Found!");
+                BleStatusChanged?.Invoke(true);
                 return ConnectionStatus.NoSelectedService;
             }
 
             if (servicesResult.Services.Count <= 0)
             {
-                BleStatusChanged?.Invoke(4, "Found 0 Services!");
+                BleStatusChanged?.Invoke(true);
                 return ConnectionStatus.NoSelectedService;
             }
 
@@ -366,10 +366,10 @@ namespace BLE
                         switch (consts)
                         {
                             case BluetoothConnectionStatus.Connected:
-                                BleStatusChanged?.Invoke(0, "Connected");
+                                BleStatusChanged?.Invoke(false);
                                 break;
                             case BluetoothConnectionStatus.Disconnected:
-                                BleStatusChanged?.Invoke(0, "Disconnected");
+                                BleStatusChanged?.Invoke(true);
                                 break;
                         }
                     };
@@ -399,9 +399,25 @@ namespace BLE
                                 return ConnectionStatus.PreReleaseChip;
                             }
                         }
+                        // The data characteristic is the one that notifies; drive and stick
+                        // replies arrive through it.
+                        if (selectedCharacteristic == null &&
+                            characteristic.CharacteristicProperties.HasFlag(GattCharacteristicProperties.Notify))
+                        {
+                            selectedCharacteristic = characteristic;
+                        }
                         if (extraLog) PrintMsg("Step 7a: " + sw.Elapsed.TotalSeconds.ToString("F2"));
 
                     }
+
+                    if (selectedCharacteristic == null)
+                        return ConnectionStatus.NoSelectedCharacter;
+                    var notifyStatus = await selectedCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(
+                        GattClientCharacteristicConfigurationDescriptorValue.Notify);
+                    if (notifyStatus != GattCommunicationStatus.Success)
+                        return ConnectionStatus.FailedToSendIndicator;
+                    selectedCharacteristic.ValueChanged -= OnCharacteristic_ValueChanged;
+                    selectedCharacteristic.ValueChanged += OnCharacteristic_ValueChanged;
 
                     return ConnectionStatus.Success;
 
