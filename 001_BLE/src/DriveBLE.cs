@@ -374,6 +374,7 @@ namespace BLE
                         }
                     };
                     selectedService = service;
+                    selectedCharacteristic = null;
                     var openStatus = await service.OpenAsync(GattSharingMode.SharedReadAndWrite);
                     if (extraLog) PrintMsg("Step 4: " + sw.Elapsed.TotalSeconds.ToString("F2"));
 
