@@ -238,7 +238,7 @@ namespace ENET
         public FtpClient_SHA256Login(string host) : base(host)
         {}
 
-        protected override Task AuthenticateAsync(string userName, string password, CancellationToken token)
+        protected override Task AuthenticateAsync(string userName, string password, string account, CancellationToken token)
         {
             EthernetHandshakeData handshake = null;
             // The reply from connecting. A device that wants a hashed login sends JSON here; any
@@ -253,7 +253,7 @@ namespace ENET
             // Not a userName + password handshake - simply log in...
             if (handshake == null)
             {
-                return base.AuthenticateAsync(userName, password, token);
+                return base.AuthenticateAsync(userName, password, account, token);
             }
 
             if (handshake.err == 0)
@@ -267,12 +267,12 @@ namespace ENET
                 string hash = BitConverter.ToString(hashGenerator.ComputeHash(Encoding.ASCII.GetBytes(textWithoutHash))).Replace("-", "");
                 hashGenerator.Dispose();
                 // The same hash goes out as both user name and password.
-                return base.AuthenticateAsync(hash, hash, token);
+                return base.AuthenticateAsync(hash, hash, account, token);
             }
             else
             {
                 // Unknown error - don't answer the handshake, log in with empty credentials
-                return base.AuthenticateAsync("", "", token);
+                return base.AuthenticateAsync("", "", account, token);
             }
         }
     }
