@@ -40,10 +40,8 @@ namespace ENET
                 case Enet_Transfer_Progress.EnTransferProtocol.FTP:
                     Progress.FtpCallback = new Progress<FtpProgress>(progress =>
                     {
-                        // Progress<T> posts to the synchronization context captured at
-                        // construction, so this callback may run on the creating thread rather
-                        // than the transfer thread.
-                        Progress.TransferStatus = Enet_Transfer_Progress.EnTransferStatus.Inprogress;
+                        // Progress<T> posts this callback, so it may run after the upload has
+                        // ended: it leaves the status as the transfer set it.
                         Progress.Progress = progress.Progress;
                         Progress.ETA = progress.ETA;
                         Progress.TransferSpeed = progress.TransferSpeedToString();
