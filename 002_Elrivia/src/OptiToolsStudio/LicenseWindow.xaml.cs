@@ -3,6 +3,13 @@ using System.Windows;
 
 namespace Elrivia.OptiToolsStudio
 {
+    public enum LicenseDialogResult
+    {
+        Agree = 0,
+        Disagree = 1,
+        CloseOut = 2
+    };
+
     /// <summary>
     /// Interaction logic for LicenseWindow.xaml
     /// </summary>
@@ -21,7 +28,7 @@ namespace Elrivia.OptiToolsStudio
         // e.LicenseDialogResult = 0 indicates the user agreed to the license
         // e.LocenseDialogResult = 1 indicates the user rejected the license
         // e.LocenseDialogResult = 2 indicates the user pressed escape
-        internal ushort LicenseDialogResult;
+        internal LicenseDialogResult LicenseDialogResult;
 
         private void acceptButton_Click(
             object sender,
@@ -29,7 +36,7 @@ namespace Elrivia.OptiToolsStudio
         {
             // DialogResult becomes the value that ShowDialog returns to the caller.
             DialogResult = true;
-            LicenseDialogResult = 0; // Accepted agreement
+            LicenseDialogResult = LicenseDialogResult.Agree; // Accepted agreement
             Close();
         }
 
@@ -38,7 +45,7 @@ namespace Elrivia.OptiToolsStudio
             RoutedEventArgs eventArguments)
         {
             DialogResult = false;
-            LicenseDialogResult = 1; // Rejected agreement
+            LicenseDialogResult = LicenseDialogResult.Disagree; // Rejected agreement
             Close();
         }
 
@@ -46,7 +53,11 @@ namespace Elrivia.OptiToolsStudio
             object sender,
             CancelEventArgs eventArguments)
         {
-            LicenseDialogResult = 2; // Escape/other close not via OK button.
+            // A button has set DialogResult before the window closes; only another close is CloseOut.
+            if (DialogResult == null)
+            {
+                LicenseDialogResult = LicenseDialogResult.CloseOut; // Escape/other close not via OK button.
+            }
         }
     }
 }
