@@ -92,7 +92,7 @@ namespace Elrivia.OptiToolsStudio
             try
             {
                 // The text is passed to the shell, so a URL opens in the default browser.
-                Process.Start(sendingTextBlock.Text);
+                Process.Start(new ProcessStartInfo(sendingTextBlock.Text) { UseShellExecute = true });
             }
             catch
             {

@@ -92,7 +92,7 @@ namespace Elrivia.OptiToolsStudio
                 // The embedded PDF is written out on every click, replacing any earlier copy, and
                 // then opened with its default program.
                 System.IO.File.WriteAllBytes(HTMLFileName, Properties.Resources.register);
-                System.Diagnostics.Process.Start(HTMLFileName);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(HTMLFileName) { UseShellExecute = true });
             }
             catch (Exception exception)
             {

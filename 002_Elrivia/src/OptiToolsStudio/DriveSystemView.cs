@@ -857,7 +857,7 @@ namespace Elrivia.OptiToolsStudio
     /// </summary>
     internal void UpdateParameterSet()
     {
-      if (Mode != ViewMode.Drive)
+      if (Mode != ViewMode.Parameter)
       {
         return;
       }
@@ -1002,7 +1002,7 @@ namespace Elrivia.OptiToolsStudio
       ProgressIndicator.IsEnabled = false;
 
       // In non-drive modes selectedDrive is used before the null check below.
-      if (Mode != ViewMode.Drive)
+      if (Mode != ViewMode.Parameter)
       {
           selectedDrive.ParameterTable.CheckForScopeData();
           selectedDrive.Description.NotifyChanged();

@@ -286,7 +286,7 @@ namespace Elrivia.OptiToolsStudio
             {
                 if (this.IsTheModuleWebPageIsAvailable())
                 {
-                    Process.Start(new ProcessStartInfo(this.webpageUri.AbsoluteUri));
+                    Process.Start(new ProcessStartInfo(this.webpageUri.AbsoluteUri) { UseShellExecute = true });
                 }
                 else
                 {

@@ -1,4 +1,4 @@
-using DriveSupport.Notification;
+using static DriveSupport.Notification;
 using System;
 using System.Deployment.Application;
 using System.IO;
@@ -372,7 +372,7 @@ namespace Elrivia.OptiToolsStudio
                     {
                         // Opens the destroy page in the browser with the code appended, then
                         // remakes the local licence and disables the menu item.
-                        System.Diagnostics.Process.Start(Branding.destroyLicenseUrl + elecKeyCheck.DestroyCode);
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Branding.destroyLicenseUrl + elecKeyCheck.DestroyCode) { UseShellExecute = true });
                         elecKeyCheck.RemakeLicense();
                         destroyLicenseMenuItem.IsEnabled = false;
                     }

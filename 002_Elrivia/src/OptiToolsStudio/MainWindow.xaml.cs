@@ -1361,7 +1361,7 @@ namespace Elrivia.OptiToolsStudio
             // Failures opening the help URL are ignored.
             try
             {
-                Process.Start(Branding.helpFileUrl);
+                Process.Start(new ProcessStartInfo(Branding.helpFileUrl) { UseShellExecute = true });
             }
             catch
             {
@@ -1697,9 +1697,8 @@ namespace Elrivia.OptiToolsStudio
         }
 
         /// <summary>
-        /// Reads a static Branding property by name; GetValue(null, null) works only for static
-        /// properties. A non-int property throws InvalidCastException, and an unknown key throws
-        /// EvaluateException.
+        /// Reads a static Branding property, or else a public static field, by name. A non-int
+        /// member throws InvalidCastException, and an unknown key throws EvaluateException.
         /// </summary>
         private int ResourceInt(string key)
         {
@@ -1709,16 +1708,26 @@ namespace Elrivia.OptiToolsStudio
             {
                 return (int)item.GetValue(null, null);
             }
+            var field = typeof(Branding).GetField(key);
+            if (field != null)
+            {
+                return (int)field.GetValue(null);
+            }
             throw new System.Data.EvaluateException("Cannot find string resource: " + key);
         }
 
         private bool ResourceBool(string Key)
         {
-            // As for ResourceInt, but for bool properties.
+            // As for ResourceInt, but for bool members.
             var item = typeof(Branding).GetProperty(Key);
             if (item != null)
             {
                 return (bool)item.GetValue(null, null);
+            }
+            var field = typeof(Branding).GetField(Key);
+            if (field != null)
+            {
+                return (bool)field.GetValue(null);
             }
             throw new System.Data.EvaluateException("Cannot find bool resource: " + Key);
         }

@@ -1,6 +1,6 @@
 using DriveSupport;
 using drivesConnect;
-using DriveSupport.DriveFirmwareUpdater;
+using static DriveSupport.DriveFirmwareUpdater;
 using System;
 using System.Text.RegularExpressions;
 using System.Windows;

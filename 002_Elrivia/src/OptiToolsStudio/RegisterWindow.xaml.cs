@@ -186,7 +186,7 @@ namespace Elrivia.OptiToolsStudio
                 string path = Path.Combine(Directory.GetCurrentDirectory() + "\\Resources\\Branding Resources\\", "register.pdf");
                 File.WriteAllBytes(path, Properties.Resources.register);
                 
-                System.Diagnostics.Process.Start(path);
+                System.Diagnostics.Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
             catch (Exception e)
             {
@@ -234,7 +234,7 @@ namespace Elrivia.OptiToolsStudio
                     string validationString = this.activationKey.RegistrationID.Insert(10, Convert.ToString(Convert.ToChar(the10thLetter)));
 
                     // The URL ends with the validation ID, then "+", then the file ID.
-                    Process.Start(Branding.serviceRegistrationUrl + validationString + "+" + fileRegID);
+                    Process.Start(new ProcessStartInfo(Branding.serviceRegistrationUrl + validationString + "+" + fileRegID) { UseShellExecute = true });
                 }
                 else
                 {
@@ -249,7 +249,7 @@ namespace Elrivia.OptiToolsStudio
 
                     attachment = this.activationKey.RegistrationID.Insert(10, Convert.ToString(Convert.ToChar(the10thLetter)));
 
-                    Process.Start(Branding.registrationUrl + attachment);
+                    Process.Start(new ProcessStartInfo(Branding.registrationUrl + attachment) { UseShellExecute = true });
                 }
             }
             catch

@@ -447,7 +447,7 @@ namespace Elrivia.OptiToolsStudio
                 // the error message.
                 string instructionFile = Path.Combine(Directory.GetCurrentDirectory() + "\\Resources\\Branding Resources\\", "Instruction.pdf");
                 File.WriteAllBytes(instructionFile, Properties.Resources.Instruction);
-                Process.Start(instructionFile);
+                Process.Start(new ProcessStartInfo(instructionFile) { UseShellExecute = true });
             }
             catch (Exception e)
             {

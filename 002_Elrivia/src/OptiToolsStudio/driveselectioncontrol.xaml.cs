@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Controls;
 using Elrivia.OptiToolsStudio.Resources.StringResources;
-using Debugger;
 using DriveSupport;
 using System.Globalization;
 using System.Windows.Media.Imaging;
@@ -176,11 +175,11 @@ namespace Elrivia.OptiToolsStudio
             UpdateNetworkStatus();
         }
         
-        private void OnDriveGenerationChanged(DriveGeneration driveGeneration)
+        private void OnDriveGenerationChanged(int driveGeneration)
         {
             // Any generation other than None disables connect outright. Only None brings back the
             // usual checks.
-            if (driveGeneration != DriveGeneration.None)
+            if (driveGeneration != (int)DriveGeneration.None)
             {
                 connectButton.IsEnabled = false;
             }

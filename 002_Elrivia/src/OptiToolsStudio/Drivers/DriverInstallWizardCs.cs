@@ -212,7 +212,7 @@ namespace Elrivia.OptiToolsStudio.Drivers
       {
         processStartInfo = new ProcessStartInfo
         {
-            FileName = fileFound.FullName, Arguments = args
+            FileName = fileFound.FullName, Arguments = args, UseShellExecute = true
         };
         // On OS major version 6 and later the installer is started with the runas verb, which asks
         // for elevation.

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ENET;
 using Elrivia.OptiToolsStudio.Firmware_ENET;
-using Elrivia.OptiToolsStudio.Firmware_ENET.Firmware_ENET;
+using static Elrivia.OptiToolsStudio.Firmware_ENET.Firmware_ENET;
 
 namespace Elrivia.OptiToolsStudio.FirmwareWizard
 {
