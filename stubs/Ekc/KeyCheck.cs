@@ -23,11 +23,15 @@ namespace Ekc
 
         private readonly int programId;
 
+        /// <summary>
+        /// NoLicence: no licence key is present (neither an evaluation nor a broken licence).
+        /// </summary>
         public enum TErrType
         {
             NO_ERROR,
             Evaluation,
-            KeyCheckLicenceError
+            KeyCheckLicenceError,
+            NoLicence
         }
 
         public KeyCheck(uint keyId, int programId, int option1, int option2, string initialLicenseKey, string appPath)
@@ -134,7 +138,7 @@ namespace Ekc
 
         private void SetUnlicensed()
         {
-            ErrType = TErrType.KeyCheckLicenceError;
+            ErrType = TErrType.NoLicence;
             ErrCode = NoValidLicence;
         }
     }
