@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Elrivia.Collections;
-using Elrivia.Plc.Printing;
 
 namespace Elrivia.Plc
 {

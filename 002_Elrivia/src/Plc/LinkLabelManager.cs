@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 using Elrivia.Collections;
-using Elrivia.Json;
 
 namespace Elrivia.Plc {
     /// <summary>

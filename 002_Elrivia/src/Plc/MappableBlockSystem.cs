@@ -294,7 +294,7 @@ namespace Elrivia.Plc
                         InternalConnector ic = nestedCompositeBlock.InternalConnectors[i];
                         ConnectionPoint cp1 = ic.ConnectionPoint;
                         ConnectionPoint cp2 = bi.ConnectionPoints[i];
-                        if (cp1.Direction == IODirection.Input)
+                        if (cp1.Direction == SignalDirection.Input)
                             connectionPointPairs.Add(cp1, cp2);
                         else
                             connectionPointPairs.Add(cp2, cp1);
@@ -324,7 +324,7 @@ namespace Elrivia.Plc
                         // pairs these lists by index with the controller entry's pins.
                         foreach (ConnectionPoint cp in bi.ConnectionPoints)
                         {
-                            if (cp.Direction == IODirection.Input)
+                            if (cp.Direction == SignalDirection.Input)
                                 mappableBlock.InputConnectionPoints.Add(new MappableConnectionPoint(mappableBlock, cp));
                             else
                                 mappableBlock.OutputConnectionPoints.Add(new MappableConnectionPoint(mappableBlock, cp));

@@ -1,5 +1,4 @@
 using Elrivia.Plc;
-using System.Windows.Forms;
 
 namespace Elrivia.Plc
 {
