@@ -6,7 +6,7 @@ namespace Tests.Plc
 {
     public class DiagramTests
     {
-        private static SimpleBlock MakeBlock(string name, int id, BlockType type, params Connector[] connectors)
+        internal static SimpleBlock MakeBlock(string name, int id, BlockType type, params Connector[] connectors)
         {
             var block = new SimpleBlock(name, id, type);
             foreach (Connector connector in connectors)
@@ -16,7 +16,7 @@ namespace Tests.Plc
             return block;
         }
 
-        private static BlockInstantiation Place(CompositeBlock diagram, Block block, int x, int y)
+        internal static BlockInstantiation Place(CompositeBlock diagram, Block block, int x, int y)
         {
             var instance = new BlockInstantiation(block, new Position(x, y));
             diagram.SubBlocks.Add(instance);
