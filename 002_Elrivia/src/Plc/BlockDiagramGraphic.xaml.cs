@@ -543,9 +543,9 @@ namespace Elrivia.Plc {
     /// successful unless they start at a position that contains an object.</remarks>
     private void OnMouseRightButtonDown(object sender, MouseButtonEventArgs eventArguments) {
       //Only initiate moving of the canvas if no other mechanisms are working.
-      if (diagramView.MoveManager.Status == MoveManagerStatus.Neutral &&
-          diagramView.ConnectionManager.Status == ConnectionManagerStatus.Neutral &&
-          diagramView.NetManager.Status == NetManagerStatus.Neutral) {
+      if (diagramView.MoveManager.Status == MoveManagerStatus.Idle &&
+          diagramView.ConnectionManager.Status == ConnectionManagerStatus.Idle &&
+          diagramView.NetManager.Status == NetManagerStatus.Idle) {
         //NOTE that panning is done using the scroll viwer rather than the background canvas so that
         //the user can see that they have moved beyond the paper.
         movingCanvasInitiated      = true;

@@ -525,14 +525,14 @@ namespace Elrivia.Plc
         /// </summary>
         public void NotifyMouseMoved(Point position, bool leftButtonPressed)
         {
-            if (MoveManager.Status != MoveManagerStatus.None)
+            if (MoveManager.Status != MoveManagerStatus.Idle)
             {
                 if (leftButtonPressed)
                 {
                     MoveManager.Update(position);
                 }
             }
-            if (NetManager.Status != NetManagerStatus.None)
+            if (NetManager.Status != NetManagerStatus.Idle)
             {
                 if (leftButtonPressed)
                 {
@@ -593,7 +593,7 @@ namespace Elrivia.Plc
             {
                 SelectionManager.Cancel();
 
-                if (MoveManager.Status == MoveManagerStatus.None)
+                if (MoveManager.Status == MoveManagerStatus.Idle)
                 {
                     SelectionManager.InitiateBoxSelection(clickPosition);
                 }
@@ -614,19 +614,19 @@ namespace Elrivia.Plc
 
         public void NotifyLeftMouseButtonReleased(Point clickPosition)
         {
-            if (MoveManager.Status != MoveManagerStatus.None)
+            if (MoveManager.Status != MoveManagerStatus.Idle)
             {
                 MoveManager.Complete();
             }
 
-            if (NetManager.Status != NetManagerStatus.None)
+            if (NetManager.Status != NetManagerStatus.Idle)
             {
                 NetManager.Complete();
             }
 
             // A connection drag that no connection point or net completed is abandoned when the
             // release reaches the diagram.
-            if (ConnectionManager.Status != ConnectionManagerStatus.None)
+            if (ConnectionManager.Status != ConnectionManagerStatus.Idle)
             {
                 ConnectionManager.Abort();
             }
@@ -817,7 +817,7 @@ namespace Elrivia.Plc
 
         private void OnConnectionMouseLeftButtonReleased(BlockView blockView, ConnectionPointView connectionPointView)
         {
-            if (ConnectionManager.Status != ConnectionManagerStatus.None)
+            if (ConnectionManager.Status != ConnectionManagerStatus.Idle)
             {
                 ConnectionManager.Complete(connectionPointView);
             }
@@ -871,7 +871,7 @@ namespace Elrivia.Plc
 
         private void OnInternalConnectionMouseLeftButtonReleased(InternalConnectorView connectorView, ConnectionPointView connectionPointView)
         {
-            if (ConnectionManager.Status != ConnectionManagerStatus.None)
+            if (ConnectionManager.Status != ConnectionManagerStatus.Idle)
             {
                 ConnectionManager.Complete(connectionPointView);
             }
@@ -913,11 +913,11 @@ namespace Elrivia.Plc
         /// </summary>
         private void OnNetMouseLeftButtonReleased(NetView netView, NetView.LineView line, Point position)
         {
-            if (MoveManager.Status != MoveManagerStatus.None)
+            if (MoveManager.Status != MoveManagerStatus.Idle)
             {
                 MoveManager.Complete();
             }
-            else if (ConnectionManager.Status != ConnectionManagerStatus.None)
+            else if (ConnectionManager.Status != ConnectionManagerStatus.Idle)
             {
                 ConnectionManager.Complete(netView, line, position);
             }

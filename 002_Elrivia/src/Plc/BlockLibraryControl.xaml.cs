@@ -56,7 +56,7 @@ namespace Elrivia.Plc
             // The fixed width gives every group header the same size.
             var stackPanel = new StackPanel()
             {
-               Orientation = Orientation.Horizontal,
+               Orientation = System.Windows.Controls.Orientation.Horizontal,
                Margin = new Thickness(-20, 0, -20, 0),
                Width = 140
             };

@@ -125,7 +125,7 @@ namespace Elrivia.Plc
             // Converts the drawn position back to model units along the link's axis, e.g. X = 90
             // with Scaling 1.5 gives index 60; the cast truncates, so 61.9 becomes 61. Scaling of
             // zero yields infinity.
-            double index = link.Orientation == LinkOrientation.Horizontal ? positionSource.X / Scaling : positionSource.Y / Scaling;
+            double index = link.Orientation == Orientation.Horizontal ? positionSource.X / Scaling : positionSource.Y / Scaling;
             diagramView.CompositeBlock.Connect(connectionPointView.ConnectionPoint, netSource.Net, link, (int)index);
           }
         }
@@ -156,7 +156,7 @@ namespace Elrivia.Plc
         if (diagramView.CompositeBlock.CanConnect(netView.Net, connectionSource.ConnectionPoint))
         {
           var link = line.Links[0];
-          double index = link.Orientation == LinkOrientation.Horizontal ? position.X / Scaling : position.Y / Scaling;
+          double index = link.Orientation == Orientation.Horizontal ? position.X / Scaling : position.Y / Scaling;
           diagramView.CompositeBlock.Connect(connectionSource.ConnectionPoint, netView.Net, link, (int)index);
         }
 

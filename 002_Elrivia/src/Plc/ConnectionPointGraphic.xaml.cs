@@ -146,7 +146,7 @@ namespace Elrivia.Plc
             // A left-side point is shifted by its full width so it extends outward from the
             // anchor. Example: RelativePosition.X = 100 gives Canvas.Left 60 on the left side and
             // 100 on the right side.
-            if (this.View.Side == ConnectionPointView.ConnectionPointSide.Left)
+            if (this.View.Side == ConnectionPointView.BlockSide.Left)
             {
                 offsetX = this.mainCanvas.Width;
             }
@@ -177,7 +177,7 @@ namespace Elrivia.Plc
                 this.leftlabelTextBlock.Text = "";
                 this.rightlabelTextBlock.Text = "";
             }
-            else if (this.View.Side == ConnectionPointView.ConnectionPointSide.Left)
+            else if (this.View.Side == ConnectionPointView.BlockSide.Left)
             {
                 this.leftlabelTextBlock.Text = "";
                 this.rightlabelTextBlock.Text = this.View.Name;

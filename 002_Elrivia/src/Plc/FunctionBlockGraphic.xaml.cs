@@ -328,7 +328,7 @@ namespace Elrivia.Plc
 				signCanvas.SetValue(Canvas.LeftProperty, blockView.Width);
 
 				// write sign value as text
-				signTextBlock.Text = (blockView.Sign == SignState.SignedMode) ? "S" : "U";
+				signTextBlock.Text = (blockView.Sign == SignState.Signed) ? "S" : "U";
 			}
 			else
 			{
@@ -821,7 +821,7 @@ namespace Elrivia.Plc
 		private void OnSignChanged(BlockView block, SignState sign)
 		{
 			// write sign value as text
-			signTextBlock.Text = (sign == SignState.SignedMode) ? "S" : "U";
+			signTextBlock.Text = (sign == SignState.Signed) ? "S" : "U";
 		}
 
 		/// <summary>

@@ -1,4 +1,3 @@
-using Elrivia.Plc.Items;
 using System.Windows;
 
 namespace Elrivia.Plc

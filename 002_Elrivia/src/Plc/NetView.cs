@@ -60,7 +60,7 @@ namespace Elrivia.Plc
 		{
 			get
 			{
-				if (NetRepresentation.Net.Type == SignalType.Logical)
+				if (NetRepresentation.Net.Type == SignalType.Logic)
 				{
 					// Logical nets show true for any nonzero value and false for zero; other types
 					// use the net's own display text.

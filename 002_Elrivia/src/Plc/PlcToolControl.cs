@@ -17,12 +17,9 @@ using System.Threading;
 
 using Microsoft.Win32;
 
-using Elrivia.Drives;
-using Elrivia.Eeprom.ExceptionHandling;
 using Elrivia.Utilities;
 using Elrivia.OptiToolsStudio;
 using DriveSupport;
-using Elrivia.PrintDatasheet;
 
 namespace Elrivia.Plc
 {

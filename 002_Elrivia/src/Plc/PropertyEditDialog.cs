@@ -83,7 +83,7 @@ namespace Elrivia.Plc
 
 			//get the correct string from the resource file depending on the direction of the connector
 			string label = "";
-			if (connectorView.Direction == ConnectorDirection.Input)
+			if (connectorView.Direction == SignalDirection.Input)
 			{
 				label = Strings.plcConnectorInputSelectionLabel;
 			}

@@ -502,7 +502,7 @@ namespace Elrivia.Plc
 					{
                         StackPanel newStackPanel = new StackPanel
                         {
-                            Orientation = Orientation.Horizontal
+                            Orientation = System.Windows.Controls.Orientation.Horizontal
                         };
 						newStackPanel.SetValue(Grid.ColumnProperty, 1);
 						newStackPanel.SetValue(Grid.RowProperty, currentRow);
@@ -542,7 +542,7 @@ namespace Elrivia.Plc
                         StackPanel newStackPanel = new StackPanel();
 						newStackPanel.SetValue(Grid.ColumnProperty, 1);
 						newStackPanel.SetValue(Grid.RowProperty, currentRow);
-						newStackPanel.Orientation = Orientation.Vertical;
+						newStackPanel.Orientation = System.Windows.Controls.Orientation.Vertical;
 
                         LabeledSliderControl newSlider = new LabeledSliderControl();
 						if (simInput.ShowAsSpeed == true)
@@ -572,7 +572,7 @@ namespace Elrivia.Plc
 					{
                         StackPanel newStackPanel = new StackPanel
                         {
-                            Orientation = Orientation.Horizontal
+                            Orientation = System.Windows.Controls.Orientation.Horizontal
                         };
 						newStackPanel.SetValue(Grid.ColumnProperty, 1);
 						newStackPanel.SetValue(Grid.RowProperty, currentRow);

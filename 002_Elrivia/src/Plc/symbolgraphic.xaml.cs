@@ -5,6 +5,7 @@ namespace Elrivia.Plc {
     using System.Windows.Controls;
     using System.Windows.Media;
     using Elrivia.Geometry;
+    using LineGeometry = Elrivia.Geometry.LineGeometry;
 
     public partial class SymbolGraphic : UserControl {
 
