@@ -1472,7 +1472,7 @@ namespace Elrivia.Plc
                 MainWindow.ShowErrorMessage(string.Format(Elrivia.OptiToolsStudio.Resources.StringResources.Strings.DataFileSecuritySetAndUnlicenseOTS, Elrivia.OptiToolsStudio.Resources.Branding_Resources.BrandingStrings.applicationName), "", null);
                 return;
             }
-            plcData.SourceFileName = openFileDialog.FileName;
+            plcData.DataFileName = openFileDialog.FileName;
             List<int> driveAddresses = new List<int>();
             // This lists every address from MinAddress to MaxAddress inclusive, for example 1 to 4
             // gives four entries. The range must not be empty, because the first entry is taken as
