@@ -610,8 +610,11 @@ namespace Elrivia.Plc
 		{
 			var format = System.Windows.Forms.DataFormats.GetFormat(typeof (StorableBlockNetSelection).FullName);
 			var dataObject = new System.Windows.Forms.DataObject();
-			// The false argument stores the selection without automatic format conversion.
-			dataObject.SetData(format.Name, false, selection);
+			// The selection goes on the clipboard as its XML text, which needs no binary
+			// serialization. The false argument stores it without automatic format conversion.
+			var writer = new System.IO.StringWriter();
+			new System.Xml.Serialization.XmlSerializer(typeof (StorableBlockNetSelection)).Serialize(writer, selection);
+			dataObject.SetData(format.Name, false, writer.ToString());
 			// The true argument keeps the data on the clipboard after the application exits.
 			System.Windows.Forms.Clipboard.SetDataObject(dataObject, true);
 		}
@@ -624,7 +627,10 @@ namespace Elrivia.Plc
 			{
 				// The cast yields null if the clipboard holds something else under this name, and
 				// callers then return without pasting.
-				return dataObject.GetData(typeId) as StorableBlockNetSelection;
+				var xml = dataObject.GetData(typeId) as string;
+				if (xml == null)
+					return null;
+				return new System.Xml.Serialization.XmlSerializer(typeof (StorableBlockNetSelection)).Deserialize(new System.IO.StringReader(xml)) as StorableBlockNetSelection;
 			}
 			return null;
 		}
