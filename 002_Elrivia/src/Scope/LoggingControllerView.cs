@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Windows.Controls;
 using DriveSupport;
-using Ekc.System;
 
 
 namespace Elrivia.Scope

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Ekc.Comp.Notification;
 
 namespace Elrivia.Scope
 {
