@@ -1,0 +1,81 @@
+// Stand-in for the maker's drive-communication library (not available): moving a drive's PLC
+// program. The simulated drives keep their PLC program in memory, by drive address; there is no
+// Optistick and no NFC reader.
+using System.Collections.Generic;
+using DriveSupport.NFC;
+
+namespace DriveSupport
+{
+    public partial class Drive
+    {
+        /// <summary>The PLC program memory of the simulated drives, by drive address.</summary>
+        private static readonly Dictionary<int, byte[]> plcMemory = new Dictionary<int, byte[]>();
+
+        /// <summary>Reads the PLC program from the drive; a locked program or an empty memory gives false.</summary>
+        public bool B1REPCFMDR(IProgressFeedback progress, int address, out byte[] code)
+        {
+            lock (plcMemory)
+            {
+                if (!plcMemory.TryGetValue(address, out byte[] stored) || IsLocked(stored))
+                {
+                    code = new byte[0];
+                    return false;
+                }
+                code = (byte[])stored.Clone();
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Writes a PLC program to the drive: the given code (from a data file or read from a
+        /// drive), or else the container's program, compiled and locked if protect is set.
+        /// </summary>
+        public bool B1WEPC2DE(IProgressFeedback progress, bool protect, int address, byte[] compileResult, bool isDataFile)
+        {
+            byte[] code = compileResult;
+            if (code == null)
+            {
+                plcContainer.V7LKCTPM(protect);
+                code = plcContainer.BG3CECE;
+            }
+            lock (plcMemory)
+            {
+                plcMemory[address] = (byte[])code.Clone();
+            }
+            return true;
+        }
+
+        /// <summary>Erases the PLC program in the drive.</summary>
+        public bool B3EEPIDE(IProgressFeedback progress, int address)
+        {
+            lock (plcMemory)
+            {
+                return plcMemory.Remove(address);
+            }
+        }
+
+        /// <summary>Writes the PLC program to an Optistick: there is none.</summary>
+        public bool B1WEPCTOIK(IProgressFeedback progress, bool protect)
+        {
+            return false;
+        }
+
+        /// <summary>Writes the PLC program to an Optistick over NFC: there is no reader.</summary>
+        public NfcErrors B1WEPCTOIKBC(IProgressFeedback progress, bool protect)
+        {
+            return NfcErrors.NoReaderFound;
+        }
+
+        /// <summary>Erases the PLC program in an Optistick: there is none.</summary>
+        public bool B1EEPLOTK(IProgressFeedback progress)
+        {
+            return false;
+        }
+
+        /// <summary>The lock flag follows the program ID and version in the compiled program.</summary>
+        private static bool IsLocked(byte[] code)
+        {
+            return code.Length > 4 && code[4] != 0;
+        }
+    }
+}
