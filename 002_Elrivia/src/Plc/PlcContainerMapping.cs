@@ -329,14 +329,14 @@ namespace Elrivia.Plc
         {
             MappableBlock mappableBlock = containerToMappableBlockMap[block];
             PlcEntryWrapper entryWrapper = block.Wrapper;
-            // Only INPUT and FUNCTION entries update wires. Pin changes from other entry types are
+            // Only ConstantInput and FunctionBlock entries update wires. Pin changes from other entry types are
             // ignored.
             switch (entryWrapper.PlcEntry.type)
             {
-                case plcEntryType.INPUT:
+                case plcEntryType.ConstantInput:
                     InputBlockOutputChange(pinName, value, entryWrapper, mappableBlock);
                     break;
-                case plcEntryType.FUNCTION:
+                case plcEntryType.FunctionBlock:
                     FunctionBlockOutputChange(pinName, value, entryWrapper, mappableBlock);
                     break;
             }

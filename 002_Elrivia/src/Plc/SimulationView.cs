@@ -168,7 +168,7 @@ namespace Elrivia.Plc
                 PlcEntryWrapper TempBasicPlc = containerFunctionBlock.Wrapper;
                 switch (TempBasicPlc.BlockType)
                 {
-                    case plcEntryType.INPUT:
+                    case plcEntryType.ConstantInput:
                         // Input entries with id 251 get no input view.
                         if (TempBasicPlc.PlcEntry.id != 251)
                         {
@@ -209,7 +209,7 @@ namespace Elrivia.Plc
                             }
                         }
                         break;
-                    case plcEntryType.OUTPUT:
+                    case plcEntryType.DataInput:
                         PlcRegisterEntryWrapper registerWrapper2 = TempBasicPlc.RegisterWrapper;
                         if (registerWrapper2.isData)
                         {
