@@ -12,8 +12,6 @@ namespace DriveSupport
 
     public delegate void ParamBlockValueChangedEventHandler(PlcContainer sender, PlcContainerFunctionBlock block);
 
-    public delegate void UserParamBlockValueChangedEventHandler(PlcContainer sender, PlcContainerFunctionBlock block);
-
     public delegate void PlcSimulationErrorEventHandler(bool error);
 
     public class PlcContainer
@@ -73,7 +71,7 @@ namespace DriveSupport
 
         public event ParamBlockValueChangedEventHandler WriteParamValueChanged;
 
-        public event UserParamBlockValueChangedEventHandler WriteUserParamValueChanged;
+        public event DriveSupport.UserParamBlockValueChangedEventHandler WriteUserParamValueChanged;
 
         public event PlcSimulationErrorEventHandler SimulationErrorChanged;
 
