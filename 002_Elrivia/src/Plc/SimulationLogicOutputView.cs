@@ -2,7 +2,6 @@ using System.Windows;
 
 using DriveSupport;
 
-using Elrivia.Conversion;
 using Elrivia.OptiToolsStudio.Resources.StringResources;
 
 namespace Elrivia.Plc {

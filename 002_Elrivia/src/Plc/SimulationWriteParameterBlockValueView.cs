@@ -3,7 +3,6 @@ using System.Windows;
 
 using DriveSupport;
 
-using Elrivia.Conversion;
 using Elrivia.OptiToolsStudio.Resources.StringResources;
 
 namespace Elrivia.Plc {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Documents;
 using System.IO;
 
-using Elrivia.Conversion;
 using Elrivia.OptiToolsStudio;
 using Elrivia.OptiToolsStudio.Resources.StringResources;
 
