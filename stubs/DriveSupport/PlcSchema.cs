@@ -94,9 +94,6 @@ public class plcEntry
     /// <summary>Lowest firmware version that runs this block.</summary>
     [XmlAttribute] public int minVersion;
 
-    /// <summary>Bytes of program memory the compiled block takes.</summary>
-    [XmlAttribute] public int codeSize;
-
     /// <summary>Input pins.</summary>
     [XmlArray("inputs")]
     [XmlArrayItem("pin", typeof(plcPin))]
