@@ -32,6 +32,8 @@ namespace Tests.Plc
             var block = new SimpleBlock(entry.name, entry.id, type);
             AddConnectors(block, entry.Items, SignalDirection.Input);
             AddConnectors(block, entry.Items1, SignalDirection.Output);
+            if (entry.useSign)
+                block.Properties.Add(new SelectionProperty("Sign", "Signed", new[] { "Signed", "Unsigned" }));
             if (type != BlockType.Function)
             {
                 // The registers an input block reads or an output block writes.
@@ -170,6 +172,27 @@ namespace Tests.Plc
             Assert.Equal(0, Register("DO2").getValue());
             Register("DI3").setValue(1);
             Assert.Equal(1, Register("DO2").getValue());
+        }
+
+        [Fact]
+        public void SignPropertyChoosesSignedOrUnsignedArithmetic()
+        {
+            BlockInstantiation sub = Place(Library(31));
+            Connect(Place(Library(2), "AI1"), sub, 0);
+            Connect(Place(Library(2), "SPEED"), sub, 1);
+            Connect(sub, Place(Library(11), "SPEEDREF"), 0);
+            Register("SPEED").setValue(5);
+
+            // The first choice, as the block shows it, is signed.
+            Assert.True(Map());
+            container.Simulate(true);
+            Assert.Equal(-5, Register("SPEEDREF").getValue());
+
+            container.ExitSimulation();
+            ((SelectionPropertyInstantiation)sub.Properties[0]).Value = "Unsigned";
+            Assert.True(Map());
+            container.Simulate(true);
+            Assert.Equal(0, Register("SPEEDREF").getValue());
         }
     }
 }

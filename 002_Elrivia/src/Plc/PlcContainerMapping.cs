@@ -212,9 +212,9 @@ namespace Elrivia.Plc
                         SelectionPropertyInstantiation signProperty = propertyInstantiation as SelectionPropertyInstantiation;
                         if (signProperty != null)
                         {
-                            // The first of PossibleValues means unsigned, and any other choice
-                            // means signed.
-                            SignState state = (signProperty.Value == signProperty.PossibleValues[0]) ? SignState.Unsigned : SignState.Signed;
+                            // The first of PossibleValues (the signed label) means signed, and
+                            // any other choice means unsigned, as BlockView shows it.
+                            SignState state = (signProperty.Value == signProperty.PossibleValues[0]) ? SignState.Signed : SignState.Unsigned;
                             entryWrapper.UnsignedBlock = state == SignState.Unsigned;
                         }
                     }
