@@ -13,12 +13,6 @@ namespace DriveSupport
             get { return plcProgram ?? (plcProgram = new PlcContainer(GetSupportedPlcDefinitions())); }
         }
 
-        /// <summary>Whether the drive type has a PLC (and so PLC user parameters).</summary>
-        public bool SupportsPlcParam
-        {
-            get { return GetSupportedPlcDefinitions() != null; }
-        }
-
         /// <summary>The PLC definition of the newest firmware of the drive type, null when it has no PLC.</summary>
         public plcDescription GetSupportedPlcDefinitions()
         {

@@ -2,7 +2,6 @@
 // program. The simulated drives keep their PLC program in memory, by drive address; there is no
 // Optistick and no NFC reader.
 using System.Collections.Generic;
-using DriveSupport.NFC;
 
 namespace DriveSupport
 {
@@ -61,9 +60,9 @@ namespace DriveSupport
         }
 
         /// <summary>Writes the PLC program to an Optistick over NFC: there is no reader.</summary>
-        public NfcErrors B1WEPCTOIKBC(IProgressFeedback progress, bool protect)
+        public NFC.NfcErrors B1WEPCTOIKBC(IProgressFeedback progress, bool protect)
         {
-            return NfcErrors.NoReaderFound;
+            return NFC.NfcErrors.NoReaderFound;
         }
 
         /// <summary>Erases the PLC program in an Optistick: there is none.</summary>

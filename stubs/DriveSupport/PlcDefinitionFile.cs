@@ -14,7 +14,7 @@ namespace DriveSupport
             get
             {
                 string folder = Path.GetDirectoryName(typeof(PlcDefinitionFile).Assembly.Location);
-                return Path.Combine(folder, "DriveSupport", "SimulatedDrivePlc.xml");
+                return Path.Combine(folder, "SimulatedDrivePlc.xml");
             }
         }
 
