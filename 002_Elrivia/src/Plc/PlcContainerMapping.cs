@@ -212,9 +212,9 @@ namespace Elrivia.Plc
                         SelectionPropertyInstantiation signProperty = propertyInstantiation as SelectionPropertyInstantiation;
                         if (signProperty != null)
                         {
-                            // The first of PossibleValues means unsigned, and any other choice
-                            // means signed.
-                            SignState state = (signProperty.Value == signProperty.PossibleValues[0]) ? SignState.Unsigned : SignState.Signed;
+                            // The first of PossibleValues (the signed label) means signed, and
+                            // any other choice means unsigned, as BlockView shows it.
+                            SignState state = (signProperty.Value == signProperty.PossibleValues[0]) ? SignState.Signed : SignState.Unsigned;
                             entryWrapper.UnsignedBlock = state == SignState.Unsigned;
                         }
                     }
@@ -329,14 +329,14 @@ namespace Elrivia.Plc
         {
             MappableBlock mappableBlock = containerToMappableBlockMap[block];
             PlcEntryWrapper entryWrapper = block.Wrapper;
-            // Only INPUT and FUNCTION entries update wires. Pin changes from other entry types are
+            // Only ConstantInput and FunctionBlock entries update wires. Pin changes from other entry types are
             // ignored.
             switch (entryWrapper.PlcEntry.type)
             {
-                case plcEntryType.INPUT:
+                case plcEntryType.ConstantInput:
                     InputBlockOutputChange(pinName, value, entryWrapper, mappableBlock);
                     break;
-                case plcEntryType.FUNCTION:
+                case plcEntryType.FunctionBlock:
                     FunctionBlockOutputChange(pinName, value, entryWrapper, mappableBlock);
                     break;
             }
