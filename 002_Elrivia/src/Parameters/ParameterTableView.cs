@@ -4,7 +4,7 @@ namespace Elrivia.Parameters
 	using System.Collections.Generic;
 	using System.Windows;
 	using DriveSupport;
-	using DriveSupport.Notification;
+	using static DriveSupport.Notification;
 	using Elrivia.Utilities;
     using Elrivia.OptiToolsStudio;
     using StringResources = Elrivia.OptiToolsStudio.Resources.StringResources;

@@ -961,8 +961,8 @@ namespace Elrivia.Parameters
                 exportMenuItem.IsEnabled = true;
                 exportDifferenceMenuItem.IsEnabled = true;
                 uploadFromDriveMenuItem.IsEnabled = true;
-                // Printing of parameters is enabled here only in the full drive view.
-                if (driveSystem.Mode == DriveViewMode.FullDriveView)
+                // Printing of parameters is enabled here only in the parameter view.
+                if (driveSystem.Mode == ViewMode.Parameter)
                 {
                     printMenuItem.IsEnabled = true;
                 }
@@ -1054,7 +1054,7 @@ namespace Elrivia.Parameters
                     driveSystem.SelectedDrive.DriveCommsLossChanged += driveCommsLoss;
                     statusTextBlock.Visibility = Visibility.Collapsed;
                     commsTextBlock.Visibility = Visibility.Visible;
-                    commsTextBlock.Text = Strings.statusBarCommsLabel + " - " + driveSystem.CommsSettingDescription();
+                    commsTextBlock.Text = Strings.statusBarCommsLabel + " - " + driveSystem.CommsSettingDescription(false);
                     commsLedControl.Visibility = Visibility.Visible;
                     commsLedControl.State = LedControl.States.FlashingGreen;
                 }
@@ -1272,7 +1272,7 @@ namespace Elrivia.Parameters
                 textParams[0] = commsTextBlock;
                 if (isOngoing)
                 {
-                    textParams[1] = Strings.statusBarCommsLabel + " - " + driveSystem.CommsSettingDescription();
+                    textParams[1] = Strings.statusBarCommsLabel + " - " + driveSystem.CommsSettingDescription(false);
                 }
                 else
                 {
@@ -1395,7 +1395,7 @@ namespace Elrivia.Parameters
             {
                 // Do not need to communicate with drive
                 driveSystem.SelectedDrive.ParameterTable.RestoreDefaults
-                                    (ParameterTableView.DriveDefault.FactoryDefaultOffline);
+                                    (ParameterTableView.DriveDefault.FactoryDefaultOffline, true);
             }
             driveSystem.CloseCommunication();
         }
@@ -1446,7 +1446,7 @@ namespace Elrivia.Parameters
                 {
                     // Offline
                     driveSystem.SelectedDrive.ParameterTable.RestoreDefaults
-                                        (ParameterTableView.DriveDefault.FactoryDefaultOffline);
+                                        (ParameterTableView.DriveDefault.FactoryDefaultOffline, true);
                 }
             }
         }
