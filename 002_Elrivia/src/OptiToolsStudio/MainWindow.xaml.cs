@@ -1416,6 +1416,10 @@ namespace Elrivia.OptiToolsStudio
             EraseOptistickButton.ToolTip = string.Format(Strings.EraseOptistickSmart_ToolTip, BrandingStrings.optiStickBLEMenuName);
             OptistickSmartSettingsButton.ToolTip = string.Format(Strings.OpenOptistickSettingsToolTip, BrandingStrings.optiStickBLEMenuName);
             OptistickSmartSettingsMenuItem.Header = string.Format(Strings.OpenOptistickSettingsToolTip,BrandingStrings.optiStickBLEMenuName);
+            SetOptistickPinCodeMenuItem.Header = string.Format(Strings.changePairingKeyToolTip, BrandingStrings.optiStickBLEMenuName);
+            SetOptistickPinCodeButton.ToolTip = string.Format(Strings.changePairingKeyToolTip, BrandingStrings.optiStickBLEMenuName);
+            EraseOptistickPinCodeMenuItem.Header = string.Format(Strings.erasePinCodeToolTip, BrandingStrings.optiStickBLEMenuName);
+            EraseOptistickPinCodeBTN.ToolTip = string.Format(Strings.erasePinCodeToolTip, BrandingStrings.optiStickBLEMenuName);
 
             plcProgramDownloadToNFCMenuItem.Header = string.Format(Strings.plcProgramDownloadToNFCMenuItemText, BrandingStrings.optiStickName);
             plcDownloadToNFCButton.ToolTip = string.Format(Strings.plcDownloadToNFCButtonTooltip, BrandingStrings.optiStickName);

@@ -58,6 +58,10 @@ namespace Elrivia.Parameters
         private readonly MenuItem EraseOptistickNFCMenuItem;
         private readonly Button OptistickSmartSettingsButton;
         private readonly MenuItem OptistickSmartSettingsMenuItem;
+        private readonly Button SetOptistickPinCodeButton;
+        private readonly MenuItem SetOptistickPinCodeMenuItem;
+        private readonly Button EraseOptistickPinCodeBTN;
+        private readonly MenuItem EraseOptistickPinCodeMenuItem;
         private readonly MenuItem exportDifferenceMenuItem;
         private readonly MenuItem exportMenuItem;
         private readonly Button factoryDefaultButton;
@@ -205,6 +209,8 @@ namespace Elrivia.Parameters
             EraseOptistickBleMenuItem = parentWindow.EraseOptistickMenuItem;
             EraseOptistickNFCMenuItem = parentWindow.EraseOptistickNFCMenuItem;
             OptistickSmartSettingsMenuItem = parentWindow.OptistickSmartSettingsMenuItem;
+            SetOptistickPinCodeMenuItem = parentWindow.SetOptistickPinCodeMenuItem;
+            EraseOptistickPinCodeMenuItem = parentWindow.EraseOptistickPinCodeMenuItem;
 
             oledProgramMenuItem = parentWindow.oledProgramMenuItem;
             convertDriveTypeMenuItem = parentWindow.convertDriveTypeMenuItem;
@@ -247,6 +253,8 @@ namespace Elrivia.Parameters
             EraseOptistickBleMenuItem.Click += EraseOptistickBleButton_Click;
             EraseOptistickNFCMenuItem.Click += EraseOptistickNFCButton_Click;
             OptistickSmartSettingsMenuItem.Click += OptistickSmartSettingsMenuItem_Click;
+            SetOptistickPinCodeMenuItem.Click += SetOptistickPinCodeMenuItem_Click;
+            EraseOptistickPinCodeMenuItem.Click += EraseOptistickPinCodeMenuItemClick;
 
             // Cache references to the buttons from the toolbar
             // parameters
@@ -275,6 +283,8 @@ namespace Elrivia.Parameters
             EraseOptistickBleButton = parentWindow.EraseOptistickButton;
             EraseOptistickNFCButton = parentWindow.EraseOptistickNFCButton;
             OptistickSmartSettingsButton = parentWindow.OptistickSmartSettingsButton;
+            SetOptistickPinCodeButton = parentWindow.SetOptistickPinCodeButton;
+            EraseOptistickPinCodeBTN = parentWindow.EraseOptistickPinCodeBTN;
 
             // Set event handlers for the buttons
             // parameters
@@ -304,6 +314,8 @@ namespace Elrivia.Parameters
             EraseOptistickBleButton.Click += EraseOptistickBleButton_Click;
             EraseOptistickNFCButton.Click += EraseOptistickNFCButton_Click;
             OptistickSmartSettingsButton.Click += OptistickSmartSettingsButton_Click;
+            SetOptistickPinCodeButton.Click += SetOptistickPinCodeButtonClick;
+            EraseOptistickPinCodeBTN.Click += EraseOptistickPinCodeBTN_Click;
 
             // Cache references to the status indicators in the status bar
             commsLedControl = parentWindow.commsLedControl;
@@ -1140,6 +1152,11 @@ namespace Elrivia.Parameters
             OptistickSmartSettingsButton.IsEnabled = OptistickSmartSettingsMenuItem.IsEnabled;
             EraseOptistickBleButton.IsEnabled = EraseOptistickBleMenuItem.IsEnabled;
             EraseOptistickNFCButton.IsEnabled = EraseOptistickNFCMenuItem.IsEnabled;
+            // The PIN items act on the stick that the settings dialog shows, and follow its state.
+            SetOptistickPinCodeMenuItem.IsEnabled = OptistickSmartSettingsMenuItem.IsEnabled;
+            EraseOptistickPinCodeMenuItem.IsEnabled = OptistickSmartSettingsMenuItem.IsEnabled;
+            SetOptistickPinCodeButton.IsEnabled = OptistickSmartSettingsMenuItem.IsEnabled;
+            EraseOptistickPinCodeBTN.IsEnabled = OptistickSmartSettingsMenuItem.IsEnabled;
 
             downloadToNFCButton.IsEnabled = downloadToNFCMenuItem.IsEnabled;
             uploadFromNfcButton.IsEnabled = uploadFromNfcMenuItem.IsEnabled;
