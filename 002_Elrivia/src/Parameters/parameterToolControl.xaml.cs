@@ -1152,11 +1152,6 @@ namespace Elrivia.Parameters
             OptistickSmartSettingsButton.IsEnabled = OptistickSmartSettingsMenuItem.IsEnabled;
             EraseOptistickBleButton.IsEnabled = EraseOptistickBleMenuItem.IsEnabled;
             EraseOptistickNFCButton.IsEnabled = EraseOptistickNFCMenuItem.IsEnabled;
-            // The PIN items act on the stick that the settings dialog shows, and follow its state.
-            SetOptistickPinCodeMenuItem.IsEnabled = OptistickSmartSettingsMenuItem.IsEnabled;
-            EraseOptistickPinCodeMenuItem.IsEnabled = OptistickSmartSettingsMenuItem.IsEnabled;
-            SetOptistickPinCodeButton.IsEnabled = OptistickSmartSettingsMenuItem.IsEnabled;
-            EraseOptistickPinCodeBTN.IsEnabled = OptistickSmartSettingsMenuItem.IsEnabled;
 
             downloadToNFCButton.IsEnabled = downloadToNFCMenuItem.IsEnabled;
             uploadFromNfcButton.IsEnabled = uploadFromNfcMenuItem.IsEnabled;
