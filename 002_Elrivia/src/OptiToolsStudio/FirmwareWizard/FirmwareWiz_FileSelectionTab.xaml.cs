@@ -108,9 +108,17 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
                     {
                         using (new WaitCursor()) //WaitCursor is only active INSIDE this using statement!
                         {
-                            // Runs on the UI thread and blocks it for the length of the scan. isOk
-                            // is only read after the scan returns.
-                            isOk = DriveSystem.ScanEthernetNetwork();
+                            // Runs on the UI thread and blocks it for the length of the scan, which
+                            // is aimed at the device's address. isOk is only read after the scan
+                            // returns; a scan that throws leaves it false.
+                            try
+                            {
+                                DriveSystem.ScanEthernetNetwork(System.Net.IPAddress.Parse(DriveSystem.SelectedEthernetIpLocal), System.Net.IPAddress.Parse(currentDevice.IpAddress));
+                            }
+                            catch
+                            {
+                                isOk = false;
+                            }
                             DriveSystem.EnetDeviceFound -= DriveSystem_EnetDeviceFound;
 
                             FileSelectionStackPanel.IsEnabled = true;
@@ -183,11 +191,11 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
                 System.IO.Directory.CreateDirectory(firmwareFolder);
 
                 List<EnetFile> files = Enet_FileSelection.EnetFileFilter(currentDevice, firmwareFolder);
-                // Only files rated Correct are listed. The other ratings only affect the status
+                // Only files rated Preferred are listed. The other ratings only affect the status
                 // text below.
                 foreach (EnetFile file in files)
                 {
-                    if (file.fileRating == EnetFile.FileRating.Correct)
+                    if (file.fileRating == EnetFile.FileRating.Preferred)
                     {
                         EnetFileDisplay fileToDisplay = new EnetFileDisplay(file);
                         fileToDisplay.DeviceClick += OnFileClicked;
@@ -209,18 +217,18 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
                     Status_TextBlock.Foreground = Brushes.Black;
                     switch (files[0].fileRating)
                     {
-                        case EnetFile.FileRating.Correct:
+                        case EnetFile.FileRating.Preferred:
                             Status_TextBlock.Text = Strings.fwWizUpdateFound;
                             FileBorder.Visibility = Visibility.Visible;
                             return;
-                        case EnetFile.FileRating.Invalid:
+                        case EnetFile.FileRating.Unknown:
                             Status_TextBlock.Text = Strings.fwWizManualSelectionRequired;
                             FileBorder.Visibility = Visibility.Hidden;
                             FirmwareInfoText.Visibility = Visibility.Visible;
                             FirmwareInfoText.Text = Status_TextBlock.Text;
                             return;
-                        case EnetFile.FileRating.ToOld:
-                        case EnetFile.FileRating.SameVersion:
+                        case EnetFile.FileRating.Older:
+                        case EnetFile.FileRating.Equal:
                             Status_TextBlock.Text = Strings.fwWizUpToDate;
                             FirmwareInfoText.Visibility = Visibility.Visible;
                             FirmwareInfoText.Text = Status_TextBlock.Text;
@@ -306,29 +314,26 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
                 EnetFile file = Enet_FileSelection.CheckFileIsOk(currentDevice, dlg.FileName, out fileStatus);
                 // Any status other than OK shows a message and leaves the list unchanged. A status
                 // not handled here throws.
-                if (file == null || fileStatus != Enet_FileSelection.FileStatus.OK)
+                if (file == null || fileStatus != Enet_FileSelection.FileStatus.Ok)
                 {
                     switch (fileStatus)
                     {
-                        case Enet_FileSelection.FileStatus.File404:
+                        case Enet_FileSelection.FileStatus.ErrorOpeningFile:
                             MainWindow.ShowErrorMessage(Strings.firmwareWiz_invalidFile, "", Window.GetWindow(this));
                             return;
-                        case Enet_FileSelection.FileStatus.upFilex_ini_404:
-                            MainWindow.ShowErrorMessage(Strings.firmwareWiz_invalidFile, "", Window.GetWindow(this));
-                            return;
-                        case Enet_FileSelection.FileStatus.wrongHW:
+                        case Enet_FileSelection.FileStatus.IncorrectHardwareVersion:
                             // HW_Version is a hex string, and parsing then reformatting normalises
                             // it, e.g. "0a" -> 10 -> "A". A null file shows 0.
                             MainWindow.ShowErrorMessage(String.Format(Strings.FwWiz_IncorrectHardwareVersion,
                                 Convert.ToInt32(file?.Details.HW_Version, 16).ToString("X"),
                                 currentDevice.HardwareVersion.ToString("X")), "", Window.GetWindow(this));
                             return;
-                        case Enet_FileSelection.FileStatus.wrongDevice:
+                        case Enet_FileSelection.FileStatus.IncorrectHardwareType:
                             MainWindow.ShowErrorMessage(String.Format(Strings.FwWiz_IncorrecetHardwareType,
                                 file?.Details.type,
                                 currentDevice.Fieldbus_Name), "", Window.GetWindow(this));
                             return;
-                        case Enet_FileSelection.FileStatus.olderThanCurrent:
+                        case Enet_FileSelection.FileStatus.FirmwareOlderThanCurrent:
                             MainWindow.ShowErrorMessage(Strings.FwWiz_FirmwareOlderThanCurrent, "", Window.GetWindow(this));
                             return;
                         default:

@@ -52,16 +52,16 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
 
                         ENET_Program driveProgramming;
 
-                        // Protocol versions 0 and 1 use the Basic transfer. Any other value,
-                        // including a negative one, uses Advance.
+                        // Protocol versions 0 and 1 use TFTP. Any other value,
+                        // including a negative one, uses FTP with the login.
                         switch (currentDevice.ProtocolVersion)
                         {
                             case 0:
                             case 1:
-                                driveProgramming = new ENET_Program(currentDevice.IpAddress, userNameMethod, passwordMethod, EnTransferProtocol.Basic);
+                                driveProgramming = new ENET_Program(currentDevice.IpAddress, userNameMethod, passwordMethod, EnTransferProtocol.TFTP);
                                 break;
                             default:
-                                driveProgramming = new ENET_Program(currentDevice.IpAddress, userNameMethod, passwordMethod, EnTransferProtocol.Advance);
+                                driveProgramming = new ENET_Program(currentDevice.IpAddress, userNameMethod, passwordMethod, EnTransferProtocol.FTP);
                                 break;
                         }
                         // Subscribed before the transfer starts so that the first updates are not
@@ -104,11 +104,11 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
                 case -1:
                     switch (progress.TransferStatus)
                     {
-                        case EnTransferStatus.failed:
+                        case EnTransferStatus.Error:
                             this.txtBlock_Status.Foreground = new SolidColorBrush(Colors.DarkRed);
                             this.FwWiz_ProgressComplete?.Invoke(progress, null);
                             break;
-                        case EnTransferStatus.completedSuccessfully:
+                        case EnTransferStatus.Success:
                             this.FwWiz_ProgressComplete?.Invoke(progress, null);
                             break;
                     }
@@ -128,7 +128,7 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
                     }
                     // Success on file 0 does not complete the wizard; only failure does.
                     // Completion on success comes only from file 1 or -1.
-                    if (progress.TransferStatus == EnTransferStatus.failed)
+                    if (progress.TransferStatus == EnTransferStatus.Error)
                     {
                         this.txtBlock_Status.Foreground = new SolidColorBrush(Colors.DarkRed);
                         this.FwWiz_ProgressComplete?.Invoke(progress, null);
@@ -152,11 +152,11 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
                     // it more than once.
                     switch (progress.TransferStatus)
                     {
-                        case EnTransferStatus.failed:
+                        case EnTransferStatus.Error:
                             this.txtBlock_Status.Foreground = new SolidColorBrush(Colors.DarkRed);
                             this.FwWiz_ProgressComplete?.Invoke(progress, null);
                             break;
-                        case EnTransferStatus.completedSuccessfully:
+                        case EnTransferStatus.Success:
                             this.FwWiz_ProgressComplete?.Invoke(progress, null);
                             break;
                     }

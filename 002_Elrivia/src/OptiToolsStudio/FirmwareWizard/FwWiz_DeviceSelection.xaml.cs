@@ -75,22 +75,31 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
                 using (new WaitCursor())
                 {
                     // The scan runs on a worker thread; the continuation posts back through the
-                    // application dispatcher because it touches the button and the event
-                    // subscription.
-                    Task.Factory.StartNew(() => { isOk = DriveSystem.ScanEthernetNetwork(); }).ContinueWith(t1 =>
+                    // application dispatcher because it touches the button, the event
+                    // subscription and the error message of a scan that threw.
+                    Task.Factory.StartNew(() =>
+                    {
+                        try
+                        {
+                            DriveSystem.ScanEthernetNetwork(System.Net.IPAddress.Parse(DriveSystem.SelectedEthernetIpLocal));
+                        }
+                        catch
+                        {
+                            isOk = false;
+                        }
+                    }).ContinueWith(t1 =>
                     {
                         var dispatcher = Application.Current.Dispatcher;
                         dispatcher?.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                         {
                             ScanFinished?.Invoke(null, null);
                             DriveSystem.EnetDeviceFound -= OnAvailableModulesChanged;
+                            if (!isOk)
+                            {
+                                MainWindow.ShowErrorMessage(Strings.EnetError_CouldNotScanForDevices, "", null);
+                            }
                         }));
                     });
-                }
-               
-                if (!isOk)
-                {
-                    MainWindow.ShowErrorMessage(Strings.EnetError_CouldNotScanForDevices, "", null);
                 }
             }
         }
@@ -166,8 +175,8 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
                     if (compatibleFiles.Count > 0)
                     {
                         // Only the first filtered file is checked; the update mark is set when its
-                        // rating is Platinum.
-                        if (compatibleFiles[0].fileRating == ENET.EnetFile.FileRating.Platinum)
+                        // rating is Preferred.
+                        if (compatibleFiles[0].fileRating == ENET.EnetFile.FileRating.Preferred)
                         {//set the update available visible
                             deviceInfo.UpdateAvailble = true;
                         }

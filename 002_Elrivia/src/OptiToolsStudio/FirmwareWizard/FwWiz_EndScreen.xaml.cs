@@ -15,9 +15,9 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
         public FwWiz_EndScreen(DriveSystemView driveSystem, Firmware_ENET.Firmware_ENET.DeviceTypeSelection selectedDeviceType, string feedBack,ENET.Enet_Transfer_Progress.EnTransferStatus transferStatus)
         {
             InitializeComponent();
-            // Only ValidationSuccessful gets the fixed success text; every other status shows the
+            // Only Success gets the fixed success text; every other status shows the
             // feedback string as given, which may be empty.
-            if (transferStatus == ENET.Enet_Transfer_Progress.EnTransferStatus.ValidationSuccessful)
+            if (transferStatus == ENET.Enet_Transfer_Progress.EnTransferStatus.Success)
             {
                 this.FeedBackText.Text = "Firmware upgrade was successful";
             }

@@ -98,12 +98,13 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
             var passwordBox = e.Source as PasswordBox;
             if (passwordBox != null)
             {
-                // Password is copied only when the box's template holds a TextBox named
-                // RevealedPassword, and that text box is set to mirror the password.
+                // The password is always handed on; a TextBox named RevealedPassword in the box's
+                // template, where there is one, is set to mirror it.
+                Password = passwordBox.Password;
                 var passwordTextBox = passwordBox.Template.FindName("RevealedPassword", passwordBox) as TextBox;
                 if (passwordTextBox != null)
                 {
-                    Password = passwordTextBox.Text = passwordBox.Password;
+                    passwordTextBox.Text = passwordBox.Password;
                 }
             }
         }

@@ -3,13 +3,8 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using DriveJumpstart;
-using DriveJumpstart.UI;
 using DriveSupport;
-using Ekc.Comp;
 using ENET;
-using ENET_OPCDataAccess;
-using EnsembleNetworkingOPC;
 using Elrivia.OptiToolsStudio.FirmwareWizard;
 
 namespace Elrivia.OptiToolsStudio.Firmware_ENET
@@ -179,7 +174,7 @@ namespace Elrivia.OptiToolsStudio.Firmware_ENET
 						// Only a successful transfer drops the progress screen from the stack.
 						// Because Exit runs before the push, the end screen takes its place
 						// instead of sitting on top of it.
-						if (((FwWiz_ProgressTab)Screens[Screens.Count - 1]).Result == Enet_Transfer_Progress.EnTransferStatus.EnTransferSuccessful)
+						if (((FwWiz_ProgressTab)Screens[Screens.Count - 1]).Result == Enet_Transfer_Progress.EnTransferStatus.Success)
                         {
                             Screens.RemoveAt(Screens.Count - 1);
                         }
@@ -394,10 +389,10 @@ namespace Elrivia.OptiToolsStudio.Firmware_ENET
                 // screen. Any other status leaves the buttons as they are.
                 switch (tmp.TransferStatus)
                 {
-                    case Enet_Transfer_Progress.EnTransferStatus.EnTransferFailed:
+                    case Enet_Transfer_Progress.EnTransferStatus.Error:
                         NavButtonController.SetState(NavigationButtonsControllerStates.back_null_Cancel);
                         break;
-                    case Enet_Transfer_Progress.EnTransferStatus.EnTransferSuccessful:
+                    case Enet_Transfer_Progress.EnTransferStatus.Success:
 	                    SetupScreen(NavDirection.Forward);
                         break;
                 }
