@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 
-using Elrivia.TypesConverters;
-
 namespace Elrivia.OptiToolsStudio
 {
     public partial class DriveAddressSelectionDialog : Window

@@ -1,5 +1,4 @@
 using DriveSupport;
-using drivesConnect;
 using static DriveSupport.DriveFirmwareUpdater;
 using System;
 using System.Text.RegularExpressions;
