@@ -46,11 +46,11 @@ namespace Elrivia.Monitor
 		/// Each monitor variable goes to the optional list when user-configurable and to the
 		/// mandatory list otherwise. A repeated address throws from DriveDefinition.
 		/// </summary>
-		public Drive(DriveSupport.Drive drive)
+		public Drive(global::DriveSupport.Drive drive)
 		{
 			ActualDrive = drive ?? throw new ArgumentNullException("Null drive support supplied.");
 			Definition = new DriveDefinition(drive.Definition.driveID, drive.Definition.driveCommsProtocol);
-			foreach (DriveSupport.MonitorVariable monitorVar in drive.MonitorVariables)
+			foreach (global::DriveSupport.MonitorVariable monitorVar in drive.MonitorVariables)
 			{
 				// VariableIndex is cast to byte, so only its low 8 bits become the address.
 				DriveVariable variable = new DriveVariable((byte)monitorVar.VariableIndex, monitorVar.VariableDescription, monitorVar.VariableTooltip);
@@ -74,7 +74,7 @@ namespace Elrivia.Monitor
 
 		public DriveDefinition Definition { get; }
 
-		public DriveSupport.Drive ActualDrive { get; }
+		public global::DriveSupport.Drive ActualDrive { get; }
 
 		/// <summary>
 		/// Raw codes map out of order. For example, raw 2 gives Tripped (3) and raw 3 gives Standby

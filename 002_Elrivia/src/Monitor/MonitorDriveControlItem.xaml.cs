@@ -8,7 +8,7 @@ using System.Windows.Media.Imaging;
 using Elrivia.OptiToolsStudio;
 using StringResources = Elrivia.OptiToolsStudio.Resources.StringResources.Strings;
 using DriveSupport;
-using DriveSupport.Notification;
+using static DriveSupport.Notification;
 
 namespace Elrivia.Monitor
 {
@@ -394,7 +394,7 @@ namespace Elrivia.Monitor
                 if (showWarning)
                 {
                     if (MainWindow.ShowQuestionMessage(StringResources.DriveMayRunBeforeDisableLocalCtrl, "",
-                                                        NotificationButtons.YES_NO_CANCEL)
+                                                        NotificationButtons.YesNoCancel)
                         == MessageBoxResult.Yes)
                     {
                         driveView.DriveControlPanelView.IsLocalControlSelected = false;

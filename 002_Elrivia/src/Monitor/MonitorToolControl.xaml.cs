@@ -1702,8 +1702,8 @@ namespace Elrivia.Monitor
 			{
 				// Enable firmware updates when not monitoring
 				// If connection type is Optistick, Ethernet, RBT etc do not allow 'update drive firmware'.
-				this.EthernetFirmwareUpgradeMenuItem.IsEnabled = this.driveSystem.CommsType == DriveSupport.CommsType.ENET;
-				this.OptistickFirmwareUpgradeMenuItem.IsEnabled = this.driveSystem.CommsType == DriveSupport.CommsType.Optistick;
+				this.EthernetFirmwareUpgradeMenuItem.IsEnabled = this.driveSystem.CommsType == DriveSupport.CommsType.Ethernet;
+				this.OptistickFirmwareUpgradeMenuItem.IsEnabled = this.driveSystem.CommsType == DriveSupport.CommsType.Wired;
 				this.firmwareUpgradeMenuItem.IsEnabled = Parameters.ParameterToolControl.IsDriveFirmwareUpdateAllowed(this.driveSystem.CommsType);
 				this.firmwareP2toPMMenuItem.IsEnabled = Parameters.ParameterToolControl.IsDriveFirmwareUpdateAllowed(this.driveSystem.CommsType);
 				this.firmwarePMtoP2MenuItem.IsEnabled = Parameters.ParameterToolControl.IsDriveFirmwareUpdateAllowed(this.driveSystem.CommsType);

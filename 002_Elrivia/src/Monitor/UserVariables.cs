@@ -39,7 +39,7 @@ namespace Elrivia.Monitor {
 
             // Saved choices are restored only for drives read over ENET; other data sources start
             // with an empty selection.
-            if (drive.DriveDataSource == DriveDataSource.ENET)
+            if (drive.DriveDataSource == DriveDataSource.Online)
             {
                 int[] addresses = new int[4];
                 // Each comms type has its own four settings, so choices for one drive family never

@@ -90,14 +90,14 @@ namespace Elrivia.OptiToolsStudio
             {
                 switch (Drive.DriveDataSource)
                 {
-                    case DriveDataSource.NETWORK:
+                    case DriveDataSource.Online:
                         // Network drives get an "N:" prefix and at least two digits, for example
                         // address 5 gives "N:05".
                         return string.Format("N:{0:D02}", Drive.Address);
-                    case DriveDataSource.PCA_CONVERTER:
-                    case DriveDataSource.OPTIDONGLE_VSD:
-                    case DriveDataSource.OPTIDONGLE_MOTORMASTER:
-                    case DriveDataSource.OPTISTICK:
+                    case DriveDataSource.Offline:
+                    case DriveDataSource.Clone:
+                    case DriveDataSource.UNDEFINED_3:
+                    case DriveDataSource.OptiStick:
                         // Other known sources get at least two digits, for example 5 gives "05";
                         // larger values are not cut.
                         return string.Format("{0:D02}", Drive.Address);
@@ -114,7 +114,7 @@ namespace Elrivia.OptiToolsStudio
         /// Gets a value indicating whether this instance is network drive.
         /// </summary>
         /// <value><c>true</c> if this instance is network drive; otherwise, <c>false</c>.</value>
-        internal bool IsNetworkDrive => Drive.DriveDataSource == DriveDataSource.NETWORK;
+        internal bool IsNetworkDrive => Drive.DriveDataSource == DriveDataSource.Online;
 
         /// <summary>
         /// Initiates availbale network drive addresses
@@ -186,7 +186,7 @@ namespace Elrivia.OptiToolsStudio
 
                 // OptiStick drives always use the bundled image and never read the drive's own
                 // icon data.
-                if (Drive.DriveDataSource == DriveDataSource.OPTISTICK)
+                if (Drive.DriveDataSource == DriveDataSource.OptiStick)
                 {
                     retVal = new BitmapImage(new Uri("/Resources/Internal Resources/OptiStick.gif", UriKind.Relative));
                     return retVal;

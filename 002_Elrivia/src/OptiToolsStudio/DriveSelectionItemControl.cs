@@ -465,7 +465,7 @@ namespace Elrivia.OptiToolsStudio
       // for every other type, and Save persists them to user settings.
       Properties.Settings.Default.DefaultDriveType = this.drive.Drive.Definition.driveID;
       Properties.Settings.Default.DefaultDriveCode = this.drive.Drive.DriveCode;
-      Properties.Settings.Default.DefaultDriveUnit = this.drive.Drive.DrivePowerUnits == DriveSupport.PowerType.REGEN ? 1 : 0;
+      Properties.Settings.Default.DefaultDriveUnit = this.drive.Drive.DrivePowerUnits == DriveSupport.PowerType.HP ? 1 : 0;
       Properties.Settings.Default.Save();
     }
 
@@ -475,13 +475,13 @@ namespace Elrivia.OptiToolsStudio
       var dataSource = this.drive.DataSource;
       // The candidate list depends on the data source. Connected and OptiStick sources have their
       // own lists, and any other source uses the network list.
-      if (dataSource == DriveSupport.DriveDataSource.OPTICOMMS_CONNECTED)
+      if (dataSource == DriveSupport.DriveDataSource.Offline)
       {
         // The list is copied, so the Add and Sort below leave the description's collection
         // untouched.
         addresses = new System.Collections.Generic.List<int>(this.drive.Description.AlternativeAddressesNonNetWork);
       }
-      else if (dataSource == DriveSupport.DriveDataSource.OPTICOMMS_OPTICSTICK)
+      else if (dataSource == DriveSupport.DriveDataSource.OptiStick)
       {
         addresses = new System.Collections.Generic.List<int>(this.drive.Description.AlternativeAddressesOptiStick);
       }

@@ -1,4 +1,4 @@
-using DriveSupport.Notification;
+using static DriveSupport.Notification;
 using System;
 using System.Deployment.Application;
 using System.IO;

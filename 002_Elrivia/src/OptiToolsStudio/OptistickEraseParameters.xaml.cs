@@ -1,5 +1,4 @@
 using DriveSupport;
-using drivesConnect;
 using System;
 using System.Windows;
 

@@ -1,6 +1,4 @@
 using DriveSupport;
-using drivesConnect;
-using DriveSupport.DriveFirmwareUpdater;
 using System;
 using System.Text.RegularExpressions;
 using System.Windows;

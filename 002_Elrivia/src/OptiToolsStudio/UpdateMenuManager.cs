@@ -487,7 +487,7 @@ namespace Elrivia.OptiToolsStudio
 
             bool isInKW = true;
 
-            if (driveSystem.CommsType == CommsType.DirectComms)
+            if (driveSystem.CommsType == CommsType.Wired)
             {
                 // Only direct communication reads the stick version; any other link assumes kW.
                 // For example, version 100 gives false and 101 gives true.

@@ -394,13 +394,13 @@ namespace Elrivia.OptiToolsStudio
                 return;
             }
 
-            PowerType powerType = PowerType.Normal;
+            PowerType powerType = PowerType.KW;
             string culture = CultureInfo.CurrentCulture.ToString();
             // Only the exact culture names en-US and en-CA default the dialog to US115 power.
             // Every other culture, including plain "en", gets Normal.
             if (culture == "en-US" || culture == "en-CA")
             {
-                powerType = PowerType.US115;
+                powerType = PowerType.HP;
             }
 
             NewDriveDialog dialog = new NewDriveDialog(powerType, driveSystemView.SupportedDriveDefinitions, null) { Owner = Application.Current.MainWindow };

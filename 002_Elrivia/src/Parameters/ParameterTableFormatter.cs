@@ -128,7 +128,7 @@ namespace Elrivia.Parameters
 
             // Only a Local data source with B0RDGPZR false raises the question. Other sources go
             // straight to the group 0 check below.
-            if ((drive.DriveDataSource == DriveDataSource.Local)
+            if ((drive.DriveDataSource == DriveDataSource.Online)
                 && drive.B0RDGPZR == false)
             {
                 //Ask the user if they wnat to load Group 0, as it has not been loaded.
@@ -205,7 +205,7 @@ namespace Elrivia.Parameters
                 }
             }
 
-            if ((drive.DriveDataSource == DriveDataSource.Local)
+            if ((drive.DriveDataSource == DriveDataSource.Online)
                 && drive.B0RDGPZR == false)
             {
                 //Ask the user if they wnat to load Group 0, as it has not been loaded.

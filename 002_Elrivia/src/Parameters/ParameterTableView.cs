@@ -4,7 +4,7 @@ namespace Elrivia.Parameters
 	using System.Collections.Generic;
 	using System.Windows;
 	using DriveSupport;
-	using DriveSupport.Notification;
+	using static DriveSupport.Notification;
 	using Elrivia.Utilities;
     using Elrivia.OptiToolsStudio;
     using StringResources = Elrivia.OptiToolsStudio.Resources.StringResources;
@@ -198,7 +198,7 @@ namespace Elrivia.Parameters
         {
             string errorDescription;
             if (Drive.B0RDGPZR == false && 
-                Drive.DriveDataSource == DriveDataSource.DriveParameterFile && 
+                Drive.DriveDataSource == DriveDataSource.Offline && 
                 MessageBoxResult.Yes == MainWindow.ShowQuestionMessage(StringResources.Strings.parameterTableViewLoadGroup0BeforeSave))
             {
                 int tryCount = 0;
@@ -243,7 +243,7 @@ namespace Elrivia.Parameters
         {
             string errorDescription;
             if (Drive.B0RDGPZR == false &&
-                Drive.DriveDataSource == DriveDataSource.DriveParameterFile &&
+                Drive.DriveDataSource == DriveDataSource.Offline &&
                 MessageBoxResult.Yes == MainWindow.ShowQuestionMessage(StringResources.Strings.parameterTableViewLoadGroup0BeforeSave))
             {
                 int tryCount = 0;

@@ -384,7 +384,7 @@ namespace Elrivia.Parameters
                     return "";
                 }
 
-                if (driveSystem.SelectedDrive.DataSource == DriveDataSource.File)
+                if (driveSystem.SelectedDrive.DataSource == DriveDataSource.Offline)
                 {
                     return Path.GetFileName(driveSystem.SelectedDrive.ParameterTable.SourceFileName);
                 }
@@ -404,7 +404,7 @@ namespace Elrivia.Parameters
                 // upload and download items.
                 return driveSystem.CommsType == CommsType.Ethernet
                     || driveSystem.CommsType == CommsType.Bluetooth
-                    || driveSystem.CommsType == CommsType.BluetoothLowEnergy;
+                    || driveSystem.CommsType == CommsType.BLED || driveSystem.CommsType == CommsType.BLES;
             }
         }
 
@@ -417,7 +417,7 @@ namespace Elrivia.Parameters
             {
                 // Bluetooth types only. This decides the BLE erase and OptiStick settings items.
                 return driveSystem.CommsType == CommsType.Bluetooth
-                    || driveSystem.CommsType == CommsType.BluetoothLowEnergy;
+                    || driveSystem.CommsType == CommsType.BLED || driveSystem.CommsType == CommsType.BLES;
             }
         }
 
@@ -843,27 +843,23 @@ namespace Elrivia.Parameters
         /// <returns>True if the drive firmware can be updated using this comms; false otherwise</returns>
         internal static bool IsDriveFirmwareUpdateAllowed(CommsType cT)
         {
-            // USBHard is the only listed type that returns false. Any unlisted value throws
-            // ArgumentOutOfRangeException, and the menu refresh calls this on every update.
+            // Any unlisted value throws ArgumentOutOfRangeException, and the menu refresh calls
+            // this on every update.
             switch (cT)
             {
             case CommsType.Ethernet:
                 {
                     return true;
                 }
-            case CommsType.USBSoftHab:
+            case CommsType.Wired:
                 {
                     return true;
-                }
-            case CommsType.USBHard:
-                {
-                    return false;
                 }
             case CommsType.Bluetooth:
                 {
                     return true;
                 }
-            case CommsType.BluetoothLowEnergy:
+            case CommsType.BLED: case CommsType.BLES:
                 {
                     return true;
                 }
@@ -923,9 +919,9 @@ namespace Elrivia.Parameters
                 firmwareUpgradeMenuItem.IsEnabled = IsDriveFirmwareUpdateAllowed(driveSystem.CommsType);
                 oledProgramMenuItem.IsEnabled = IsDriveFirmwareUpdateAllowed(driveSystem.CommsType);
                 convertDriveTypeMenuItem.IsEnabled = IsDriveFirmwareUpdateAllowed(driveSystem.CommsType);
-                optistickUpgradeServiceMenuItem.IsEnabled = driveSystem.CommsType == CommsType.USBSoftHab;
-                optistickUpgradeMenuItem.IsEnabled = driveSystem.CommsType == CommsType.USBSoftHab;
-                EthernetModuleUpgradeMenuItem.IsEnabled = driveSystem.CommsType == CommsType.USBHard;
+                optistickUpgradeServiceMenuItem.IsEnabled = driveSystem.CommsType == CommsType.Wired;
+                optistickUpgradeMenuItem.IsEnabled = driveSystem.CommsType == CommsType.Wired;
+                EthernetModuleUpgradeMenuItem.IsEnabled = driveSystem.CommsType == CommsType.Ethernet;
                 commsTextBlock.Visibility = Visibility.Collapsed;        // Turn off the comms indicator
                 commsLedControl.Visibility = Visibility.Collapsed;
                 commsLedControl.State = LedControl.States.Off;
@@ -1019,9 +1015,9 @@ namespace Elrivia.Parameters
                     firmwareUpgradeMenuItem.IsEnabled = IsDriveFirmwareUpdateAllowed(driveSystem.CommsType);
                     oledProgramMenuItem.IsEnabled = IsDriveFirmwareUpdateAllowed(driveSystem.CommsType);
                     convertDriveTypeMenuItem.IsEnabled = IsDriveFirmwareUpdateAllowed(driveSystem.CommsType);
-                    optistickUpgradeServiceMenuItem.IsEnabled = driveSystem.CommsType == CommsType.USBSoftHab;
-                    optistickUpgradeMenuItem.IsEnabled = driveSystem.CommsType == CommsType.USBSoftHab;
-                    EthernetModuleUpgradeMenuItem.IsEnabled = driveSystem.CommsType == CommsType.USBHard;
+                    optistickUpgradeServiceMenuItem.IsEnabled = driveSystem.CommsType == CommsType.Wired;
+                    optistickUpgradeMenuItem.IsEnabled = driveSystem.CommsType == CommsType.Wired;
+                    EthernetModuleUpgradeMenuItem.IsEnabled = driveSystem.CommsType == CommsType.Ethernet;
                     languageChangeMenuItem.IsEnabled = true;
                 }
 
@@ -1365,7 +1361,7 @@ namespace Elrivia.Parameters
 
             string message = "";
             // The extra warning is added only for data read from a drive whose address is above 1.
-            if ((driveSystem.SelectedDrive.DataSource == DriveDataSource.Drive) && (driveSystem.SelectedDrive.Drive.Address > 1))
+            if ((driveSystem.SelectedDrive.DataSource == DriveDataSource.Online) && (driveSystem.SelectedDrive.Drive.Address > 1))
             {
                 // More than one drive found on the network
                 message = String.Format(Strings.ResetFactoryParametersWarning, driveSystem.SelectedDrive.Drive.Address);
@@ -1381,7 +1377,7 @@ namespace Elrivia.Parameters
             // Data from a drive needs communication set up and restores online, passing whether a
             // network drive is at address 1. Data from a file restores offline with no
             // communication.
-            if (driveSystem.SelectedDrive.DataSource == DriveDataSource.Drive)
+            if (driveSystem.SelectedDrive.DataSource == DriveDataSource.Online)
             {
                 if (!driveSystem.SetupCommunication())
                 {
@@ -1421,7 +1417,7 @@ namespace Elrivia.Parameters
             string message = "";
             // Unlike the factory reset, this warning is added for every selection read from a
             // drive, whatever its address.
-            if (driveSystem.SelectedDrive.DataSource == DriveDataSource.Drive)
+            if (driveSystem.SelectedDrive.DataSource == DriveDataSource.Online)
             {
                 // More than one drive found on the network
                 message = String.Format(Strings.ResetUserParametersWarning, driveSystem.SelectedDrive.Drive.Address);
@@ -1430,7 +1426,7 @@ namespace Elrivia.Parameters
             message = message == "" ? "" : "\r\n\r\n" + message;
             if (MainWindow.ShowQuestionMessage(Strings.UserResetParameters + message) == MessageBoxResult.Yes)
             {
-                if (driveSystem.SelectedDrive.DataSource == DriveDataSource.Drive)
+                if (driveSystem.SelectedDrive.DataSource == DriveDataSource.Online)
                 {
                     // Online
                     if (!driveSystem.SetupCommunication())
@@ -1704,7 +1700,7 @@ namespace Elrivia.Parameters
                     // The overwrite question is asked only for drives loaded from a file at the
                     // same address. Only a No answer cancels.
                     if (drive.Description.Address == addr
-                        && drive.DataSource == DriveDataSource.File)
+                        && drive.DataSource == DriveDataSource.Offline)
                     {
                         if (MainWindow.ShowQuestionMessage(Strings.ThisWillOverwriteDrive) == MessageBoxResult.No)
                         {
@@ -1962,7 +1958,7 @@ namespace Elrivia.Parameters
             foreach (DriveView drive in driveSystem.Drives)
             {
                 if (projectAddresses.Contains(drive.Description.Address)
-                    && drive.DataSource == DriveDataSource.File)
+                    && drive.DataSource == DriveDataSource.Offline)
                 {
                     addressList += drive.Description.Address;
                     addressList += ", ";
@@ -2449,7 +2445,7 @@ namespace Elrivia.Parameters
                     // The overwrite question is asked only for drive-sourced entries at the chosen
                     // address, while Load asks only for file-sourced ones.
                     if (drive.Description.Address == dialog.Address 
-                        && drive.DataSource == DriveDataSource.Drive)
+                        && drive.DataSource == DriveDataSource.Online)
                     {
                         if (MainWindow.ShowQuestionMessage(Strings.ThisWillOverwriteDrive) == MessageBoxResult.No)
                         {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 using DriveSupport;
-using DriveSupport.Downloads;
 using DriveSupport.NFC;
 using Elrivia.Geometry;
 using Elrivia.OptiToolsStudio.Resources.Branding_Resources;
@@ -598,11 +597,11 @@ namespace Elrivia.Plc
             ProgressIndicator.Message = "";
             ProgressIndicator.IsEnabled = true;
 
-            // Only NfcErrors.NONE counts as success. Every other code is turned into text and
+            // Only NfcErrors.None counts as success. Every other code is turned into text and
             // shown as an error.
             NfcErrors result = PLCDrive.B1WEPCTOIKBC(ProgressIndicator, protect);
 
-            if (result == NfcErrors.NONE)
+            if (result == NfcErrors.None)
             {
                 Notification.ShowMessage("OptistickPlcTransferSuccessMsgBox", Notification.NotificationIcons.Information,
                                     Notification.GetFormattedString("optiStickName"));

@@ -703,15 +703,15 @@ namespace Elrivia.Plc
                     // OptiStick download needs a serial, Bluetooth or USB connection, a licence
                     // type other than 0, and a licence. OptiStick erase below does not check the
                     // licence type.
-                    programDownloadToOptiStickMenuItem.IsEnabled = ((driveSystem.CommsType == CommsType.Serial)
-                                                                  || (driveSystem.CommsType == CommsType.BlueTooth)
-                                                                  || (driveSystem.CommsType == CommsType.Usb))
+                    programDownloadToOptiStickMenuItem.IsEnabled = ((driveSystem.CommsType == CommsType.Wired)
+                                                                  || (driveSystem.CommsType == CommsType.Bluetooth)
+                                                                  || (driveSystem.CommsType == CommsType.Wired))
                                                                   && (LicenseType != 0) && Licensed; // Trial mode, to be allow bluetooth because of BLE
                     programDownloadToNFCMenuItem.IsEnabled = Licensed; // no license, no download
                     eraseDrivePlcMenuItem.IsEnabled = Licensed; // no license, no save data file
-                    eraseOptiStickPlcMenuItem.IsEnabled = ((driveSystem.CommsType == CommsType.Serial)
-                                                                  || (driveSystem.CommsType == CommsType.BlueTooth)
-                                                                  || (driveSystem.CommsType == CommsType.Usb))
+                    eraseOptiStickPlcMenuItem.IsEnabled = ((driveSystem.CommsType == CommsType.Wired)
+                                                                  || (driveSystem.CommsType == CommsType.Bluetooth)
+                                                                  || (driveSystem.CommsType == CommsType.Wired))
                                                                   && Licensed; // Trial mode, to be allow bluetooth because of BLE
                     addSheetMenuItem.IsEnabled = true;
                     zoomInMenuItem.IsEnabled = true;
@@ -748,9 +748,9 @@ namespace Elrivia.Plc
                 programDownloadToOptiStickMenuItem.IsEnabled = false;
                 programDownloadToNFCMenuItem.IsEnabled = false;
                 eraseDrivePlcMenuItem.IsEnabled = Licensed; // no license, no save data file
-                eraseOptiStickPlcMenuItem.IsEnabled = ((driveSystem.CommsType == CommsType.Serial)
-                                                                  || (driveSystem.CommsType == CommsType.BlueTooth)
-                                                                  || (driveSystem.CommsType == CommsType.Usb))
+                eraseOptiStickPlcMenuItem.IsEnabled = ((driveSystem.CommsType == CommsType.Wired)
+                                                                  || (driveSystem.CommsType == CommsType.Bluetooth)
+                                                                  || (driveSystem.CommsType == CommsType.Wired))
                                                                   && Licensed; // Trial mode, to be allow bluetooth because of BLE
                 addSheetMenuItem.IsEnabled = true;
                 zoomInMenuItem.IsEnabled = true;

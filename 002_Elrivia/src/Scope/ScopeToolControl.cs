@@ -836,7 +836,7 @@ namespace Elrivia.Scope
                     driveSystem.SelectedDrive.DriveTriggerDataValidChanged += OnTriggerStatusChanged;
 
                    
-                    if (driveSystem.SelectedDrive.DataSource == DriveDataSource.Drive)
+                    if (driveSystem.SelectedDrive.DataSource == DriveDataSource.Online)
                     {
                         // 如果已经在Logging的话，不去重新读取
                         if (driveSystem.SelectedDrive.IsOnline && loggingControl != null)
@@ -2791,8 +2791,8 @@ namespace Elrivia.Scope
                 case LoggingState.Idle:
                 case LoggingState.PauseWaitingTrigger:
 
-                    EthernetFirmwareUpgradeMenuItem.IsEnabled = (driveSystem.CommsType == CommsType.Modbus);
-                    OptistickFirmwareUpgradeMenuItem.IsEnabled = (driveSystem.CommsType == CommsType.Optistick);
+                    EthernetFirmwareUpgradeMenuItem.IsEnabled = (driveSystem.CommsType == CommsType.Ethernet);
+                    OptistickFirmwareUpgradeMenuItem.IsEnabled = (driveSystem.CommsType == CommsType.Wired);
                     firmwareUpgradeMenuItem.IsEnabled = ParameterToolControl.IsDriveFirmwareUpdateAllowed(driveSystem.CommsType);
                     firmwareP2toPMMenuItem.IsEnabled = ParameterToolControl.IsDriveFirmwareUpdateAllowed(driveSystem.CommsType);
                     firmwarePMtoP2MenuItem.IsEnabled = ParameterToolControl.IsDriveFirmwareUpdateAllowed(driveSystem.CommsType);

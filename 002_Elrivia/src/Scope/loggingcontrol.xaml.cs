@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using Elrivia.OptiToolsStudio;
 using Elrivia.OptiToolsStudio.Resources.StringResources;
 using DriveSupport;
-using DriveSupport.Profile;
 
 namespace Elrivia.Scope
 {

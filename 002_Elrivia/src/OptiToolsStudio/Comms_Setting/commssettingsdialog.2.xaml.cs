@@ -174,16 +174,16 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
             // selected. Both BLE variants share one entry.
             switch (currentCommunicationsType)
             {
-                case CommsType.Bt:
+                case CommsType.Bluetooth:
                     CommunicationTypes.SelectedIndex = CommunicationTypes.Items.IndexOf(
                         BrandingStrings.optiStickBTMenuName);
                     break;
-                case CommsType.Rs485:
+                case CommsType.Wired:
                     CommunicationTypes.SelectedIndex = CommunicationTypes.Items.IndexOf(
                         Strings.commsTypeWired);
                     break;
-                case CommsType.BleBgApi:
-                case CommsType.BleNrf:
+                case CommsType.BLED:
+                case CommsType.BLES:
                     CommunicationTypes.SelectedIndex = CommunicationTypes.Items.IndexOf(
                         BrandingStrings.optiStickBLEMenuName);
                     break;
@@ -200,18 +200,18 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
             var selected = (sender as ComboBox)?.SelectedItem as string;
             if (selected == BrandingStrings.optiStickBTMenuName)
             {
-                currentCommunicationsType = CommsType.Bt;
+                currentCommunicationsType = CommsType.Bluetooth;
             }
             else if (selected == Strings.commsTypeWired)
             {
-                currentCommunicationsType = CommsType.Rs485;
+                currentCommunicationsType = CommsType.Wired;
             }
             else if (selected == BrandingStrings.optiStickBLEMenuName)
             {
                 // BLE starts as BleNrf. CheckBleSelection, reached through SetupVisibility,
                 // switches it to BleBgApi when an adapter port rather than the inbuilt entry is
                 // selected.
-                currentCommunicationsType = CommsType.BleNrf;
+                currentCommunicationsType = CommsType.BLES;
             }
             else if (selected == Strings.commsTypeEthernet)
             {
@@ -319,12 +319,12 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
             CommsType tempComms = currentCommunicationsType;
             switch (tempComms)
             {
-                case CommsType.Bt:
+                case CommsType.Bluetooth:
                     communicationsAllSerialPorts[0] = driveSystem.ConvertRs485FriendlyNameToComPort(BTComPorts.SelectedItem as string);
                     driveSystem.AllSerialPorts = communicationsAllSerialPorts;
                     driveSystem.SerialPort = communicationsAllSerialPorts[0];
                     break;
-                case CommsType.Rs485:
+                case CommsType.Wired:
                     communicationsAllSerialPorts[1] = driveSystem.ConvertRs485FriendlyNameToComPort(RS485ComPorts.SelectedItem as string);
                     driveSystem.AllSerialPorts = communicationsAllSerialPorts;
                     driveSystem.SerialPort = communicationsAllSerialPorts[1];
@@ -351,7 +351,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
                     }
 
                     break;
-				case CommsType.BleBgApi:
+				case CommsType.BLED:
                     // Any BLE link still open is dropped before a new one is opened.
                     driveSystem.BLEDisconnectDevice();
 
@@ -386,7 +386,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
                     }
                     driveSystem.BluetoothLowEnergy = bleSelectedDevice;
                     break;
-                case CommsType.BleNrf:
+                case CommsType.BLES:
                     driveSystem.BLEDisconnectDevice();
                     
                     optistickName = bleSelectedDevice.Name;
@@ -477,7 +477,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
 
             // Under BleNrf the first entry is selected, which is the inbuilt option when
             // hasInternalBtOption is set.
-            if (currentCommunicationsType == CommsType.BleNrf)
+            if (currentCommunicationsType == CommsType.BLES)
             {//Device uses inbuilt as default when drive gui first opens.
                 BLEComPorts.SelectedIndex = 0;
                 return;
@@ -491,8 +491,8 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
         {
             // Only BLE types are handled. While a device is connected it is shown checked, the
             // scan button reads as disconnect, and the type and adapter choices are locked.
-            if (currentCommunicationsType == CommsType.BleBgApi ||
-                currentCommunicationsType == CommsType.BleNrf)
+            if (currentCommunicationsType == CommsType.BLED ||
+                currentCommunicationsType == CommsType.BLES)
             {
                 if (driveSystem.BluetoothLowEnergy != null)
                 {
@@ -570,7 +570,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
                 // For an external adapter, its port is written to slot 2 and the driver is
                 // reopened on it before scanning. A non-empty blockedPort is shown as the error
                 // text; an empty one means some other failure.
-                if (currentCommunicationsType == CommsType.BleBgApi)
+                if (currentCommunicationsType == CommsType.BLED)
                 {
                     communicationsAllSerialPorts[2] = driveSystem.ConvertRs485FriendlyNameToComPort(BLEComPorts.SelectedItem as string);
                     driveSystem.AllSerialPorts = communicationsAllSerialPorts;
@@ -599,7 +599,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
                     // through DriveSystem_BLEDeviceFound.
                     bleDevicesStackPanel.Children.Clear();
                 }
-                else if (currentCommunicationsType == CommsType.BleNrf)
+                else if (currentCommunicationsType == CommsType.BLES)
                 {
                     var scanResult = driveSystem.BleScanNetwork();
                     var scanSuccess = scanResult.Item1;
@@ -643,19 +643,19 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
         {
             // Results can arrive after the user switched type, so they are dropped unless a BLE
             // type is current and the sender's type matches that variant.
-            if (!(currentCommunicationsType == CommsType.BleNrf ||
-                  currentCommunicationsType == CommsType.BleBgApi))
+            if (!(currentCommunicationsType == CommsType.BLES ||
+                  currentCommunicationsType == CommsType.BLED))
             {
                 return;
             }
 
             BleDeviceInformation deviceInfo = null;
 
-            if ((sender as OptiStickProperty) is OptiStickProperty typeCore && currentCommunicationsType == CommsType.BleNrf)
+            if ((sender as OptiStickProperty) is OptiStickProperty typeCore && currentCommunicationsType == CommsType.BLES)
             {
                 deviceInfo = new BleDeviceInformation(typeCore);
             }
-            else if (sender is BgApiDriver.BgApi.ble_msg_gap_scan_response_evt_t typePrevious && currentCommunicationsType == CommsType.BleBgApi)
+            else if (sender is BgApiDriver.BgApi.ble_msg_gap_scan_response_evt_t typePrevious && currentCommunicationsType == CommsType.BLED)
             {
                 deviceInfo = new BleDeviceInformation(typePrevious);
             }
@@ -700,7 +700,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
 
         private void OnDeviceClicked(object sender, RoutedEventArgs eventArguments)
         {
-            if (currentCommunicationsType == CommsType.BleBgApi)
+            if (currentCommunicationsType == CommsType.BLED)
             {
                 var optiStickItemDisplay = sender as OptiStickItemDisplay;
                 // Selection acts like a radio group: the clicked item is selected and every other
@@ -720,7 +720,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
                     displayItem.IsSelected = false;
                 }
             }
-            else if (currentCommunicationsType == CommsType.BleNrf)
+            else if (currentCommunicationsType == CommsType.BLES)
             {
                 var optiStickItemDisplay = sender as OptiStickItemDisplay;
                 foreach (OptiStickItemDisplay displayItem in bleDevicesStackPanel.Children)
@@ -766,8 +766,8 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
         {
             // The selection is cleared only when no item in the current list is still checked.
             var noBlesStillActive = true;
-            if (currentCommunicationsType == CommsType.BleBgApi ||
-                currentCommunicationsType == CommsType.BleNrf)
+            if (currentCommunicationsType == CommsType.BLED ||
+                currentCommunicationsType == CommsType.BLES)
             {
                 foreach (OptiStickItemDisplay displayItem in bleDevicesStackPanel.Children)
                 {
@@ -922,11 +922,11 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
             Title = Strings.commsSetupTitle + " - " + Strings.commsSetupWindowClosingText;
             // Stops the scan that belongs to the current BLE variant. For Ethernet it detaches the
             // discovery handler so that late results no longer reach this window.
-            if (currentCommunicationsType == CommsType.BleNrf)
+            if (currentCommunicationsType == CommsType.BLES)
             {
                 driveSystem.BleEndScanning();
             }
-            else if (currentCommunicationsType == CommsType.BleBgApi)
+            else if (currentCommunicationsType == CommsType.BLED)
             {
                 driveSystem.BledEndScanning();
             }
@@ -943,8 +943,8 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
 
         private void BLEComPorts_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (currentCommunicationsType != CommsType.BleNrf &&
-                currentCommunicationsType != CommsType.BleBgApi)
+            if (currentCommunicationsType != CommsType.BLES &&
+                currentCommunicationsType != CommsType.BLED)
             {
                 return;
             }
@@ -953,11 +953,11 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
             // entry is an external adapter port.
             if (BLEComPorts.SelectedIndex == 0 && hasInternalBtOption)
             {
-                currentCommunicationsType = CommsType.BleNrf;
+                currentCommunicationsType = CommsType.BLES;
             }
             else
             {
-                currentCommunicationsType = CommsType.BleBgApi;
+                currentCommunicationsType = CommsType.BLED;
             }
         }
 
@@ -1000,7 +1000,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
 
         private void SetupVisibility_RS485()
         {
-            if (currentCommunicationsType == CommsType.Rs485)
+            if (currentCommunicationsType == CommsType.Wired)
             {
                 RS485Grid.Visibility = Visibility.Visible;
                 // SetupVisibility_BLE turns OK off again when BLE is shown, and the Ethernet step
@@ -1017,7 +1017,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
         {
             if (supportBt)
             {
-                if (currentCommunicationsType == CommsType.Bt)
+                if (currentCommunicationsType == CommsType.Bluetooth)
                 {
                     BTClassicGrid.Visibility = Visibility.Visible;
                     okButton.IsEnabled = true;
@@ -1039,8 +1039,8 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
         {
             if (supportBle)
             {
-                if (currentCommunicationsType == CommsType.BleBgApi ||
-                    currentCommunicationsType == CommsType.BleNrf)
+                if (currentCommunicationsType == CommsType.BLED ||
+                    currentCommunicationsType == CommsType.BLES)
                 {
                     BLEGrid.Visibility = Visibility.Visible;
                     // Must run after the grid is made visible, because CheckBleSelection returns
@@ -1075,7 +1075,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
             }
 
             // Compared by text, so the result does not depend on whether the inbuilt entry exists.
-            currentCommunicationsType = (string)BLEComPorts.SelectedItem == Strings.commsSetupInbuiltBLEText ? CommsType.BleNrf : CommsType.BleBgApi;
+            currentCommunicationsType = (string)BLEComPorts.SelectedItem == Strings.commsSetupInbuiltBLEText ? CommsType.BLES : CommsType.BLED;
         }
 
         private void SetupVisibility_Ethernet()

@@ -1,0 +1,109 @@
+// Stand-in for the maker's drive-communication library (DriveSupport): the definition of a drive
+// type, read from DriveDefinition.xml beside this assembly (one simulated drive type).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace DriveSupport
+{
+   public partial class DriveDefinition
+   {
+      public string driveID { get; private set; }
+      public string driveCommsProtocol { get; private set; }
+      public string DriveName { get; private set; }
+      public parameterSet[] paramSet { get; private set; }
+
+      internal XElement Source { get; private set; }
+
+      private DriveDefinition()
+      {
+      }
+
+      /// <summary>
+      /// Reads every drive type of the data file that lies beside this assembly.
+      /// </summary>
+      internal static List<DriveDefinition> LoadAll()
+      {
+         var path = Path.Combine(Path.GetDirectoryName(typeof(DriveDefinition).Assembly.Location), "DriveDefinition.xml");
+         return XDocument.Load(path).Root.Elements("drive").Select(element => new DriveDefinition
+         {
+            Source = element,
+            driveID = (string)element.Attribute("id"),
+            driveCommsProtocol = (string)element.Attribute("comms"),
+            DriveName = (string)element.Attribute("name"),
+            paramSet = new[] { new parameterSet { driveCode = new[] { new driveCodeType { code = (string)element.Attribute("code") } } } }
+         }).ToList();
+      }
+
+      internal string Attribute(string name) => (string)Source.Attribute(name);
+
+      internal double Number(string name) => double.Parse(Attribute(name), CultureInfo.InvariantCulture);
+
+      /// <summary>
+      /// Builds a fresh set of parameter groups with their default values.
+      /// </summary>
+      internal List<ParameterGroup> CreateGroups()
+      {
+         var groups = new List<ParameterGroup>();
+         foreach (var groupElement in Source.Elements("group"))
+         {
+            var group = new ParameterGroup
+            {
+               GroupNumber = (int)groupElement.Attribute("number"),
+               GroupName = (string)groupElement.Attribute("name"),
+               GroupIndexName = (string)groupElement.Attribute("index")
+            };
+            foreach (var element in groupElement.Elements())
+            {
+               Parameter parameter;
+               if (element.Name == "range")
+               {
+                  var decimals = (int)element.Attribute("decimals");
+                  Func<string, int> scaled = attribute => (int)Math.Round(double.Parse((string)element.Attribute(attribute), CultureInfo.InvariantCulture) * Math.Pow(10, decimals));
+                  parameter = new RangeParameter
+                  {
+                     Units = (string)element.Attribute("units") ?? "",
+                     DecimalPlaces = decimals,
+                     Minimum = scaled("min"),
+                     Maximum = scaled("max"),
+                     DefaultInternalValue = scaled("def")
+                  };
+               }
+               else
+               {
+                  var list = new ListParameter { DefaultInternalValue = (int)element.Attribute("def") };
+                  list.Options.AddRange(((string)element.Attribute("options")).Split(';'));
+                  parameter = list;
+               }
+               parameter.OwningGroup = group;
+               parameter.ParamNum = (int)element.Attribute("num");
+               parameter.ShortDescription = (string)element.Attribute("short");
+               parameter.LongDescription = (string)element.Attribute("long") ?? "";
+               parameter.IsReadOnly = (bool?)element.Attribute("readOnly") ?? false;
+               parameter.UserDefaultInternalValue = parameter.DefaultInternalValue;
+               parameter.SetToDefault();
+               group.Parameters.Add(parameter);
+            }
+            groups.Add(group);
+         }
+         return groups;
+      }
+
+      internal List<MonitorVariable> CreateMonitorVariables(Drive owner)
+      {
+         return Source.Elements("monitor").Select(element => new MonitorVariable
+         {
+            Owner = owner,
+            Source = (string)element.Attribute("source"),
+            VariableIndex = (int)element.Attribute("index"),
+            VariableDescription = (string)element.Attribute("name"),
+            VariableTooltip = (string)element.Attribute("tooltip") ?? "",
+            DefaultColumnWidth = (int?)element.Attribute("width") ?? 6,
+            IsUserConfigurable = (bool?)element.Attribute("user") ?? false
+         }).ToList();
+      }
+   }
+}

@@ -1,0 +1,22 @@
+// Stand-in for the maker's drive-communication library (DriveSupport): the NFC reader link. No reader
+// is found here.
+namespace DriveSupport.NFC
+{
+   public enum NfcErrors
+   {
+      None,
+      Success,
+      NoReaderFound,
+      NoOptistickPresent,
+      CouldNotConnectToTag,
+      CouldNotReadData,
+      CouldNotWriteData,
+      NoPayloadData,
+      InvalidData,
+      InvalidDriveType,
+      IncorrectEraseParam,
+      OptistickFormatError,
+      ReadFailureError,
+      WriteFailureError
+   }
+}
