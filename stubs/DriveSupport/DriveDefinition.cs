@@ -15,6 +15,15 @@ namespace DriveSupport
       public string driveCommsProtocol { get; private set; }
       public string DriveName { get; private set; }
       public parameterSet[] paramSet { get; private set; }
+      public int driveTypeCode { get; private set; }
+      public decimal firmwareVersion { get; private set; }
+      public decimal fileVersion { get; private set; }
+
+      /// <summary>
+      /// The monitor and scope sections of the definition (null where the drive type has none).
+      /// </summary>
+      public XElement monitor => Source.Element("monitor");
+      public XElement scope => Source.Element("scope");
 
       internal XElement Source { get; private set; }
 
@@ -34,7 +43,25 @@ namespace DriveSupport
             driveID = (string)element.Attribute("id"),
             driveCommsProtocol = (string)element.Attribute("comms"),
             DriveName = (string)element.Attribute("name"),
-            paramSet = new[] { new parameterSet { driveCode = new[] { new driveCodeType { code = (string)element.Attribute("code") } } } }
+            driveTypeCode = int.Parse((string)element.Attribute("code"), NumberStyles.HexNumber, CultureInfo.InvariantCulture),
+            firmwareVersion = (decimal)element.Attribute("firmwareVersion"),
+            fileVersion = (decimal)element.Attribute("fileVersion"),
+            paramSet = new[]
+            {
+               new parameterSet
+               {
+                  driveCode = element.Elements("driveCode").Select(code => new driveCodeType
+                  {
+                     code = (string)element.Attribute("code"),
+                     subCode = (int)code.Attribute("subCode"),
+                     size = (int)code.Attribute("size"),
+                     power_kW = (string)code.Attribute("kW"),
+                     voltage_kW = (int)code.Attribute("voltage"),
+                     power_HP = (string)code.Attribute("HP"),
+                     voltage_HP = (int)code.Attribute("voltage")
+                  }).ToArray()
+               }
+            }
          }).ToList();
       }
 

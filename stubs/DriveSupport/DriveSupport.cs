@@ -1,26 +1,338 @@
 // Stand-in for the maker's drive-communication library (DriveSupport): the entry point that sets
-// up comms, scans for drives and keeps the drive list. One simulated drive type answers, at address 1.
+// up comms, scans for drives and keeps the drive lists. The link is simulated: setting up comms
+// succeeds on the chosen comms type and a scan finds the one simulated drive type at address 1.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace DriveSupport
 {
+   public delegate void DriveListChangedHandler();
+   public delegate void ScopeDriveListChangedHandler();
+   public delegate void DriveGenerationChangedEventHandler(int type);
+
    public partial class DriveSupport
    {
+      public const string APP_NAME = "DriveStudio";
+
+      public delegate void OnlineStateChangedEventHandler(bool isOnline);
+      public delegate void ScanningStateChangedEventHandler(bool isScanningFinished);
+
+      public event DriveListChangedHandler DriveListChanged;
+      public event ScopeDriveListChangedHandler ScopeDriveListChanged;
+      public event OnlineStateChangedEventHandler OnlineStateChanged;
+      public event DriveGenerationChangedEventHandler DriveGenerationChanged;
+      public event ScanningStateChangedEventHandler ScanningStateChanged;
+      public event EventHandler EnetDeviceFound;
+
+      private readonly List<Drive> drives = new List<Drive>();
+      private readonly List<Drive> scopeDrives = new List<Drive>();
+      private List<DriveDefinition> definitions;
+      private string[] allSerialPorts = { "COM1" };
+      private string selectedSerialPort = "COM1";
+      private bool isOnline;
+
       public DriveSupport()
       {
-         DriveDefinitions = DriveDefinition.LoadAll();
+         definitions = DriveDefinition.LoadAll();
+         comms = new DriveComms(this);
       }
 
-      public List<DriveDefinition> DriveDefinitions { get; }
+      public DriveComms comms { get; }
+
+      public static CultureInfo CurrentUiCulture { get; set; } = CultureInfo.CurrentUICulture;
+
+      // Settings the program hands down from its branding.
+      public string AppName { get; set; }
+      public string DefaultDriveType { get; set; }
+      public bool IsPDriveSupported { get; set; }
+      public string S6SCKY { get; set; }
+      public string FirmwareManf { get; set; }
+      public int FirmwareBadge { get; set; }
+      public int FirmwareBadgeE2Min { get; set; }
+      public int FirmwareBadgeE2Max { get; set; }
+      public int FirmwareBadgeC2 { get; set; }
+      public bool IsDriveCtrlModeHandled { get; set; }
+      public int KeyVersion { get; set; }
+      public bool CheckDDFSBranding { get; set; }
+      public bool SwapDefaultCommands_P2 { get; set; }
+
+      public CommsType CommunicationType { get; set; } = CommsType.Wired;
+      public string EthernetAddress_Peer { get; set; } = "";
+      public string EthernetAddress_Local { get; set; } = "";
+      public System.IO.Ports.SerialPort serialPort { get; private set; }
+      public bool IsConnect { get; set; }
+      public bool IsCommsSetup { get; private set; }
+      public bool CommsRelease { get; set; }
+      public bool IsMonitorMode { get; set; }
+      public bool IsScopeMode { get; set; }
+      public bool StartMonitor { get; set; }
+      public bool IsGroup0Selected { get; set; }
+      public int CurrentSelectedGroup { get; set; }
+      public System.Timers.Timer realTimeTimer { get; private set; }
+
+      public bool IsOnline
+      {
+         get { return isOnline; }
+         private set
+         {
+            isOnline = value;
+            OnlineStateChanged?.Invoke(value);
+         }
+      }
 
       /// <summary>
-      /// The drive the simulated link finds at address 1.
+      /// A link is chosen: a serial port for the wired and Bluetooth types, an address for Ethernet;
+      /// the inbuilt BLE needs none.
       /// </summary>
-      public Drive CreateSimulatedDrive()
+      public bool IsCOMportSet
       {
-         return new Drive(DriveDefinitions[0], 1, DriveDataSource.Online) { IsConnected = true };
+         get
+         {
+            switch (CommunicationType)
+            {
+               case CommsType.Ethernet: return !string.IsNullOrEmpty(EthernetAddress_Peer);
+               case CommsType.BLES: return true;
+               default: return !string.IsNullOrEmpty(selectedSerialPort);
+            }
+         }
+      }
+
+      public static int ParseHexValue(string text)
+      {
+         text = (text ?? "").Trim();
+         if (text.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+         {
+            text = text.Substring(2);
+         }
+         return int.Parse(text, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+      }
+
+      /// <summary>
+      /// Files of the stand-in carry no branding, so any branding a file names is accepted.
+      /// </summary>
+      public static bool CheckUserFileBranding(string branding) => true;
+
+      public bool CheckP2EcoDDFs() => true;
+
+      public List<DriveDefinition> GetDriveDefinitions() => definitions;
+
+      /// <summary>
+      /// Reads the definition files again (after an update put new ones in place).
+      /// </summary>
+      public void B6UTSTDRLT()
+      {
+         definitions = DriveDefinition.LoadAll();
+      }
+
+      public IEnumerable<ComportDeviceInfo> GetSerialPortList() => allSerialPorts.Select(port => new ComportDeviceInfo(port));
+
+      public string[] GetSerialPortList_old() => allSerialPorts;
+
+      public string[] GetAllSerialPorts() => allSerialPorts;
+
+      public void UpdateCommPorts(string[] ports)
+      {
+         allSerialPorts = ports ?? new string[0];
+      }
+
+      public string GetSelectedSerialPort() => selectedSerialPort;
+
+      public void SetCommPort(string port)
+      {
+         selectedSerialPort = port;
+      }
+
+      public bool SetupCommunication(IProgressFeedback progress, out string errorMessage)
+      {
+         errorMessage = "";
+         if (!IsCOMportSet)
+         {
+            errorMessage = "No communication port is selected.";
+            return false;
+         }
+         IsCommsSetup = true;
+         return true;
+      }
+
+      public void CloseCommunication()
+      {
+         IsCommsSetup = false;
+      }
+
+      public void StartParameterTimer()
+      {
+         if (realTimeTimer == null)
+         {
+            realTimeTimer = new System.Timers.Timer(500);
+            realTimeTimer.Elapsed += (sender, e) => drives.ForEach(drive => drive.RaiseMonitorDataChanged());
+            realTimeTimer.Start();
+         }
+      }
+
+      public void StopParameterTimer()
+      {
+         realTimeTimer?.Dispose();
+         realTimeTimer = null;
+      }
+
+      public void StopRealTimeMode()
+      {
+         StopParameterTimer();
+         StartMonitor = false;
+      }
+
+      /// <summary>
+      /// Scans addresses 1 to maxAddress: the simulated drive answers at address 1.
+      /// </summary>
+      public void B1STTRLTMMD(IProgressFeedback progress, int maxAddress)
+      {
+         drives.RemoveAll(drive => drive.DriveDataSource == DriveDataSource.Online);
+         if (maxAddress >= 1)
+         {
+            var definition = definitions.First();
+            var drive = new Drive(definition, ParseHexValue(definition.paramSet[0].driveCode[0].code), this, PowerType.KW, 0)
+            {
+               Address = 1,
+               DriveDataSource = DriveDataSource.Online,
+               IsConnected = true
+            };
+         }
+         IsOnline = drives.Any(drive => drive.DriveDataSource == DriveDataSource.Online);
+         DriveListChanged?.Invoke();
+         ScanningStateChanged?.Invoke(true);
+      }
+
+      public void ScanEthernetIPList(System.Net.IPAddress localIp, System.Net.IPAddress broadcastAddress)
+      {
+         EthernetAddress_Local = localIp?.ToString() ?? "";
+         EnetDeviceFound?.Invoke(this, EventArgs.Empty);
+      }
+
+      public List<Drive> LD3GTDVISLT() => drives;
+
+      internal void Add(Drive drive)
+      {
+         drives.Add(drive);
+         DriveListChanged?.Invoke();
+      }
+
+      private DriveDefinition Find(string driveType) => definitions.FirstOrDefault(definition => definition.driveID == driveType) ?? definitions.First();
+
+      private Drive CreateDrive(DriveDefinition definition, int code, PowerType power, DriveDataSource source, int subCode)
+      {
+         return new Drive(definition, code, this, power, subCode) { DriveDataSource = source };
+      }
+
+      public Drive D4CTDVISN(DriveDefinition definition, int code, PowerType power, DriveDataSource source, int address, int subCode)
+      {
+         var drive = CreateDrive(definition, code, power, source, subCode);
+         if (address >= 0)
+         {
+            drive.Address = address;
+         }
+         return drive;
+      }
+
+      public Drive D2CTDTDVISN(string driveType, int code, int unit)
+      {
+         return CreateDrive(Find(driveType), code, unit == 1 ? PowerType.HP : PowerType.KW, DriveDataSource.Offline, 0);
+      }
+
+      public Drive D7CRDTDVISCFPC(string driveType, string fileName)
+      {
+         return CreateDrive(Find(driveType), 0, PowerType.KW, DriveDataSource.Offline, 0);
+      }
+
+      /// <summary>
+      /// A drive for the scope's own list.
+      /// </summary>
+      public Drive D9CTSPDRISN(DriveDefinition definition, int code, PowerType power, DriveDataSource source, int subCode)
+      {
+         var drive = CreateDrive(definition, code, power, source, subCode);
+         drives.Remove(drive);
+         scopeDrives.Add(drive);
+         ScopeDriveListChanged?.Invoke();
+         return drive;
+      }
+
+      public Drive D1CTDTSPDRIAE(string driveType, int code, int unit)
+      {
+         return D9CTSPDRISN(Find(driveType), code, unit == 1 ? PowerType.HP : PowerType.KW, DriveDataSource.Offline, 0);
+      }
+
+      public void V2RMDRITE(ref Drive drive)
+      {
+         if (drives.Remove(drive))
+         {
+            DriveListChanged?.Invoke();
+         }
+         else if (scopeDrives.Remove(drive))
+         {
+            ScopeDriveListChanged?.Invoke();
+         }
+         drive = null;
+      }
+
+      public void CopyParameters(Drive target, Drive source, IProgressFeedback progress)
+      {
+         target.CopyValuesFrom(source);
+      }
+
+      private Drive DriveAt(int address) => drives.FirstOrDefault(drive => drive.Address == address);
+
+      /// <summary>
+      /// Reads the drive at the address: its values come into an offline copy of it.
+      /// </summary>
+      public void ReadFromDrive(int address, IProgressFeedback progress, bool showProgress)
+      {
+         var source = DriveAt(address);
+         if (source == null)
+         {
+            return;
+         }
+         var copy = CreateDrive(source.Definition, source.DriveCode, source.DrivePowerUnits, DriveDataSource.Offline, source.SubCode);
+         copy.Address = address;
+         copy.CopyValuesFrom(source);
+      }
+
+      public Drive CloneFromDrive(int address, int targetAddress, IProgressFeedback progress, bool licensed, bool allowReadPlc, out bool isLicenceNotObtained)
+      {
+         isLicenceNotObtained = false;
+         var source = DriveAt(address);
+         if (source == null)
+         {
+            return null;
+         }
+         var clone = CreateDrive(source.Definition, source.DriveCode, source.DrivePowerUnits, DriveDataSource.Clone, source.SubCode);
+         clone.Address = targetAddress;
+         clone.CopyValuesFrom(source);
+         return clone;
+      }
+
+      public void V9CGDESTT(int address, UInt16 value)
+      {
+         var drive = DriveAt(address);
+         if (drive != null)
+         {
+            drive.DriveSetting = value;
+         }
+      }
+
+      public void V6CGEDVUT(int address, UInt16 unit)
+      {
+         var drive = DriveAt(address);
+         if (drive != null)
+         {
+            drive.DrivePowerUnits = unit == 1 ? PowerType.HP : PowerType.KW;
+         }
+      }
+
+      public int GetDriveCodeBasedOnName(string name)
+      {
+         var definition = definitions.FirstOrDefault(item => item.driveID == name || item.DriveName == name);
+         return definition == null ? -1 : ParseHexValue(definition.paramSet[0].driveCode[0].code);
       }
    }
 }

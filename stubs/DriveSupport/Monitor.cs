@@ -68,6 +68,7 @@ namespace DriveSupport
       public bool SupportKeypadSpeed { get; set; } = true;
       public bool ShowVariablesInPanel { get; set; } = true;
       public bool NewDriveMinSpeedRequest { get; set; }
+      public bool NewRefSpeedSetting { get; set; }
       public int MaximumUserVariables { get; set; } = 4;
       public int DigitalInputParam { get; set; }
       public int ActualDigitalInput { get; set; }

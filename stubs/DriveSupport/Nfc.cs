@@ -1,7 +1,9 @@
 // Stand-in for the maker's drive-communication library (DriveSupport): the NFC reader link. No reader
 // is found here.
-namespace DriveSupport.NFC
+namespace DriveSupport
 {
+   public static class NFC
+   {
    public enum NfcErrors
    {
       None,
@@ -18,5 +20,6 @@ namespace DriveSupport.NFC
       OptistickFormatError,
       ReadFailureError,
       WriteFailureError
+   }
    }
 }

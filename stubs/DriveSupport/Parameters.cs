@@ -117,6 +117,8 @@ namespace DriveSupport
 
       public string UserDefaultDisplayValue => Text(UserDefaultInternalValue);
 
+      public int UserDefaultValue => UserDefaultInternalValue;
+
       public IEnumerable<string> GetOptionList() => Options;
 
       /// <summary>
@@ -135,6 +137,6 @@ namespace DriveSupport
 
    public class CompositeParameter : Parameter
    {
-      public List<Parameter> SubParameters { get; } = new List<Parameter>();
+      public List<Parameter> SubParams { get; } = new List<Parameter>();
    }
 }

@@ -29,7 +29,7 @@ namespace Elrivia.OptiToolsStudio
             set;
         } = "";
 
-        internal DriveView(DriveSupport.Drive drive)
+        internal DriveView(global::DriveSupport.Drive drive)
         {
             this.Drive = drive;
 
@@ -82,7 +82,7 @@ namespace Elrivia.OptiToolsStudio
             set;
         }
 
-        internal DriveSupport.Drive Drive
+        internal global::DriveSupport.Drive Drive
         {
             get;
         }
@@ -164,7 +164,7 @@ namespace Elrivia.OptiToolsStudio
                         // Answering No leaves DriveInManualMode set and skips V7RECRLMD.
                         if (MainWindow.ShowQuestionMessage(
                             Elrivia.OptiToolsStudio.Resources.StringResources.Strings.DriveMayRunBeforeDisableLocalCtrl,
-                            "", DriveSupport.Notification.NotificationButtons.YesNo) == System.Windows.MessageBoxResult.Yes)
+                            "", global::DriveSupport.Notification.NotificationButtons.YesNo) == System.Windows.MessageBoxResult.Yes)
                         {
                             this.Drive.MonitorDriveControl.DriveInManualMode = false;
                             this.Drive.V7RECRLMD();
@@ -406,12 +406,12 @@ namespace Elrivia.OptiToolsStudio
         /// The handlers below re-raise drive events on this view, passing this view in place of the
         /// drive where the event carries a sender.
         /// </summary>
-        private void OnConnectionStateChanged(DriveSupport.Drive sender, bool isConnected)
+        private void OnConnectionStateChanged(global::DriveSupport.Drive sender, bool isConnected)
         {
             this.ConnectionStateChanged?.Invoke(this, isConnected);
         }
 
-        private void OnOnlineStateChanged(DriveSupport.Drive sender, bool isOnline)
+        private void OnOnlineStateChanged(global::DriveSupport.Drive sender, bool isOnline)
         {
             this.OnlineStateChanged?.Invoke(this, isOnline);
         }
@@ -421,7 +421,7 @@ namespace Elrivia.OptiToolsStudio
             this.DriveCommsLossChanged?.Invoke(isOngoing);
         }
 
-        private void OnDriveEx24VModeChanged(DriveSupport.Drive drive)
+        private void OnDriveEx24VModeChanged(global::DriveSupport.Drive drive)
         {
             this.DriveEx24VModeChanged?.Invoke(this);
         }
@@ -431,7 +431,7 @@ namespace Elrivia.OptiToolsStudio
             this.DriveTriggerDataValidChanged?.Invoke(hasData, hasSetting);
         }
 
-        private void OnUserParamStateChanged(DriveSupport.Drive sender, bool isFinished)
+        private void OnUserParamStateChanged(global::DriveSupport.Drive sender, bool isFinished)
         {
             this.OnUserParameterChanged?.Invoke(this, isFinished);
         }

@@ -1,4 +1,5 @@
 using DriveSupport;
+using static DriveSupport.DriveFirmwareUpdater;
 using System;
 using System.Text.RegularExpressions;
 using System.Windows;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 using DriveSupport;
-using DriveSupport.NFC;
+using static DriveSupport.NFC;
 using Elrivia.Geometry;
 using Elrivia.OptiToolsStudio.Resources.Branding_Resources;
 using Elrivia.OptiToolsStudio.Resources.StringResources;

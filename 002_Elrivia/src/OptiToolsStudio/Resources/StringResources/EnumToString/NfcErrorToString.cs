@@ -2,7 +2,7 @@ using System;
 
 using Elrivia.OptiToolsStudio.Resources.Branding_Resources;
 
-using DriveSupport.NFC;
+using static DriveSupport.NFC;
 
 namespace Elrivia.OptiToolsStudio.Resources.StringResources.EnumToString
 {
