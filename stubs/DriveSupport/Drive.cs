@@ -80,6 +80,11 @@ namespace DriveSupport
       public bool CommsDown { get; set; }
       public bool IsRealtimeCommsOngoing { get; set; }
       public int CurrentGroupIndex { get; set; }
+      public bool B0CMTDOG { get; set; }
+      public bool DummyDrive { get; set; }
+      public bool IsDriveInExt24V { get; set; }
+      public bool IsDriveStatusChecked { get; set; }
+      public bool SupportChangeDriveNameRT => IsOnline;
       public MonitorDriveControl MonitorDriveControl { get; }
       public List<MonitorVariable> MonitorVariables { get; }
 
@@ -162,6 +167,31 @@ namespace DriveSupport
 
       public string DriveTypeText() => Definition.DriveName;
 
+      /// <summary>
+      /// Reads the drive's status bytes; byte 5 bit 7 tells an external 24 V supply (never here).
+      /// </summary>
+      public bool B0RDSAR(int driveAddress, out int[] status)
+      {
+         status = new int[8];
+         IsDriveStatusChecked = Device != null;
+         return IsDriveStatusChecked;
+      }
+
+      /// <summary>
+      /// The definition is held in memory: nothing to reload.
+      /// </summary>
+      public void ReloadDriveSupportFile()
+      {
+      }
+
+      /// <summary>
+      /// Leaving local control: the drive goes back to its own control and its speed to zero.
+      /// </summary>
+      public void V7RECRLMD()
+      {
+         MonitorDriveControl.SpeedSettingValue = 0;
+      }
+
       public string DriveRatingText() => DrivePowerUnits == PowerType.HP ? "HP" : "kW";
 
       public string DriveDescriptionWithVersion() => DriveName + "\r\n" + DriveType + " V" + DriveFirmwareVersion.ToString("0.00", CultureInfo.InvariantCulture);
@@ -187,7 +217,7 @@ namespace DriveSupport
 
       public bool CheckVisibleSetEnable() => false;
 
-      public IEnumerable<string> GetGroups() => groups.Select(group => group.GroupName);
+      public List<string> GetGroups() => groups.Select(group => group.GroupName).ToList();
 
       public IEnumerable<string> GetAllGroups() => GetGroups();
 

@@ -15,7 +15,7 @@ namespace DriveSupport
       public string driveCommsProtocol { get; private set; }
       public string DriveName { get; private set; }
       public parameterSet[] paramSet { get; private set; }
-      public int driveTypeCode { get; private set; }
+      public string driveTypeCode { get; private set; }
       public decimal firmwareVersion { get; private set; }
       public decimal fileVersion { get; private set; }
 
@@ -43,7 +43,7 @@ namespace DriveSupport
             driveID = (string)element.Attribute("id"),
             driveCommsProtocol = (string)element.Attribute("comms"),
             DriveName = (string)element.Attribute("name"),
-            driveTypeCode = int.Parse((string)element.Attribute("code"), NumberStyles.HexNumber, CultureInfo.InvariantCulture),
+            driveTypeCode = (string)element.Attribute("code"),
             firmwareVersion = (decimal)element.Attribute("firmwareVersion"),
             fileVersion = (decimal)element.Attribute("fileVersion"),
             paramSet = new[]

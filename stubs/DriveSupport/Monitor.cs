@@ -20,23 +20,7 @@ namespace DriveSupport
       /// <summary>
       /// The value is worked out from the simulated drive's state.
       /// </summary>
-      public double Value
-      {
-         get
-         {
-            var control = Owner.MonitorDriveControl;
-            var speed = control.DriveCurrentStatus == MonitorDriveControl.RawRunning ? control.SpeedSettingValue : 0.0;
-            switch (Source)
-            {
-               case "speed": return speed;
-               case "status": return control.DriveCurrentStatus;
-               case "current": return Math.Abs(speed) * 0.08;
-               case "dcbus": return 325.0;
-               case "power": return Math.Abs(speed) * 0.015;
-               default: return 0.0;
-            }
-         }
-      }
+      public double Value => Owner.SourceValue(Source);
 
       public string DisplayValue => Value.ToString("0.0", CultureInfo.InvariantCulture);
    }

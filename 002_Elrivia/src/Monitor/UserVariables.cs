@@ -18,7 +18,7 @@ namespace Elrivia.Monitor {
         private readonly SortedDictionary<string, DriveVariable> availableVariables = new SortedDictionary<string, DriveVariable>();
         private readonly List<DriveVariable> selectedVariables = new List<DriveVariable>();
 
-        internal UserVariables(DriveDefinition driveDefinition, Drive drive)
+        internal UserVariables(DriveDefinition driveDefinition, global::DriveSupport.Drive drive)
         {
             // The definition is kept because saving needs its comms type later to pick the
             // settings slots.

@@ -371,7 +371,7 @@ namespace Elrivia.Scope
 
             triggerTypeIn = (int) DriveScope.TriggerType.value;
 
-            if (triggerType == LoggingTriggerEvents.Off)
+            if (triggerType == LoggingTriggerEvents.Trip)
             {
                 triggerTypeIn = (int)DriveScope.TriggerType.off;
             }

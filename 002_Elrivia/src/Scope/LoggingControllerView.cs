@@ -131,7 +131,7 @@ namespace Elrivia.Scope
         /// Scope functions stay disabled while logging runs or while a paused log waits for its
         /// trigger.
         /// </summary>
-        internal bool ScopeFunctionEnabled => State != LoggingState.Running && State != LoggingState.PauseWaitingTrigger;
+        internal bool ScopeFunctionEnabled => State != LoggingState.Logging && State != LoggingState.PauseWaitingTrigger;
 
         internal int UserInterval
         {

@@ -378,7 +378,7 @@ namespace Elrivia.Scope
             {
                 string Settings = "";
 
-                if (scopeViews.LoggingControllerView.TriggerMode == LoggingTriggerModes.FreeRunning)
+                if (scopeViews.LoggingControllerView.TriggerMode == LoggingTriggerModes.Continuous)
                 {
                     Settings += loggingControl.triggerModeLabel.Content?.ToString() + " " + scopeViews.LoggingControllerView.TriggerMode.ToString();
                 }
@@ -2458,7 +2458,7 @@ namespace Elrivia.Scope
             driveSystem.SelectedDrive.ScopeViews.LoggingControllerView.TriggerEvent = triggerEvent;
 
             // Only 0 means Falling. Any non-zero edge code is taken as Rising.
-            LoggingEdge edge = (settings[2] == 0 ? LoggingEdge.Falling : LoggingEdge.Rising);
+            LoggingEdge edge = (settings[2] == 0 ? LoggingEdge.FallingEdge : LoggingEdge.RisingEdge);
             driveSystem.SelectedDrive.ScopeViews.LoggingControllerView.Edge = edge;
 
             // Two bytes are joined high byte first and the result is divided by 1000. For example
