@@ -90,8 +90,7 @@ namespace Elrivia.Scope
         {
             bool isValid = true;
 
-            // A lone "-" is accepted so a negative number can be typed; SetStringValue still
-            // ignores it because Parse is reached only through this check.
+            // A lone "-" is accepted so a negative number can be typed; SetStringValue ignores it.
             if (!stringValue.Equals("-"))
             {
                 double outValue;
@@ -103,7 +102,7 @@ namespace Elrivia.Scope
 
         internal override void SetStringValue(string stringValue)
         {
-            if (IsValidStringValue(stringValue))
+            if (IsValidStringValue(stringValue) && !stringValue.Equals("-"))
                 SetValue(double.Parse(stringValue));
         }
 
