@@ -184,6 +184,8 @@ namespace DriveSupport
 
       public ChangeOptistickNameErrorCode ChangeOptistickSmartName(string name) => ChangeOptistickNameErrorCode.ConnectionNotActive;
 
+      public bool BLEStickLocked() => false;
+
       public bool EraseOptistickViaNfc(IProgressFeedback progress, bool eraseE, bool eraseP, bool eraseV, bool erasePlc, out NFC.NfcErrors errorCode)
       {
          errorCode = NFC.NfcErrors.NoReaderFound;
@@ -204,6 +206,21 @@ namespace DriveSupport
       {
          value = 0;
          return -1;
+      }
+   }
+}
+
+namespace DriveSupport
+{
+   public partial class Drive
+   {
+      /// <summary>
+      /// No stick answers: a comms error.
+      /// </summary>
+      public string SetBLEPinCode(int pinCode, bool save, out bool commsError)
+      {
+         commsError = true;
+         return DriveSupport.NoStick;
       }
    }
 }
