@@ -16,8 +16,8 @@ namespace DriveSupport
       int Minimum { get; set; }
       int Maximum { get; set; }
       int Current { get; set; }
-      string Message { get; set; }
-      string Title { get; set; }
+      string Message { set; }
+      string Title { set; }
    }
 
    public enum EnumComportType

@@ -34,13 +34,21 @@ namespace DriveSupport
       }
    }
 
+   /// <summary>
+   /// Trip codes of the scope's trip trigger; 0 is no trip.
+   /// </summary>
+   public enum TripCode
+   {
+      NoTrip
+   }
+
    public interface IScopeProgressControl
    {
       bool IsEnabled { get; set; }
       int Minimum { get; set; }
       int Maximum { get; set; }
       int Current { get; set; }
-      string Message { get; set; }
+      string Message { set; }
    }
 
    public class LoggableItemDefinition

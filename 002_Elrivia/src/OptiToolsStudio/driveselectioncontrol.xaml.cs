@@ -176,11 +176,11 @@ namespace Elrivia.OptiToolsStudio
             UpdateNetworkStatus();
         }
         
-        private void OnDriveGenerationChanged(DriveGeneration driveGeneration)
+        private void OnDriveGenerationChanged(int driveGeneration)
         {
             // Any generation other than None disables connect outright. Only None brings back the
             // usual checks.
-            if (driveGeneration != DriveGeneration.None)
+            if (driveGeneration != (int)DriveGeneration.None)
             {
                 connectButton.IsEnabled = false;
             }

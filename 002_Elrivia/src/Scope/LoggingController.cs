@@ -1414,10 +1414,5 @@ namespace Elrivia.Scope
             return ddpc.RestoreTriggerLevelValue(internalTriggerlevel, triggerDefinition);
         }
     }
-    public enum LoggingTriggerModes
-    {
-        Continuous,
-        SingleShot
-    }
 
 }
