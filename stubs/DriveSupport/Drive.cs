@@ -72,7 +72,7 @@ namespace DriveSupport
       public int SubCode { get; }
       public UInt16 DriveSetting { get; set; }
       public PowerType DrivePowerUnits { get; set; }
-      public bool IsConnected { get; internal set; }
+      public bool IsConnected => IsOnline && DriveSupport != null && DriveSupport.IsConnect;
       public int TerminalStatus { get; set; }
       public bool ShowUserParam { get; set; }
       public bool IsCopiedParam { get; set; }
@@ -140,6 +140,11 @@ namespace DriveSupport
             isMonitorEnable = value;
             MonitorEnableChanged?.Invoke(value);
          }
+      }
+
+      internal void RaiseConnectionStateChanged(bool isConnected)
+      {
+         ConnectionStateChanged?.Invoke(this, isConnected);
       }
 
       internal void RaiseMonitorDataChanged()

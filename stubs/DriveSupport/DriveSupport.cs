@@ -62,7 +62,20 @@ namespace DriveSupport
       public string EthernetAddress_Peer { get; set; } = "";
       public string EthernetAddress_Local { get; set; } = "";
       public System.IO.Ports.SerialPort serialPort { get; private set; }
-      public bool IsConnect { get; set; }
+      private bool isConnect;
+
+      /// <summary>
+      /// Connect mode: the online drives take part in it.
+      /// </summary>
+      public bool IsConnect
+      {
+         get { return isConnect; }
+         set
+         {
+            isConnect = value;
+            drives.Where(drive => drive.IsOnline).ToList().ForEach(drive => drive.RaiseConnectionStateChanged(value));
+         }
+      }
       public bool IsCommsSetup { get; private set; }
       public bool CommsRelease { get; set; }
       public bool IsMonitorMode { get; set; }
@@ -72,13 +85,17 @@ namespace DriveSupport
       public int CurrentSelectedGroup { get; set; }
       public System.Timers.Timer realTimeTimer { get; private set; }
 
-      public bool IsOnline
+      /// <summary>
+      /// Online while the drive list holds a drive found by a scan.
+      /// </summary>
+      public bool IsOnline => drives.Any(drive => drive.IsOnline);
+
+      private void UpdateOnlineState()
       {
-         get { return isOnline; }
-         private set
+         if (isOnline != IsOnline)
          {
-            isOnline = value;
-            OnlineStateChanged?.Invoke(value);
+            isOnline = IsOnline;
+            OnlineStateChanged?.Invoke(isOnline);
          }
       }
 
@@ -195,19 +212,20 @@ namespace DriveSupport
             var drive = new Drive(definition, ParseHexValue(definition.paramSet[0].driveCode[0].code), this, PowerType.KW, 0)
             {
                Address = 1,
-               DriveDataSource = DriveDataSource.Online,
-               IsConnected = true
+               DriveDataSource = DriveDataSource.Online
             };
          }
-         IsOnline = drives.Any(drive => drive.DriveDataSource == DriveDataSource.Online);
+         UpdateOnlineState();
          DriveListChanged?.Invoke();
          ScanningStateChanged?.Invoke(true);
       }
 
+      /// <summary>
+      /// No Ethernet module answers on the simulated link.
+      /// </summary>
       public void ScanEthernetIPList(System.Net.IPAddress localIp, System.Net.IPAddress broadcastAddress)
       {
          EthernetAddress_Local = localIp?.ToString() ?? "";
-         EnetDeviceFound?.Invoke(this, EventArgs.Empty);
       }
 
       public List<Drive> LD3GTDVISLT() => drives;
@@ -266,6 +284,7 @@ namespace DriveSupport
       {
          if (drives.Remove(drive))
          {
+            UpdateOnlineState();
             DriveListChanged?.Invoke();
          }
          else if (scopeDrives.Remove(drive))
