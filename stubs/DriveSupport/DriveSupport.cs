@@ -32,6 +32,7 @@ namespace DriveSupport
       private string[] allSerialPorts = { "COM1" };
       private string selectedSerialPort = "COM1";
       private bool isOnline;
+      private Drive device;
 
       public DriveSupport()
       {
@@ -194,10 +195,17 @@ namespace DriveSupport
          realTimeTimer = null;
       }
 
+      /// <summary>
+      /// Going offline: the simulated drive leaves the list and keeps its values for the next scan.
+      /// </summary>
       public void StopRealTimeMode()
       {
          StopParameterTimer();
          StartMonitor = false;
+         IsConnect = false;
+         drives.RemoveAll(drive => drive.IsOnline);
+         UpdateOnlineState();
+         DriveListChanged?.Invoke();
       }
 
       /// <summary>
@@ -205,15 +213,22 @@ namespace DriveSupport
       /// </summary>
       public void B1STTRLTMMD(IProgressFeedback progress, int maxAddress)
       {
-         drives.RemoveAll(drive => drive.DriveDataSource == DriveDataSource.Online);
+         drives.RemoveAll(drive => drive.IsOnline);
          if (maxAddress >= 1)
          {
-            var definition = definitions.First();
-            var drive = new Drive(definition, ParseHexValue(definition.paramSet[0].driveCode[0].code), this, PowerType.KW, 0)
+            if (device == null)
             {
-               Address = 1,
-               DriveDataSource = DriveDataSource.Online
-            };
+               var definition = definitions.First();
+               device = new Drive(definition, ParseHexValue(definition.paramSet[0].driveCode[0].code), this, PowerType.KW, 0)
+               {
+                  Address = 1,
+                  DriveDataSource = DriveDataSource.Online
+               };
+            }
+            else
+            {
+               drives.Add(device);
+            }
          }
          UpdateOnlineState();
          DriveListChanged?.Invoke();
