@@ -72,7 +72,16 @@ namespace DriveSupport
       public int SubCode { get; }
       public UInt16 DriveSetting { get; set; }
       public PowerType DrivePowerUnits { get; set; }
-      public bool IsConnected => IsOnline && DriveSupport != null && DriveSupport.IsConnect;
+      private bool isConnected;
+
+      /// <summary>
+      /// Connect mode; only a drive found online can be in it.
+      /// </summary>
+      public bool IsConnected
+      {
+         get { return isConnected && IsOnline; }
+         set { isConnected = value; }
+      }
       public int TerminalStatus { get; set; }
       public bool ShowUserParam { get; set; }
       public bool IsCopiedParam { get; set; }
@@ -142,9 +151,10 @@ namespace DriveSupport
          }
       }
 
-      internal void RaiseConnectionStateChanged(bool isConnected)
+      internal void SetConnected(bool value)
       {
-         ConnectionStateChanged?.Invoke(this, isConnected);
+         IsConnected = value;
+         ConnectionStateChanged?.Invoke(this, IsConnected);
       }
 
       internal void RaiseMonitorDataChanged()

@@ -74,7 +74,7 @@ namespace DriveSupport
          set
          {
             isConnect = value;
-            drives.Where(drive => drive.IsOnline).ToList().ForEach(drive => drive.RaiseConnectionStateChanged(value));
+            drives.Where(drive => drive.IsOnline).ToList().ForEach(drive => drive.SetConnected(value));
          }
       }
       public bool IsCommsSetup { get; private set; }
