@@ -70,7 +70,7 @@ namespace DriveSupport
       public DriveDataSource DriveDataSource { get; set; }
       public int DriveCode { get; set; }
       public int SubCode { get; }
-      public UInt16 DriveSetting { get; set; }
+      internal UInt16 DriveSetting { get; set; }
       public PowerType DrivePowerUnits { get; set; }
       private bool isConnected;
 

@@ -31,7 +31,7 @@ namespace DriveSupport
          }
       }
 
-      public object ReadCompressedXmlFromFile(Type type, string fileName)
+      internal object ReadCompressedXmlFromFile(Type type, string fileName)
       {
          using (var stream = new GZipStream(File.OpenRead(fileName), CompressionMode.Decompress))
          {

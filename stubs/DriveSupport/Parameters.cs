@@ -43,8 +43,8 @@ namespace DriveSupport
       public bool HighlightCopiedParam { get; set; }
       public bool ParamEditing { get; set; }
 
-      public int DefaultInternalValue { get; set; }
-      public int UserDefaultInternalValue { get; set; }
+      internal int DefaultInternalValue { get; set; }
+      internal int UserDefaultInternalValue { get; set; }
 
       private int internalValue;
 
@@ -107,7 +107,7 @@ namespace DriveSupport
 
    public class ListParameter : Parameter
    {
-      public List<string> Options { get; } = new List<string>();
+      internal List<string> Options { get; } = new List<string>();
 
       private string Text(int value) => value >= 0 && value < Options.Count ? Options[value] : value.ToString(CultureInfo.InvariantCulture);
 
