@@ -18,7 +18,7 @@ namespace Elrivia.Monitor {
         private readonly SortedDictionary<string, DriveVariable> availableVariables = new SortedDictionary<string, DriveVariable>();
         private readonly List<DriveVariable> selectedVariables = new List<DriveVariable>();
 
-        internal UserVariables(DriveDefinition driveDefinition, Drive drive)
+        internal UserVariables(DriveDefinition driveDefinition, global::DriveSupport.Drive drive)
         {
             // The definition is kept because saving needs its comms type later to pick the
             // settings slots.
@@ -39,7 +39,7 @@ namespace Elrivia.Monitor {
 
             // Saved choices are restored only for drives read over ENET; other data sources start
             // with an empty selection.
-            if (drive.DriveDataSource == DriveDataSource.ENET)
+            if (drive.DriveDataSource == DriveDataSource.Online)
             {
                 int[] addresses = new int[4];
                 // Each comms type has its own four settings, so choices for one drive family never

@@ -378,7 +378,7 @@ namespace Elrivia.Scope
             {
                 string Settings = "";
 
-                if (scopeViews.LoggingControllerView.TriggerMode == LoggingTriggerModes.FreeRunning)
+                if (scopeViews.LoggingControllerView.TriggerMode == LoggingTriggerModes.Continuous)
                 {
                     Settings += loggingControl.triggerModeLabel.Content?.ToString() + " " + scopeViews.LoggingControllerView.TriggerMode.ToString();
                 }
@@ -836,7 +836,7 @@ namespace Elrivia.Scope
                     driveSystem.SelectedDrive.DriveTriggerDataValidChanged += OnTriggerStatusChanged;
 
                    
-                    if (driveSystem.SelectedDrive.DataSource == DriveDataSource.Drive)
+                    if (driveSystem.SelectedDrive.DataSource == DriveDataSource.Online)
                     {
                         // 如果已经在Logging的话，不去重新读取
                         if (driveSystem.SelectedDrive.IsOnline && loggingControl != null)
@@ -2458,7 +2458,7 @@ namespace Elrivia.Scope
             driveSystem.SelectedDrive.ScopeViews.LoggingControllerView.TriggerEvent = triggerEvent;
 
             // Only 0 means Falling. Any non-zero edge code is taken as Rising.
-            LoggingEdge edge = (settings[2] == 0 ? LoggingEdge.Falling : LoggingEdge.Rising);
+            LoggingEdge edge = (settings[2] == 0 ? LoggingEdge.FallingEdge : LoggingEdge.RisingEdge);
             driveSystem.SelectedDrive.ScopeViews.LoggingControllerView.Edge = edge;
 
             // Two bytes are joined high byte first and the result is divided by 1000. For example
@@ -2791,8 +2791,8 @@ namespace Elrivia.Scope
                 case LoggingState.Idle:
                 case LoggingState.PauseWaitingTrigger:
 
-                    EthernetFirmwareUpgradeMenuItem.IsEnabled = (driveSystem.CommsType == CommsType.Modbus);
-                    OptistickFirmwareUpgradeMenuItem.IsEnabled = (driveSystem.CommsType == CommsType.Optistick);
+                    EthernetFirmwareUpgradeMenuItem.IsEnabled = (driveSystem.CommsType == CommsType.Ethernet);
+                    OptistickFirmwareUpgradeMenuItem.IsEnabled = (driveSystem.CommsType == CommsType.Wired);
                     firmwareUpgradeMenuItem.IsEnabled = ParameterToolControl.IsDriveFirmwareUpdateAllowed(driveSystem.CommsType);
                     firmwareP2toPMMenuItem.IsEnabled = ParameterToolControl.IsDriveFirmwareUpdateAllowed(driveSystem.CommsType);
                     firmwarePMtoP2MenuItem.IsEnabled = ParameterToolControl.IsDriveFirmwareUpdateAllowed(driveSystem.CommsType);
