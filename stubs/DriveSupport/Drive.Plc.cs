@@ -19,6 +19,19 @@ namespace DriveSupport
             return PlcDefinitionFile.Descriptions?.OrderBy(description => description.firmwareVersion).LastOrDefault();
         }
 
+        /// <summary>The drive type has a PLC when the stand-in's PLC data file defines one.</summary>
+        public bool SupportsPlc => GetSupportedPlcDefinitions() != null;
+
+        /// <summary>Serial number, PLC firmware version and type of the online drive at the address.</summary>
+        public bool B0GTSLNRFDE(int address, out string serialNumber, out int firmwareVersion, out string driveType)
+        {
+            var device = DriveSupport?.LD3GTDVISLT().FirstOrDefault(drive => drive.IsOnline && drive.Address == address);
+            serialNumber = device == null ? "" : device.DriveType + address.ToString("D6");
+            firmwareVersion = (int)(GetSupportedPlcDefinitions()?.firmwareVersion ?? 0);
+            driveType = device?.DriveType ?? "";
+            return device != null;
+        }
+
         /// <summary>Reads the PLC definition again (texts follow the language) and gives it to the container.</summary>
         public void ReloadDriveSupportFileForPLC()
         {

@@ -235,13 +235,27 @@ namespace DriveSupport
          ScanningStateChanged?.Invoke(true);
       }
 
+      private readonly List<ENET.EnetModuleInfo> ethernetModules = new List<ENET.EnetModuleInfo>();
+
       /// <summary>
-      /// No Ethernet module answers on the simulated link.
+      /// A scan aimed at one address finds a module there (the device stand-in answers for the address
+      /// given); a broadcast finds none, as no module is on the simulated link.
       /// </summary>
       public void ScanEthernetIPList(System.Net.IPAddress localIp, System.Net.IPAddress broadcastAddress)
       {
          EthernetAddress_Local = localIp?.ToString() ?? "";
+         ethernetModules.Clear();
+         byte[] bytes = broadcastAddress?.GetAddressBytes();
+         if (bytes == null || bytes[bytes.Length - 1] == 255 || broadcastAddress.Equals(System.Net.IPAddress.Broadcast))
+         {
+            return;
+         }
+         var module = new ENET.EnetModuleInfo(true, broadcastAddress.ToString());
+         ethernetModules.Add(module);
+         EnetDeviceFound?.Invoke(module, EventArgs.Empty);
       }
+
+      public List<ENET.EnetModuleInfo> GetEthernetModuleList() => ethernetModules;
 
       public List<Drive> LD3GTDVISLT() => drives;
 

@@ -39,7 +39,7 @@ namespace DriveSupport
       public static Func<IEnumerable, string> SelectNfcReader;
       public static Func<string, string, string, string, bool> ShowFirmwareUpgradeInfo;
 
-      public static string GetFormattedString(string resourceKey, params object[] arguments)
+      public static string GetFormattedString(this string resourceKey, params object[] arguments)
       {
          return FormatString(resourceKey, arguments);
       }

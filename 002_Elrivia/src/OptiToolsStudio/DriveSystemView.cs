@@ -6,11 +6,8 @@ using System.Net;
 using System.Threading;
 using System.Timers;
 using System.Windows;
-using Ekc.Comp;
 using Elrivia.Parameters;
 using Elrivia.Plc;
-using Elrivia.OptiToolsStudio.BrandSpecific;
-using Elrivia.OptiToolsStudio.OtsCommandLine;
 using Elrivia.OptiToolsStudio.Properties;
 using Elrivia.OptiToolsStudio.Resources.Branding_Resources;
 using Elrivia.Utilities;
@@ -1395,7 +1392,7 @@ namespace Elrivia.OptiToolsStudio
       {
         DriveSupport.NFC.NfcErrors errorCode;
         var retValue = driveSupport.EraseOptistickViaNfc(ProgressIndicator, eraseE, eraseP, eraseV, erasePLC, out errorCode);
-        errorMessage = EnumToString.NfcErrorToString.ParseErrorCode(errorCode);
+        errorMessage = Resources.StringResources.EnumToString.NfcErrorToString.ParseErrorCode(errorCode);
         return retValue;
       }
       catch
@@ -1431,7 +1428,7 @@ namespace Elrivia.OptiToolsStudio
           tempfile = string.Format(Strings.ReadOptistickFail, BrandingStrings.optiStickName);
           if (errorCode != DriveSupport.NFC.NfcErrors.Success)
           {
-            tempfile = EnumToString.NfcErrorToString.ParseErrorCode(errorCode);
+            tempfile = Resources.StringResources.EnumToString.NfcErrorToString.ParseErrorCode(errorCode);
           }
         }
         MainWindow.ShowErrorMessage(tempfile, "", null);

@@ -2,7 +2,6 @@ using System.Resources;
 using System.Security.Principal;
 using System.Windows;
 using DriveSupport;
-using Elrivia.OptiToolsStudio.Resources.DriveResources;
 using Elrivia.OptiToolsStudio.Resources.StringResources;
 using Microsoft.Win32;
 

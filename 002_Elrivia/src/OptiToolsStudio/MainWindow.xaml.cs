@@ -17,7 +17,6 @@ using System.Reflection;
 using System.Globalization;
 using System.Linq;
 using System.Resources;
-using Elrivia.OptiToolsStudio.Resources.DriveResources;
 
 namespace Elrivia.OptiToolsStudio
 {

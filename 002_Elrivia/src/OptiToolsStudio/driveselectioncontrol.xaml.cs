@@ -11,7 +11,6 @@ using System.Windows.Media.Imaging;
 using System.Threading;
 using Elrivia.Scope;
 
-using Elrivia.Help;
 
 namespace Elrivia.OptiToolsStudio
 {   

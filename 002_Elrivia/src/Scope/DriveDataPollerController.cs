@@ -285,7 +285,7 @@ namespace Elrivia.Scope
             switch (result)
             {
                 case 0: // Error
-                    MainWindow.ShowErrorMessage(Resources.StringResources.Strings.DriveCommunicationLost, "");
+                    MainWindow.ShowErrorMessage(OptiToolsStudio.Resources.StringResources.Strings.DriveCommunicationLost, "");
                     return 0;
                 case 2: // Cancel
                     return 2;
