@@ -48,8 +48,7 @@ namespace DriveSupport
       Optipad,
       Optipad_TFT,
       Optiport,
-      BLEModule,
-      OptiStick
+      BLEModule
    }
 
    public enum FirmwareUpgradeResult

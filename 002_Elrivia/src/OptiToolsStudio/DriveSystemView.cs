@@ -1675,7 +1675,7 @@ namespace Elrivia.OptiToolsStudio
         ProgressIndicator.IsEnabled = true;
         ProgressIndicator.IsVisible = true;
 
-        if (updateMode == UpdateMode.OptiStick)
+        if (updateMode == UpdateMode.BLEModule)
         {
           HandleOptstickUpdates(isManual, updater);
         }
