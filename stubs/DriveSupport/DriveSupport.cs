@@ -29,7 +29,10 @@ namespace DriveSupport
       private readonly List<Drive> drives = new List<Drive>();
       private readonly List<Drive> scopeDrives = new List<Drive>();
       private List<DriveDefinition> definitions;
-      private string[] allSerialPorts = { "COM1" };
+      /// <summary>
+      /// The port chosen for each serial link: Bluetooth classic, RS485, BLE adapter.
+      /// </summary>
+      private string[] allSerialPorts = { "COM1", "COM1", "COM1" };
       private string selectedSerialPort = "COM1";
       private bool isOnline;
       private Drive device;
@@ -61,7 +64,7 @@ namespace DriveSupport
 
       public CommsType CommunicationType { get; set; } = CommsType.Wired;
       public string EthernetAddress_Peer { get; set; } = "";
-      public string EthernetAddress_Local { get; set; } = "";
+      public string EthernetAddress_Local { get; set; } = System.Net.IPAddress.Any.ToString();
       public System.IO.Ports.SerialPort serialPort { get; private set; }
       private bool isConnect;
 
@@ -144,9 +147,12 @@ namespace DriveSupport
          definitions = DriveDefinition.LoadAll();
       }
 
-      public IEnumerable<ComportDeviceInfo> GetSerialPortList() => allSerialPorts.Select(port => new ComportDeviceInfo(port));
+      /// <summary>
+      /// The ports present: the simulated link offers one.
+      /// </summary>
+      public IEnumerable<ComportDeviceInfo> GetSerialPortList() => GetSerialPortList_old().Select(port => new ComportDeviceInfo(port)).ToList();
 
-      public string[] GetSerialPortList_old() => allSerialPorts;
+      public string[] GetSerialPortList_old() => new[] { "COM1" };
 
       public string[] GetAllSerialPorts() => allSerialPorts;
 
