@@ -21,7 +21,9 @@ namespace DriveSupport
    {
       private readonly List<ParameterGroup> groups;
       private bool isMonitorEnable;
-      private int address;
+      // A new drive has the first drive address (the program's address lists start at 1); the
+      // program moves it where it wants it.
+      private int address = 1;
       private string driveName;
 
       /// <summary>

@@ -33,6 +33,7 @@ namespace DriveSupport
       private string selectedSerialPort = "COM1";
       private bool isOnline;
       private Drive device;
+      private bool keepOffList;
 
       public DriveSupport()
       {
@@ -261,6 +262,10 @@ namespace DriveSupport
 
       internal void Add(Drive drive)
       {
+         if (keepOffList)
+         {
+            return;
+         }
          drives.Add(drive);
          DriveListChanged?.Invoke();
       }
@@ -287,9 +292,21 @@ namespace DriveSupport
          return CreateDrive(Find(driveType), code, unit == 1 ? PowerType.HP : PowerType.KW, DriveDataSource.Offline, 0);
       }
 
+      /// <summary>
+      /// A drive of the type alone (the PLC data drive, the monitor drive): it stays off the drive
+      /// list; the caller adds it where it wants it.
+      /// </summary>
       public Drive D7CRDTDVISCFPC(string driveType, string fileName)
       {
-         return CreateDrive(Find(driveType), 0, PowerType.KW, DriveDataSource.Offline, 0);
+         keepOffList = true;
+         try
+         {
+            return CreateDrive(Find(driveType), 0, PowerType.KW, DriveDataSource.Offline, 0);
+         }
+         finally
+         {
+            keepOffList = false;
+         }
       }
 
       /// <summary>
