@@ -60,7 +60,7 @@ namespace Elrivia.OptiToolsStudio.Resources.Branding_Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to oid.
+        ///   Looks up a localized string similar to .oid.
         /// </summary>
         public static string cloneDriveDataFileExtension {
             get {
@@ -378,7 +378,7 @@ namespace Elrivia.OptiToolsStudio.Resources.Branding_Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to OPP.
+        ///   Looks up a localized string similar to .OPP.
         /// </summary>
         public static string parameterFileExtension {
             get {
@@ -396,7 +396,7 @@ namespace Elrivia.OptiToolsStudio.Resources.Branding_Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to pld.
+        ///   Looks up a localized string similar to .pld.
         /// </summary>
         public static string plcProgramDataFileExtension {
             get {
@@ -405,7 +405,7 @@ namespace Elrivia.OptiToolsStudio.Resources.Branding_Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to plc.
+        ///   Looks up a localized string similar to .plc.
         /// </summary>
         public static string plcProgramFileExtension {
             get {
@@ -423,7 +423,7 @@ namespace Elrivia.OptiToolsStudio.Resources.Branding_Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to OPS.
+        ///   Looks up a localized string similar to .OPS.
         /// </summary>
         public static string projectParameterFileExtension {
             get {
@@ -432,7 +432,7 @@ namespace Elrivia.OptiToolsStudio.Resources.Branding_Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to sfd.
+        ///   Looks up a localized string similar to .sfd.
         /// </summary>
         public static string scopeDataFileExtension {
             get {
@@ -441,7 +441,7 @@ namespace Elrivia.OptiToolsStudio.Resources.Branding_Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to sft.
+        ///   Looks up a localized string similar to .sft.
         /// </summary>
         public static string scopeFileExtension {
             get {
@@ -450,7 +450,7 @@ namespace Elrivia.OptiToolsStudio.Resources.Branding_Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ssf.
+        ///   Looks up a localized string similar to .ssf.
         /// </summary>
         public static string scopeSettingFileExtension {
             get {
