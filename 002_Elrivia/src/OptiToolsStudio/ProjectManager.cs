@@ -118,7 +118,7 @@ namespace Elrivia.OptiToolsStudio
 
         private void Load(string filePath)
         {
-            RecentFileManager.AddOrPromoteParameterFile(filePath);
+            RecentFileManager.AddOrPromoteProjectFile(filePath);
         }
 
         private void Save()
@@ -149,7 +149,7 @@ namespace Elrivia.OptiToolsStudio
                     fileName = fileName + Strings.projectFileExtension;
                 }
 
-                RecentFileManager.AddOrPromoteParameterFile(fileName);
+                RecentFileManager.AddOrPromoteProjectFile(fileName);
             }
         }
     }
