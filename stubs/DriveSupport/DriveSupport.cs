@@ -33,7 +33,6 @@ namespace DriveSupport
       private string selectedSerialPort = "COM1";
       private bool isOnline;
       private Drive device;
-      private bool keepOffList;
 
       public DriveSupport()
       {
@@ -262,10 +261,6 @@ namespace DriveSupport
 
       internal void Add(Drive drive)
       {
-         if (keepOffList)
-         {
-            return;
-         }
          drives.Add(drive);
          DriveListChanged?.Invoke();
       }
@@ -298,15 +293,10 @@ namespace DriveSupport
       /// </summary>
       public Drive D7CRDTDVISCFPC(string driveType, string fileName)
       {
-         keepOffList = true;
-         try
-         {
-            return CreateDrive(Find(driveType), 0, PowerType.KW, DriveDataSource.Offline, 0);
-         }
-         finally
-         {
-            keepOffList = false;
-         }
+         var drive = CreateDrive(Find(driveType), 0, PowerType.KW, DriveDataSource.Offline, 0);
+         drives.Remove(drive);
+         DriveListChanged?.Invoke();
+         return drive;
       }
 
       /// <summary>
