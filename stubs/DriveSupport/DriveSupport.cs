@@ -293,9 +293,16 @@ namespace DriveSupport
          return CreateDrive(Find(driveType), code, unit == 1 ? PowerType.HP : PowerType.KW, DriveDataSource.Offline, 0);
       }
 
+      /// <summary>
+      /// A drive of the type alone (the PLC data drive, the monitor drive): it stays off the drive
+      /// list; the caller adds it where it wants it.
+      /// </summary>
       public Drive D7CRDTDVISCFPC(string driveType, string fileName)
       {
-         return CreateDrive(Find(driveType), 0, PowerType.KW, DriveDataSource.Offline, 0);
+         var drive = CreateDrive(Find(driveType), 0, PowerType.KW, DriveDataSource.Offline, 0);
+         drives.Remove(drive);
+         DriveListChanged?.Invoke();
+         return drive;
       }
 
       /// <summary>
