@@ -25,7 +25,7 @@ namespace DriveSupport
         /// <summary>Serial number, PLC firmware version and type of the online drive at the address.</summary>
         public bool B0GTSLNRFDE(int address, out string serialNumber, out int firmwareVersion, out string driveType)
         {
-            var device = DriveSupport?.LD3GTDVISLT().FirstOrDefault(drive => drive.IsOnline && drive.Address == address);
+            var device = DriveSupport?.DriveList.FirstOrDefault(drive => drive.IsOnline && drive.Address == address);
             serialNumber = device == null ? "" : device.DriveType + address.ToString("D6");
             firmwareVersion = (int)(GetSupportedPlcDefinitions()?.firmwareVersion ?? 0);
             driveType = device?.DriveType ?? "";

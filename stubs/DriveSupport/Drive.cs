@@ -178,7 +178,7 @@ namespace DriveSupport
       /// <summary>
       /// The simulated device at this drive's address.
       /// </summary>
-      private Drive Device => DriveSupport?.LD3GTDVISLT().FirstOrDefault(drive => drive.IsOnline && drive.Address == Address);
+      private Drive Device => DriveSupport?.DriveList.FirstOrDefault(drive => drive.IsOnline && drive.Address == Address);
 
       public string DriveTypeText() => Definition.DriveName;
 
@@ -334,7 +334,7 @@ namespace DriveSupport
 
       private bool ReadFrom(int driveAddress, DriveComms comms)
       {
-         var device = DriveSupport?.LD3GTDVISLT().FirstOrDefault(drive => drive.IsOnline && drive.Address == driveAddress);
+         var device = DriveSupport?.DriveList.FirstOrDefault(drive => drive.IsOnline && drive.Address == driveAddress);
          if (device == null || comms == null || !comms.IsOpen)
          {
             return false;
@@ -363,7 +363,7 @@ namespace DriveSupport
       /// </summary>
       public bool B0WEPASTDE(IProgressFeedback progress, int driveAddress)
       {
-         var device = DriveSupport?.LD3GTDVISLT().FirstOrDefault(drive => drive.IsOnline && drive.Address == driveAddress);
+         var device = DriveSupport?.DriveList.FirstOrDefault(drive => drive.IsOnline && drive.Address == driveAddress);
          if (device == null || !DriveSupport.IsCommsSetup)
          {
             return false;

@@ -33,6 +33,8 @@ namespace DriveSupport
       private string selectedSerialPort = "COM1";
       private bool isOnline;
       private Drive device;
+      private List<Drive> toldList;
+      private bool addingScopeDrive;
 
       public DriveSupport()
       {
@@ -205,7 +207,7 @@ namespace DriveSupport
          IsConnect = false;
          drives.RemoveAll(drive => drive.IsOnline);
          UpdateOnlineState();
-         DriveListChanged?.Invoke();
+         RaiseDriveListChanged();
       }
 
       /// <summary>
@@ -231,7 +233,7 @@ namespace DriveSupport
             }
          }
          UpdateOnlineState();
-         DriveListChanged?.Invoke();
+         RaiseDriveListChanged();
          ScanningStateChanged?.Invoke(true);
       }
 
@@ -257,12 +259,42 @@ namespace DriveSupport
 
       public List<ENET.EnetModuleInfo> GetEthernetModuleList() => ethernetModules;
 
-      public List<Drive> LD3GTDVISLT() => drives;
+      /// <summary>
+      /// The drive list of the program's mode: the scope's own list in scope mode, else the drives.
+      /// While a change of one list is told, that list.
+      /// </summary>
+      public List<Drive> LD3GTDVISLT() => toldList ?? (IsScopeMode ? scopeDrives : drives);
+
+      /// <summary>
+      /// The drives (the simulated device among them once found), whatever the mode.
+      /// </summary>
+      internal List<Drive> DriveList => drives;
 
       internal void Add(Drive drive)
       {
+         if (addingScopeDrive)
+         {
+            scopeDrives.Add(drive);
+            return;
+         }
          drives.Add(drive);
+         RaiseDriveListChanged();
+      }
+
+      private void RaiseDriveListChanged()
+      {
+         var told = toldList;
+         toldList = drives;
          DriveListChanged?.Invoke();
+         toldList = told;
+      }
+
+      private void RaiseScopeDriveListChanged()
+      {
+         var told = toldList;
+         toldList = scopeDrives;
+         ScopeDriveListChanged?.Invoke();
+         toldList = told;
       }
 
       private DriveDefinition Find(string driveType) => definitions.FirstOrDefault(definition => definition.driveID == driveType) ?? definitions.First();
@@ -297,16 +329,21 @@ namespace DriveSupport
       /// </summary>
       public Drive D9CTSPDRISN(DriveDefinition definition, int code, PowerType power, DriveDataSource source, int subCode)
       {
+         addingScopeDrive = true;
          var drive = CreateDrive(definition, code, power, source, subCode);
-         drives.Remove(drive);
-         scopeDrives.Add(drive);
-         ScopeDriveListChanged?.Invoke();
+         addingScopeDrive = false;
+         RaiseScopeDriveListChanged();
          return drive;
       }
 
+      /// <summary>
+      /// The scope's default drive: the dummy drive whose settings are set up offline.
+      /// </summary>
       public Drive D1CTDTSPDRIAE(string driveType, int code, int unit)
       {
-         return D9CTSPDRISN(Find(driveType), code, unit == 1 ? PowerType.HP : PowerType.KW, DriveDataSource.Offline, 0);
+         var drive = D9CTSPDRISN(Find(driveType), code, unit == 1 ? PowerType.HP : PowerType.KW, DriveDataSource.Offline, 0);
+         drive.DummyDrive = true;
+         return drive;
       }
 
       public void V2RMDRITE(ref Drive drive)
@@ -314,11 +351,11 @@ namespace DriveSupport
          if (drives.Remove(drive))
          {
             UpdateOnlineState();
-            DriveListChanged?.Invoke();
+            RaiseDriveListChanged();
          }
          else if (scopeDrives.Remove(drive))
          {
-            ScopeDriveListChanged?.Invoke();
+            RaiseScopeDriveListChanged();
          }
          drive = null;
       }

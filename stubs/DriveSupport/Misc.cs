@@ -117,7 +117,7 @@ namespace DriveSupport
       public void ReadServiceParametersFromDrive(int address, IProgressFeedback progress, out string driveErrorCode)
       {
          driveErrorCode = "";
-         var device = driveSupport.LD3GTDVISLT().Find(drive => drive.IsOnline && drive.Address == address);
+         var device = driveSupport.DriveList.Find(drive => drive.IsOnline && drive.Address == address);
          if (device == null || !driveSupport.IsCommsSetup)
          {
             driveErrorCode = "No drive answers at address " + address + ".";

@@ -54,7 +54,11 @@ namespace DriveSupport
       public bool NewDriveMinSpeedRequest { get; set; }
       public bool NewRefSpeedSetting { get; set; }
       public int MaximumUserVariables { get; set; } = 4;
-      public int DigitalInputParam { get; set; }
+      /// <summary>
+      /// The drive's digital input function (the parameter the program names by
+      /// Branding.DriveMonitorDigitalParamIndex); the simulated drive has one set, so local control can be taken.
+      /// </summary>
+      public int DigitalInputParam { get; set; } = 1;
       public int ActualDigitalInput { get; set; }
       public string SpeedUnit { get; set; } = "Hz";
       public uint SpeedDecimal { get; set; } = 1;

@@ -215,7 +215,7 @@ namespace DriveSupport
 
       public bool SetupScopeCommsChannel()
       {
-         scopeCommsOpen = DriveSupport != null && DriveSupport.IsCommsSetup;
+         scopeCommsOpen = DriveSupport != null && DriveSupport.IsCOMportSet;
          return scopeCommsOpen;
       }
 
@@ -235,7 +235,7 @@ namespace DriveSupport
          }
          polePairs = PolePairs;
          baseSpeed = BaseSpeed;
-         timeTag++;
+         timeTag = (uint)(Environment.TickCount & 0xFFFF);
          return channelIndex.Select(Sample).ToArray();
       }
 
@@ -266,8 +266,8 @@ namespace DriveSupport
          }
          triggerChannels = (int[])channelIndex.Clone();
          // The layout the program reads back: [1] trigger type, [2] edge, [3,4] level,
-         // [6] digital input, [7,8] interval in ms, [9,10] pre-trigger samples, [11] trigger item, [15] trip code.
-         var preCount = (int)(preTrigger * ScopeProperty.NumbersTriggerDatas / 100);
+         // [6] digital input, [7,8] interval in ms, [9,10] pre-trigger samples, [11..14] channel items, [15] trip code.
+         var preCount = (int)(preTrigger * ScopeProperty.NumbersTriggerDatas);
          triggerSettings = new int[17];
          triggerSettings[1] = triggerType;
          triggerSettings[2] = edge;
@@ -278,7 +278,7 @@ namespace DriveSupport
          triggerSettings[8] = interval & 0xFF;
          triggerSettings[9] = (preCount >> 8) & 0xFF;
          triggerSettings[10] = preCount & 0xFF;
-         triggerSettings[11] = channelIndex.FirstOrDefault();
+         Array.Copy(channelIndex, 0, triggerSettings, 11, Math.Min(channelIndex.Length, 4));
          triggerSettings[15] = tripCode;
          DriveHasTriggerSetting = true;
          DriveHasTriggerData = false;
@@ -325,12 +325,12 @@ namespace DriveSupport
       }
 
       /// <summary>
-      /// Reads the triggered capture: NumbersTriggerDatas samples of every enabled channel.
-      /// Returns 0 when the link is lost, 2 when cancelled, 1 otherwise.
+      /// Reads the triggered capture: NumbersTriggerDatas samples of every enabled channel, over the
+      /// scope link or the program's open link. Returns 0 when the link is lost, 2 when cancelled, 1 otherwise.
       /// </summary>
       public int I2RETEDTFACNS(bool[] channelIsEnabled, IScopeProgressControl progress)
       {
-         if (!scopeCommsOpen)
+         if (!scopeCommsOpen && DriveSupport?.IsCommsSetup != true)
          {
             return 0;
          }
