@@ -35,6 +35,7 @@ namespace DriveSupport
       private Drive device;
       private List<Drive> toldList;
       private bool addingScopeDrive;
+      private bool addingDevice;
 
       public DriveSupport()
       {
@@ -221,11 +222,14 @@ namespace DriveSupport
             if (device == null)
             {
                var definition = definitions.First();
+               // The list change is told below, once the device answers online at its address.
+               addingDevice = true;
                device = new Drive(definition, ParseHexValue(definition.paramSet[0].driveCode[0].code), this, PowerType.KW, 0)
                {
                   Address = 1,
                   DriveDataSource = DriveDataSource.Online
                };
+               addingDevice = false;
             }
             else
             {
@@ -278,7 +282,10 @@ namespace DriveSupport
             return;
          }
          drives.Add(drive);
-         RaiseDriveListChanged();
+         if (!addingDevice)
+         {
+            RaiseDriveListChanged();
+         }
       }
 
       private void RaiseDriveListChanged()

@@ -37,7 +37,7 @@ namespace Elrivia.Monitor {
                 availableVariables.Add(variable.Name, variable);
             }
 
-            // Saved choices are restored only for drives read over ENET; other data sources start
+            // Saved choices are restored only for online drives; other data sources start
             // with an empty selection.
             if (drive.DriveDataSource == DriveDataSource.Online)
             {
