@@ -292,16 +292,28 @@ namespace DriveSupport
       {
          var told = toldList;
          toldList = drives;
-         DriveListChanged?.Invoke();
-         toldList = told;
+         try
+         {
+            DriveListChanged?.Invoke();
+         }
+         finally
+         {
+            toldList = told;
+         }
       }
 
       private void RaiseScopeDriveListChanged()
       {
          var told = toldList;
          toldList = scopeDrives;
-         ScopeDriveListChanged?.Invoke();
-         toldList = told;
+         try
+         {
+            ScopeDriveListChanged?.Invoke();
+         }
+         finally
+         {
+            toldList = told;
+         }
       }
 
       private DriveDefinition Find(string driveType) => definitions.FirstOrDefault(definition => definition.driveID == driveType) ?? definitions.First();
