@@ -36,6 +36,9 @@ namespace DriveSupport
       private string selectedSerialPort = "COM1";
       private bool isOnline;
       private Drive device;
+      private List<Drive> toldList;
+      private bool addingScopeDrive;
+      private bool addingDevice;
 
       public DriveSupport()
       {
@@ -211,7 +214,7 @@ namespace DriveSupport
          IsConnect = false;
          drives.RemoveAll(drive => drive.IsOnline);
          UpdateOnlineState();
-         DriveListChanged?.Invoke();
+         RaiseDriveListChanged();
       }
 
       /// <summary>
@@ -225,11 +228,14 @@ namespace DriveSupport
             if (device == null)
             {
                var definition = definitions.First();
+               // The list change is told below, once the device answers online at its address.
+               addingDevice = true;
                device = new Drive(definition, ParseHexValue(definition.paramSet[0].driveCode[0].code), this, PowerType.KW, 0)
                {
                   Address = 1,
                   DriveDataSource = DriveDataSource.Online
                };
+               addingDevice = false;
             }
             else
             {
@@ -237,7 +243,7 @@ namespace DriveSupport
             }
          }
          UpdateOnlineState();
-         DriveListChanged?.Invoke();
+         RaiseDriveListChanged();
          ScanningStateChanged?.Invoke(true);
       }
 
@@ -263,12 +269,57 @@ namespace DriveSupport
 
       public List<ENET.EnetModuleInfo> GetEthernetModuleList() => ethernetModules;
 
-      public List<Drive> LD3GTDVISLT() => drives;
+      /// <summary>
+      /// The drive list of the program's mode: the scope's own list in scope mode, else the drives.
+      /// While a change of one list is told, that list.
+      /// </summary>
+      public List<Drive> LD3GTDVISLT() => toldList ?? (IsScopeMode ? scopeDrives : drives);
+
+      /// <summary>
+      /// The drives (the simulated device among them once found), whatever the mode.
+      /// </summary>
+      internal List<Drive> DriveList => drives;
 
       internal void Add(Drive drive)
       {
+         if (addingScopeDrive)
+         {
+            scopeDrives.Add(drive);
+            return;
+         }
          drives.Add(drive);
-         DriveListChanged?.Invoke();
+         if (!addingDevice)
+         {
+            RaiseDriveListChanged();
+         }
+      }
+
+      private void RaiseDriveListChanged()
+      {
+         var told = toldList;
+         toldList = drives;
+         try
+         {
+            DriveListChanged?.Invoke();
+         }
+         finally
+         {
+            toldList = told;
+         }
+      }
+
+      private void RaiseScopeDriveListChanged()
+      {
+         var told = toldList;
+         toldList = scopeDrives;
+         try
+         {
+            ScopeDriveListChanged?.Invoke();
+         }
+         finally
+         {
+            toldList = told;
+         }
       }
 
       private DriveDefinition Find(string driveType) => definitions.FirstOrDefault(definition => definition.driveID == driveType) ?? definitions.First();
@@ -310,16 +361,21 @@ namespace DriveSupport
       /// </summary>
       public Drive D9CTSPDRISN(DriveDefinition definition, int code, PowerType power, DriveDataSource source, int subCode)
       {
+         addingScopeDrive = true;
          var drive = CreateDrive(definition, code, power, source, subCode);
-         drives.Remove(drive);
-         scopeDrives.Add(drive);
-         ScopeDriveListChanged?.Invoke();
+         addingScopeDrive = false;
+         RaiseScopeDriveListChanged();
          return drive;
       }
 
+      /// <summary>
+      /// The scope's default drive: the dummy drive whose settings are set up offline.
+      /// </summary>
       public Drive D1CTDTSPDRIAE(string driveType, int code, int unit)
       {
-         return D9CTSPDRISN(Find(driveType), code, unit == 1 ? PowerType.HP : PowerType.KW, DriveDataSource.Offline, 0);
+         var drive = D9CTSPDRISN(Find(driveType), code, unit == 1 ? PowerType.HP : PowerType.KW, DriveDataSource.Offline, 0);
+         drive.DummyDrive = true;
+         return drive;
       }
 
       public void V2RMDRITE(ref Drive drive)
@@ -327,11 +383,11 @@ namespace DriveSupport
          if (drives.Remove(drive))
          {
             UpdateOnlineState();
-            DriveListChanged?.Invoke();
+            RaiseDriveListChanged();
          }
          else if (scopeDrives.Remove(drive))
          {
-            ScopeDriveListChanged?.Invoke();
+            RaiseScopeDriveListChanged();
          }
          drive = null;
       }
