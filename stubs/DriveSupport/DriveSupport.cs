@@ -352,7 +352,7 @@ namespace DriveSupport
       {
          var drive = CreateDrive(Find(driveType), 0, PowerType.KW, DriveDataSource.Offline, 0);
          drives.Remove(drive);
-         DriveListChanged?.Invoke();
+         RaiseDriveListChanged();
          return drive;
       }
 
