@@ -22,11 +22,14 @@ namespace DriveSupport
         /// <summary>The drive type has a PLC when the stand-in's PLC data file defines one.</summary>
         public bool SupportsPlc => GetSupportedPlcDefinitions() != null;
 
-        /// <summary>Serial number, PLC firmware version and type of the online drive at the address.</summary>
+        /// <summary>
+        /// Serial number (11 characters, as the PLC data file dialog asks for), PLC firmware version
+        /// and type of the online drive at the address.
+        /// </summary>
         public bool B0GTSLNRFDE(int address, out string serialNumber, out int firmwareVersion, out string driveType)
         {
             var device = DriveSupport?.LD3GTDVISLT().FirstOrDefault(drive => drive.IsOnline && drive.Address == address);
-            serialNumber = device == null ? "" : device.DriveType + address.ToString("D6");
+            serialNumber = device == null ? "" : device.DriveType + address.ToString().PadLeft(11 - device.DriveType.Length, '0');
             firmwareVersion = (int)(GetSupportedPlcDefinitions()?.firmwareVersion ?? 0);
             driveType = device?.DriveType ?? "";
             return device != null;
