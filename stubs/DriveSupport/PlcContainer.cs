@@ -540,6 +540,16 @@ namespace DriveSupport
                         DriveDescriptionChanged?.Invoke(this);
                     }
                     return false;
+                case "LOOKUP":
+                    // The input picks the table row; outside the table gives 0.
+                    List<PlcFunctionBlockLoopUp> rows = wrapper.LookUpList ?? new List<PlcFunctionBlockLoopUp>();
+                    return block.SetOutput(0, inputs[0] >= 0 && inputs[0] < rows.Count ? rows[inputs[0]].Value : 0);
+                case "INTERPOLATE":
+                    return block.SetOutput(0, Interpolate(wrapper.InterpolationList, inputs[0]));
+                case "READMODBUS":
+                case "WRITEMODBUS":
+                    // No Modbus device is on the simulated link.
+                    return false;
                 default:
                     throw new NotSupportedException("Unknown function " + wrapper.PlcEntry.function);
             }
@@ -550,6 +560,22 @@ namespace DriveSupport
             long min = wrapper.UnsignedBlock ? 0 : short.MinValue;
             long max = wrapper.UnsignedBlock ? ushort.MaxValue : short.MaxValue;
             return (int)Math.Max(min, Math.Min(max, value));
+        }
+
+        /// <summary>Straight line between the two table points around the input, held flat outside them.</summary>
+        private static int Interpolate(List<PlcFunctionBlockInterpolation> table, int input)
+        {
+            List<PlcFunctionBlockInterpolation> points = (table ?? new List<PlcFunctionBlockInterpolation>()).OrderBy(point => point.Index).ToList();
+            if (points.Count == 0)
+                return 0;
+            if (input <= points[0].Index)
+                return points[0].Value;
+            for (int i = 1; i < points.Count; i++)
+            {
+                if (input <= points[i].Index)
+                    return points[i - 1].Value + (int)((long)(points[i].Value - points[i - 1].Value) * (input - points[i - 1].Index) / (points[i].Index - points[i - 1].Index));
+            }
+            return points[points.Count - 1].Value;
         }
 
         private static int Decimals(PlcEntryWrapper wrapper)

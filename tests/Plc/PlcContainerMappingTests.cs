@@ -178,8 +178,8 @@ namespace Tests.Plc
         public void SignPropertyChoosesSignedOrUnsignedArithmetic()
         {
             BlockInstantiation sub = Place(Library(31));
-            Connect(Place(Library(2), "AI1"), sub, 0);
-            Connect(Place(Library(2), "SPEED"), sub, 1);
+            Connect(Place(Library(4), "AI1"), sub, 0);
+            Connect(Place(Library(4), "SPEED"), sub, 1);
             Connect(sub, Place(Library(11), "SPEEDREF"), 0);
             Register("SPEED").setValue(5);
 

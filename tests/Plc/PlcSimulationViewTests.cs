@@ -14,7 +14,7 @@ namespace Tests.Plc
             BlockInstantiation not = Place(Library(23));
             Connect(logicIn, not, 0);
             Connect(not, Place(Library(10), "DO1"), 0);
-            Connect(Place(Library(2), "AI1"), Place(Library(11), "AO1"), 0);
+            Connect(Place(Library(4), "AI1"), Place(Library(11), "AO1"), 0);
             BlockInstantiation status = Place(Library(40));
             Connect(status, Place(Library(10), "DO2"), 0);
             status.ConnectionPoints.Last().IsIntentionallyUnconnected = true;
