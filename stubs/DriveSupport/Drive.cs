@@ -28,6 +28,14 @@ namespace DriveSupport
       /// A new drive of the definition; it joins the drive list of the given DriveSupport.
       /// </summary>
       public Drive(DriveDefinition definition, int driveCode, DriveSupport driveSupport, PowerType powerUnits, int subCode)
+         : this(definition, driveCode, driveSupport, powerUnits, subCode, true)
+      {
+      }
+
+      /// <summary>
+      /// A new drive of the definition; it joins the drive list only when joinList is set.
+      /// </summary>
+      internal Drive(DriveDefinition definition, int driveCode, DriveSupport driveSupport, PowerType powerUnits, int subCode, bool joinList)
       {
          Definition = definition;
          DriveSupport = driveSupport;
@@ -48,7 +56,10 @@ namespace DriveSupport
             MaximumUserVariables = (int)definition.Number("userVariables")
          };
          MonitorDriveControl.Changed += (sender, e) => RaiseMonitorDataChanged();
-         driveSupport?.Add(this);
+         if (joinList)
+         {
+            driveSupport?.Add(this);
+         }
       }
 
       public event EventHandler MonitorDataChanged;
@@ -106,7 +117,10 @@ namespace DriveSupport
       public bool IsOnline => DriveDataSource == DriveDataSource.Online;
       public bool SupportVisible => false;
       public bool SupportsPlcParam => false;
-      public bool ReadUserParam => false;
+      /// <summary>
+      /// The user defaults are there once they were read from the drive.
+      /// </summary>
+      public bool ReadUserParam { get; private set; }
       public int GroupCount => groups.Count;
       public string DefaultGroupName => groups.Count > 1 ? groups[1].GroupName : groups[0].GroupName;
       public string DefaultFilename => DriveType + "_" + Address.ToString("D2", CultureInfo.InvariantCulture);
@@ -117,9 +131,9 @@ namespace DriveSupport
       public bool B0RDGPZR { get; private set; }
 
       /// <summary>
-      /// Groups 1 to 9 are in memory from the start.
+      /// Groups 1 to 9 are there once the drive was read.
       /// </summary>
-      public bool ReadGroup1To9 => true;
+      public bool ReadGroup1To9 { get; private set; }
 
       public int Address
       {
@@ -178,7 +192,7 @@ namespace DriveSupport
       /// <summary>
       /// The simulated device at this drive's address.
       /// </summary>
-      private Drive Device => DriveSupport?.LD3GTDVISLT().FirstOrDefault(drive => drive.IsOnline && drive.Address == Address);
+      private Drive Device => DriveSupport?.DeviceAt(Address);
 
       public string DriveTypeText() => Definition.DriveName;
 
@@ -280,7 +294,7 @@ namespace DriveSupport
       }
 
       /// <summary>
-      /// Restores the defaults in the device (index 0 factory, else user defaults).
+      /// Restores the defaults in the device (index 1 factory, 2 user defaults).
       /// </summary>
       public bool B0STDTDM2DE(int driveAddress, int index)
       {
@@ -291,7 +305,7 @@ namespace DriveSupport
          }
          foreach (var parameter in device.AllParameters)
          {
-            parameter.InternalValue = index == 0 ? parameter.DefaultInternalValue : parameter.UserDefaultInternalValue;
+            parameter.InternalValue = index == 2 ? parameter.UserDefaultInternalValue : parameter.DefaultInternalValue;
          }
          if (device != this)
          {
@@ -317,14 +331,14 @@ namespace DriveSupport
       }
 
       /// <summary>
-      /// Index 1 makes the current values the user defaults; index 0 clears them back to the factory defaults.
+      /// Index 0 makes the current values the user defaults; index 1 clears them back to the factory defaults.
       /// </summary>
       public bool B0UEUDTCL(int driveAddress, int index, out string errorMessage)
       {
          errorMessage = "";
          foreach (var parameter in AllParameters)
          {
-            parameter.UserDefaultInternalValue = index == 1 ? parameter.InternalValue : parameter.DefaultInternalValue;
+            parameter.UserDefaultInternalValue = index == 0 ? parameter.InternalValue : parameter.DefaultInternalValue;
          }
          UserParamStateChanged?.Invoke(this, true);
          return true;
@@ -334,7 +348,7 @@ namespace DriveSupport
 
       private bool ReadFrom(int driveAddress, DriveComms comms)
       {
-         var device = DriveSupport?.LD3GTDVISLT().FirstOrDefault(drive => drive.IsOnline && drive.Address == driveAddress);
+         var device = DriveSupport?.DeviceAt(driveAddress);
          if (device == null || comms == null || !comms.IsOpen)
          {
             return false;
@@ -348,7 +362,7 @@ namespace DriveSupport
 
       public bool TriggerBulkParamGroup0Read(int driveAddress, DriveComms comms) => ReadFrom(driveAddress, comms);
 
-      public bool ReadParameterListFromDrive(int driveAddress, IProgressFeedback progress, DriveComms comms) => ReadFrom(driveAddress, comms);
+      public bool ReadParameterListFromDrive(int driveAddress, IProgressFeedback progress, DriveComms comms) => ReadGroup1To9 = ReadFrom(driveAddress, comms);
 
       public bool ReadBulkParamGroup0FromDrive(int driveAddress, IProgressFeedback progress, DriveComms comms) => B0RDGPZR = ReadFrom(driveAddress, comms);
 
@@ -356,14 +370,14 @@ namespace DriveSupport
 
       public bool B0RUPPMSFD(int driveAddress, IProgressFeedback progress, DriveComms comms) => ReadFrom(driveAddress, comms);
 
-      public bool ReadUserDefaultParameterListFromDrive(DriveComms.TargetDevice target, int driveAddress, IProgressFeedback progress, DriveComms comms) => ReadFrom(driveAddress, comms);
+      public bool ReadUserDefaultParameterListFromDrive(DriveComms.TargetDevice target, int driveAddress, IProgressFeedback progress, DriveComms comms) => ReadUserParam = ReadFrom(driveAddress, comms);
 
       /// <summary>
-      /// Writes every value into the device at the address.
+      /// Writes every value into the device at the address (-1: at this drive's own address).
       /// </summary>
       public bool B0WEPASTDE(IProgressFeedback progress, int driveAddress)
       {
-         var device = DriveSupport?.LD3GTDVISLT().FirstOrDefault(drive => drive.IsOnline && drive.Address == driveAddress);
+         var device = DriveSupport?.DeviceAt(driveAddress < 0 ? Address : driveAddress);
          if (device == null || !DriveSupport.IsCommsSetup)
          {
             return false;

@@ -216,19 +216,7 @@ namespace DriveSupport
          drives.RemoveAll(drive => drive.IsOnline);
          if (maxAddress >= 1)
          {
-            if (device == null)
-            {
-               var definition = definitions.First();
-               device = new Drive(definition, ParseHexValue(definition.paramSet[0].driveCode[0].code), this, PowerType.KW, 0)
-               {
-                  Address = 1,
-                  DriveDataSource = DriveDataSource.Online
-               };
-            }
-            else
-            {
-               drives.Add(device);
-            }
+            drives.Add(DeviceAt(1));
          }
          UpdateOnlineState();
          DriveListChanged?.Invoke();
@@ -331,11 +319,32 @@ namespace DriveSupport
       private Drive DriveAt(int address) => drives.FirstOrDefault(drive => drive.Address == address);
 
       /// <summary>
+      /// The simulated drive answers on the link at address 1, whether a scan put it on the drive list or not.
+      /// </summary>
+      internal Drive DeviceAt(int address)
+      {
+         if (address != 1)
+         {
+            return null;
+         }
+         if (device == null)
+         {
+            var definition = definitions.First();
+            device = new Drive(definition, ParseHexValue(definition.paramSet[0].driveCode[0].code), this, PowerType.KW, 0, false)
+            {
+               Address = 1,
+               DriveDataSource = DriveDataSource.Online
+            };
+         }
+         return device;
+      }
+
+      /// <summary>
       /// Reads the drive at the address: its values come into an offline copy of it.
       /// </summary>
       public void ReadFromDrive(int address, IProgressFeedback progress, bool showProgress)
       {
-         var source = DriveAt(address);
+         var source = IsCommsSetup ? DeviceAt(address) : null;
          if (source == null)
          {
             return;
@@ -348,7 +357,7 @@ namespace DriveSupport
       public Drive CloneFromDrive(int address, int targetAddress, IProgressFeedback progress, bool licensed, bool allowReadPlc, out bool isLicenceNotObtained)
       {
          isLicenceNotObtained = false;
-         var source = DriveAt(address);
+         var source = IsCommsSetup ? DeviceAt(address) : null;
          if (source == null)
          {
             return null;

@@ -131,12 +131,21 @@ namespace DriveSupport
 
    public partial class DriveSupport
    {
+      /// <summary>
+      /// The drive of a file joins the list with its values in place; an offline one takes the
+      /// place of an offline drive at its address.
+      /// </summary>
       private Drive CreateDrive(ParamProgram program, DriveDataSource source)
       {
-         var drive = CreateDrive(Find(program.DriveType), program.DriveCode, program.PowerUnits, source, program.SubCode);
+         var drive = new Drive(Find(program.DriveType), program.DriveCode, this, program.PowerUnits, program.SubCode, false) { DriveDataSource = source };
          drive.Address = program.Address;
          string ignored;
          drive.Apply(program, out ignored);
+         if (source == DriveDataSource.Offline)
+         {
+            drives.RemoveAll(other => other.DriveDataSource == DriveDataSource.Offline && other.Address == program.Address);
+         }
+         Add(drive);
          return drive;
       }
 
