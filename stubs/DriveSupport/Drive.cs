@@ -179,11 +179,12 @@ namespace DriveSupport
       internal IEnumerable<Parameter> AllParameters => groups.SelectMany(group => group.Parameters);
 
       /// <summary>
-      /// Takes every parameter value of another drive of the same definition.
+      /// Takes every parameter value (or only those of group 0) of another drive of the same definition.
       /// </summary>
-      internal void CopyValuesFrom(Drive source)
+      internal void CopyValuesFrom(Drive source, bool group0Only = false)
       {
-         foreach (var pair in AllParameters.Zip(source.AllParameters, (mine, theirs) => new { mine, theirs }))
+         var mine = group0Only ? groups[0].Parameters : AllParameters;
+         foreach (var pair in mine.Zip(group0Only ? source.groups[0].Parameters : source.AllParameters, (own, theirs) => new { mine = own, theirs }))
          {
             pair.mine.InternalValue = pair.theirs.InternalValue;
          }
@@ -346,7 +347,7 @@ namespace DriveSupport
 
       public DriveComms GetNewComms() => new DriveComms(DriveSupport);
 
-      private bool ReadFrom(int driveAddress, DriveComms comms)
+      private bool ReadFrom(int driveAddress, DriveComms comms, bool group0Only = false)
       {
          var device = DriveSupport?.DeviceAt(driveAddress);
          if (device == null || comms == null || !comms.IsOpen)
@@ -355,18 +356,18 @@ namespace DriveSupport
          }
          if (device != this)
          {
-            CopyValuesFrom(device);
+            CopyValuesFrom(device, group0Only);
          }
          return true;
       }
 
-      public bool TriggerBulkParamGroup0Read(int driveAddress, DriveComms comms) => ReadFrom(driveAddress, comms);
+      public bool TriggerBulkParamGroup0Read(int driveAddress, DriveComms comms) => ReadFrom(driveAddress, comms, true);
 
       public bool ReadParameterListFromDrive(int driveAddress, IProgressFeedback progress, DriveComms comms) => ReadGroup1To9 = ReadFrom(driveAddress, comms);
 
-      public bool ReadBulkParamGroup0FromDrive(int driveAddress, IProgressFeedback progress, DriveComms comms) => B0RDGPZR = ReadFrom(driveAddress, comms);
+      public bool ReadBulkParamGroup0FromDrive(int driveAddress, IProgressFeedback progress, DriveComms comms) => B0RDGPZR = ReadFrom(driveAddress, comms, true);
 
-      public bool B0RPMGZRFDV(int driveAddress, IProgressFeedback progress, DriveComms comms) => B0RDGPZR = ReadFrom(driveAddress, comms);
+      public bool B0RPMGZRFDV(int driveAddress, IProgressFeedback progress, DriveComms comms) => B0RDGPZR = ReadFrom(driveAddress, comms, true);
 
       public bool B0RUPPMSFD(int driveAddress, IProgressFeedback progress, DriveComms comms) => ReadFrom(driveAddress, comms);
 
