@@ -38,7 +38,7 @@ namespace Elrivia.OptiToolsStudio
         private bool IsValidFile(string path)
         {
             bool isValidFile = false;
-            string extension = System.IO.Path.GetExtension(path);
+            string extension = System.IO.Path.GetExtension(path).TrimStart('.');
             foreach (string supportedExtension in supportedExtensions)
             {
                 // Ordinal, case-sensitive match against each branded extension; the first hit ends

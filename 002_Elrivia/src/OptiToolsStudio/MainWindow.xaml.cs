@@ -2009,7 +2009,7 @@ namespace Elrivia.OptiToolsStudio
         /// </summary>
         private void DropFile(string filePath)
         {
-            var fileExtension = System.IO.Path.GetExtension(filePath);
+            var fileExtension = System.IO.Path.GetExtension(filePath).TrimStart('.');
 
 			// The selection is set before the file is handed to the tool.
 			if (toolSelector.ParameterToolAvailable && fileExtension == BrandingStrings.parameterFileExtension)
