@@ -93,7 +93,10 @@ namespace DriveSupport
          get { return isConnected && IsOnline; }
          set { isConnected = value; }
       }
-      public int TerminalStatus { get; set; }
+      /// <summary>
+      /// Bit 0: the drive is enabled (running).
+      /// </summary>
+      public int TerminalStatus => MonitorDriveControl.DriveCurrentStatus == MonitorDriveControl.RawRunning ? 1 : 0;
       public bool ShowUserParam { get; set; }
       public bool IsCopiedParam { get; set; }
       public bool IsDriveCtrlModeHandled { get; set; }

@@ -110,6 +110,7 @@ namespace DriveSupport
                parameter.ShortDescription = (string)element.Attribute("short");
                parameter.LongDescription = (string)element.Attribute("long") ?? "";
                parameter.IsReadOnly = (bool?)element.Attribute("readOnly") ?? false;
+               parameter.NoCtrlModeChangeInConnectMode = (bool?)element.Attribute("noCtrlModeChange") ?? false;
                parameter.UserDefaultInternalValue = parameter.DefaultInternalValue;
                parameter.SetToDefault();
                group.Parameters.Add(parameter);

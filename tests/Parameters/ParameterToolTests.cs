@@ -168,5 +168,23 @@ namespace Tests.Parameters
             var device = driveSupport.LD3GTDVISLT().Single(other => other.IsOnline);
             Assert.Equal("12.5 Hz", FirstRangeView(new ParameterTableView(device)).ValueWithUnits);
         }
+
+        // The editor's control-mode rule (ParameterValueEditControl.OnComboSelectionChanged).
+        [Fact]
+        public void ControlModeIsGuardedOnlyWhileTheConnectedDriveRuns()
+        {
+            var drive = ScanDrive();
+            var controlMode = new ListParameterView(drive.GetGroupParameters(drive.DefaultGroupName).OfType<ListParameter>().Single(parameter => parameter.ParamNum == 12), drive);
+            var panel = new Elrivia.Monitor.DriveControlPanelView(new Elrivia.Monitor.Drive(drive));
+            drive.IsMonitorEnable = true;
+            panel.IsLocalControlSelected = true;
+
+            panel.StartSelected();
+            Assert.False(controlMode.NoCtrlModeChangedWhenConnected);
+            drive.DriveSupport.IsConnect = true;
+            Assert.True(controlMode.NoCtrlModeChangedWhenConnected);
+            panel.StopSelected();
+            Assert.False(controlMode.NoCtrlModeChangedWhenConnected);
+        }
     }
 }
