@@ -216,7 +216,7 @@ namespace DriveSupport
          drives.RemoveAll(drive => drive.IsOnline);
          if (maxAddress >= 1)
          {
-            drives.Add(DeviceAt(1));
+            drives.Add(DeviceAt(1) ?? device);
          }
          UpdateOnlineState();
          DriveListChanged?.Invoke();
@@ -319,14 +319,11 @@ namespace DriveSupport
       private Drive DriveAt(int address) => drives.FirstOrDefault(drive => drive.Address == address);
 
       /// <summary>
-      /// The simulated drive answers on the link at address 1, whether a scan put it on the drive list or not.
+      /// The simulated drive answers on the link at its address (1 at first), whether a scan put it on
+      /// the drive list or not.
       /// </summary>
       internal Drive DeviceAt(int address)
       {
-         if (address != 1)
-         {
-            return null;
-         }
          if (device == null)
          {
             var definition = definitions.First();
@@ -336,7 +333,7 @@ namespace DriveSupport
                DriveDataSource = DriveDataSource.Online
             };
          }
-         return device;
+         return device.Address == address ? device : null;
       }
 
       /// <summary>
