@@ -28,7 +28,7 @@ namespace DriveSupport
         /// </summary>
         public bool B0GTSLNRFDE(int address, out string serialNumber, out int firmwareVersion, out string driveType)
         {
-            var device = DriveSupport?.DriveList.FirstOrDefault(drive => drive.IsOnline && drive.Address == address);
+            var device = DriveSupport?.DeviceAt(address);
             serialNumber = device == null ? "" : device.DriveType + address.ToString().PadLeft(11 - device.DriveType.Length, '0');
             firmwareVersion = (int)(GetSupportedPlcDefinitions()?.firmwareVersion ?? 0);
             driveType = device?.DriveType ?? "";

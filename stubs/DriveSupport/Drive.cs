@@ -30,6 +30,14 @@ namespace DriveSupport
       /// A new drive of the definition; it joins the drive list of the given DriveSupport.
       /// </summary>
       public Drive(DriveDefinition definition, int driveCode, DriveSupport driveSupport, PowerType powerUnits, int subCode)
+         : this(definition, driveCode, driveSupport, powerUnits, subCode, true)
+      {
+      }
+
+      /// <summary>
+      /// A new drive of the definition; it joins the drive list only when joinList is set.
+      /// </summary>
+      internal Drive(DriveDefinition definition, int driveCode, DriveSupport driveSupport, PowerType powerUnits, int subCode, bool joinList)
       {
          Definition = definition;
          DriveSupport = driveSupport;
@@ -50,7 +58,10 @@ namespace DriveSupport
             MaximumUserVariables = (int)definition.Number("userVariables")
          };
          MonitorDriveControl.Changed += (sender, e) => RaiseMonitorDataChanged();
-         driveSupport?.Add(this);
+         if (joinList)
+         {
+            driveSupport?.Add(this);
+         }
       }
 
       public event EventHandler MonitorDataChanged;
@@ -84,7 +95,10 @@ namespace DriveSupport
          get { return isConnected && IsOnline; }
          set { isConnected = value; }
       }
-      public int TerminalStatus { get; set; }
+      /// <summary>
+      /// Bit 0: the drive is enabled (running).
+      /// </summary>
+      public int TerminalStatus => MonitorDriveControl.DriveCurrentStatus == MonitorDriveControl.RawRunning ? 1 : 0;
       public bool ShowUserParam { get; set; }
       public bool IsCopiedParam { get; set; }
       public bool IsDriveCtrlModeHandled { get; set; }
@@ -108,7 +122,10 @@ namespace DriveSupport
       public bool IsOnline => DriveDataSource == DriveDataSource.Online;
       public bool SupportVisible => false;
       public bool SupportsPlcParam => false;
-      public bool ReadUserParam => false;
+      /// <summary>
+      /// The user defaults are there once they were read from the drive.
+      /// </summary>
+      public bool ReadUserParam { get; private set; }
       public int GroupCount => groups.Count;
       public string DefaultGroupName => groups.Count > 1 ? groups[1].GroupName : groups[0].GroupName;
       public string DefaultFilename => DriveType + "_" + Address.ToString("D2", CultureInfo.InvariantCulture);
@@ -119,9 +136,9 @@ namespace DriveSupport
       public bool B0RDGPZR { get; private set; }
 
       /// <summary>
-      /// Groups 1 to 9 are in memory from the start.
+      /// Groups 1 to 9 are there once the drive was read.
       /// </summary>
-      public bool ReadGroup1To9 => true;
+      public bool ReadGroup1To9 { get; private set; }
 
       public int Address
       {
@@ -167,11 +184,12 @@ namespace DriveSupport
       internal IEnumerable<Parameter> AllParameters => groups.SelectMany(group => group.Parameters);
 
       /// <summary>
-      /// Takes every parameter value of another drive of the same definition.
+      /// Takes every parameter value (or only those of group 0) of another drive of the same definition.
       /// </summary>
-      internal void CopyValuesFrom(Drive source)
+      internal void CopyValuesFrom(Drive source, bool group0Only = false)
       {
-         foreach (var pair in AllParameters.Zip(source.AllParameters, (mine, theirs) => new { mine, theirs }))
+         var mine = group0Only ? groups[0].Parameters : AllParameters;
+         foreach (var pair in mine.Zip(group0Only ? source.groups[0].Parameters : source.AllParameters, (own, theirs) => new { mine = own, theirs }))
          {
             pair.mine.InternalValue = pair.theirs.InternalValue;
          }
@@ -180,7 +198,7 @@ namespace DriveSupport
       /// <summary>
       /// The simulated device at this drive's address.
       /// </summary>
-      private Drive Device => DriveSupport?.DriveList.FirstOrDefault(drive => drive.IsOnline && drive.Address == Address);
+      private Drive Device => DriveSupport?.DeviceAt(Address);
 
       public string DriveTypeText() => Definition.DriveName;
 
@@ -282,7 +300,7 @@ namespace DriveSupport
       }
 
       /// <summary>
-      /// Restores the defaults in the device (index 0 factory, else user defaults).
+      /// Restores the defaults in the device (index 1 factory, 2 user defaults).
       /// </summary>
       public bool B0STDTDM2DE(int driveAddress, int index)
       {
@@ -293,7 +311,7 @@ namespace DriveSupport
          }
          foreach (var parameter in device.AllParameters)
          {
-            parameter.InternalValue = index == 0 ? parameter.DefaultInternalValue : parameter.UserDefaultInternalValue;
+            parameter.InternalValue = index == 2 ? parameter.UserDefaultInternalValue : parameter.DefaultInternalValue;
          }
          if (device != this)
          {
@@ -319,14 +337,14 @@ namespace DriveSupport
       }
 
       /// <summary>
-      /// Index 1 makes the current values the user defaults; index 0 clears them back to the factory defaults.
+      /// Index 0 makes the current values the user defaults; index 1 clears them back to the factory defaults.
       /// </summary>
       public bool B0UEUDTCL(int driveAddress, int index, out string errorMessage)
       {
          errorMessage = "";
          foreach (var parameter in AllParameters)
          {
-            parameter.UserDefaultInternalValue = index == 1 ? parameter.InternalValue : parameter.DefaultInternalValue;
+            parameter.UserDefaultInternalValue = index == 0 ? parameter.InternalValue : parameter.DefaultInternalValue;
          }
          UserParamStateChanged?.Invoke(this, true);
          return true;
@@ -334,38 +352,38 @@ namespace DriveSupport
 
       public DriveComms GetNewComms() => new DriveComms(DriveSupport);
 
-      private bool ReadFrom(int driveAddress, DriveComms comms)
+      private bool ReadFrom(int driveAddress, DriveComms comms, bool group0Only = false)
       {
-         var device = DriveSupport?.DriveList.FirstOrDefault(drive => drive.IsOnline && drive.Address == driveAddress);
+         var device = DriveSupport?.DeviceAt(driveAddress);
          if (device == null || comms == null || !comms.IsOpen)
          {
             return false;
          }
          if (device != this)
          {
-            CopyValuesFrom(device);
+            CopyValuesFrom(device, group0Only);
          }
          return true;
       }
 
-      public bool TriggerBulkParamGroup0Read(int driveAddress, DriveComms comms) => ReadFrom(driveAddress, comms);
+      public bool TriggerBulkParamGroup0Read(int driveAddress, DriveComms comms) => ReadFrom(driveAddress, comms, true);
 
-      public bool ReadParameterListFromDrive(int driveAddress, IProgressFeedback progress, DriveComms comms) => ReadFrom(driveAddress, comms);
+      public bool ReadParameterListFromDrive(int driveAddress, IProgressFeedback progress, DriveComms comms) => ReadGroup1To9 = ReadFrom(driveAddress, comms);
 
-      public bool ReadBulkParamGroup0FromDrive(int driveAddress, IProgressFeedback progress, DriveComms comms) => B0RDGPZR = ReadFrom(driveAddress, comms);
+      public bool ReadBulkParamGroup0FromDrive(int driveAddress, IProgressFeedback progress, DriveComms comms) => B0RDGPZR = ReadFrom(driveAddress, comms, true);
 
-      public bool B0RPMGZRFDV(int driveAddress, IProgressFeedback progress, DriveComms comms) => B0RDGPZR = ReadFrom(driveAddress, comms);
+      public bool B0RPMGZRFDV(int driveAddress, IProgressFeedback progress, DriveComms comms) => B0RDGPZR = ReadFrom(driveAddress, comms, true);
 
       public bool B0RUPPMSFD(int driveAddress, IProgressFeedback progress, DriveComms comms) => ReadFrom(driveAddress, comms);
 
-      public bool ReadUserDefaultParameterListFromDrive(DriveComms.TargetDevice target, int driveAddress, IProgressFeedback progress, DriveComms comms) => ReadFrom(driveAddress, comms);
+      public bool ReadUserDefaultParameterListFromDrive(DriveComms.TargetDevice target, int driveAddress, IProgressFeedback progress, DriveComms comms) => ReadUserParam = ReadFrom(driveAddress, comms);
 
       /// <summary>
-      /// Writes every value into the device at the address.
+      /// Writes every value into the device at the address (-1: at this drive's own address).
       /// </summary>
       public bool B0WEPASTDE(IProgressFeedback progress, int driveAddress)
       {
-         var device = DriveSupport?.DriveList.FirstOrDefault(drive => drive.IsOnline && drive.Address == driveAddress);
+         var device = DriveSupport?.DeviceAt(driveAddress < 0 ? Address : driveAddress);
          if (device == null || !DriveSupport.IsCommsSetup)
          {
             return false;

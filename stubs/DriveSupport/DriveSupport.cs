@@ -38,7 +38,6 @@ namespace DriveSupport
       private Drive device;
       private List<Drive> toldList;
       private bool addingScopeDrive;
-      private bool addingDevice;
 
       public DriveSupport()
       {
@@ -225,22 +224,7 @@ namespace DriveSupport
          drives.RemoveAll(drive => drive.IsOnline);
          if (maxAddress >= 1)
          {
-            if (device == null)
-            {
-               var definition = definitions.First();
-               // The list change is told below, once the device answers online at its address.
-               addingDevice = true;
-               device = new Drive(definition, ParseHexValue(definition.paramSet[0].driveCode[0].code), this, PowerType.KW, 0)
-               {
-                  Address = 1,
-                  DriveDataSource = DriveDataSource.Online
-               };
-               addingDevice = false;
-            }
-            else
-            {
-               drives.Add(device);
-            }
+            drives.Add(DeviceAt(1) ?? device);
          }
          UpdateOnlineState();
          RaiseDriveListChanged();
@@ -275,11 +259,6 @@ namespace DriveSupport
       /// </summary>
       public List<Drive> LD3GTDVISLT() => toldList ?? (IsScopeMode ? scopeDrives : drives);
 
-      /// <summary>
-      /// The drives (the simulated device among them once found), whatever the mode.
-      /// </summary>
-      internal List<Drive> DriveList => drives;
-
       internal void Add(Drive drive)
       {
          if (addingScopeDrive)
@@ -288,10 +267,7 @@ namespace DriveSupport
             return;
          }
          drives.Add(drive);
-         if (!addingDevice)
-         {
-            RaiseDriveListChanged();
-         }
+         RaiseDriveListChanged();
       }
 
       private void RaiseDriveListChanged()
@@ -400,11 +376,29 @@ namespace DriveSupport
       private Drive DriveAt(int address) => drives.FirstOrDefault(drive => drive.Address == address);
 
       /// <summary>
+      /// The simulated drive answers on the link at its address (1 at first), whether a scan put it on
+      /// the drive list or not.
+      /// </summary>
+      internal Drive DeviceAt(int address)
+      {
+         if (device == null)
+         {
+            var definition = definitions.First();
+            device = new Drive(definition, ParseHexValue(definition.paramSet[0].driveCode[0].code), this, PowerType.KW, 0, false)
+            {
+               Address = 1,
+               DriveDataSource = DriveDataSource.Online
+            };
+         }
+         return device.Address == address ? device : null;
+      }
+
+      /// <summary>
       /// Reads the drive at the address: its values come into an offline copy of it.
       /// </summary>
       public void ReadFromDrive(int address, IProgressFeedback progress, bool showProgress)
       {
-         var source = DriveAt(address);
+         var source = IsCommsSetup ? DeviceAt(address) : null;
          if (source == null)
          {
             return;
@@ -417,7 +411,7 @@ namespace DriveSupport
       public Drive CloneFromDrive(int address, int targetAddress, IProgressFeedback progress, bool licensed, bool allowReadPlc, out bool isLicenceNotObtained)
       {
          isLicenceNotObtained = false;
-         var source = DriveAt(address);
+         var source = IsCommsSetup ? DeviceAt(address) : null;
          if (source == null)
          {
             return null;
