@@ -109,9 +109,11 @@ namespace Tests.Enet
             var ready = process.StandardOutput.ReadLineAsync();
             if (!ready.Wait(TimeSpan.FromSeconds(10)) || ready.Result != "ready")
             {
+                process.Kill();
+                string error = process.StandardError.ReadToEnd();
                 Dispose();
                 throw new InvalidOperationException("The FTP test server did not start (needs python3-pyftpdlib: " +
-                    "apt-get install python3-pyftpdlib, and root for port 21): " + process.StandardError.ReadToEnd());
+                    "apt-get install python3-pyftpdlib, and root for port 21): " + error);
             }
         }
 
