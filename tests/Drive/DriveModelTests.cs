@@ -13,7 +13,8 @@ namespace Tests.Drive
     /// </summary>
     public class DriveModelTests
     {
-        private static global::DriveSupport.Drive ScanDrive()
+        /// <summary>The drive a scan finds on the simulated link (shared by the model tests).</summary>
+        internal static global::DriveSupport.Drive ScanDrive()
         {
             var driveSupport = new global::DriveSupport.DriveSupport();
             Assert.True(driveSupport.SetupCommunication(null, out string error), error);

@@ -11,18 +11,10 @@ namespace Tests.Monitor
     /// </summary>
     public class MonitorControlTests
     {
-        private static global::DriveSupport.Drive ScanDrive()
-        {
-            var driveSupport = new global::DriveSupport.DriveSupport();
-            Assert.True(driveSupport.SetupCommunication(null, out string error), error);
-            driveSupport.B1STTRLTMMD(null, 247);
-            return driveSupport.LD3GTDVISLT().Single(drive => drive.Address == 1);
-        }
-
         [Fact]
         public void LocalControlIsOfferedOnlyWhileMonitoredAndNotRunning()
         {
-            var actualDrive = ScanDrive();
+            var actualDrive = Tests.Drive.DriveModelTests.ScanDrive();
             var panel = new DriveControlPanelView(new Elrivia.Monitor.Drive(actualDrive));
 
             Assert.False(panel.CanSelectLocalControl);
@@ -40,7 +32,7 @@ namespace Tests.Monitor
         [Fact]
         public void StartReversesARunningBipolarDriveAndStopResetsATrip()
         {
-            var actualDrive = ScanDrive();
+            var actualDrive = Tests.Drive.DriveModelTests.ScanDrive();
             var drive = new Elrivia.Monitor.Drive(actualDrive);
             var panel = new DriveControlPanelView(drive);
             actualDrive.IsMonitorEnable = true;
@@ -64,7 +56,7 @@ namespace Tests.Monitor
         [Fact]
         public void UserConfigurableVariablesAreTheUsersChoices()
         {
-            var drive = new Elrivia.Monitor.Drive(ScanDrive());
+            var drive = new Elrivia.Monitor.Drive(Tests.Drive.DriveModelTests.ScanDrive());
 
             Assert.Equal(new[] { "Speed", "Status" }, drive.Definition.GetMandatoryVariables().Select(variable => variable.Name));
             Assert.Equal(new[] { "Motor current", "DC bus voltage", "Output power" }, drive.Definition.GetOptionalVariables().Select(variable => variable.Name));

@@ -30,14 +30,6 @@ namespace Tests.Parameters
             ParameterTableView.ProgressIndicator = new Progress();
         }
 
-        private static global::DriveSupport.Drive ScanDrive()
-        {
-            var driveSupport = new global::DriveSupport.DriveSupport();
-            Assert.True(driveSupport.SetupCommunication(null, out string error), error);
-            driveSupport.B1STTRLTMMD(null, 247);
-            return driveSupport.LD3GTDVISLT().Single(drive => drive.Address == 1);
-        }
-
         private static RangeParameterView FirstRangeView(ParameterTableView table)
         {
             return table.SelectedParameters.OfType<RangeParameterView>().First();
@@ -47,7 +39,7 @@ namespace Tests.Parameters
         [Fact]
         public void RangeParameterRefusesAValueOutOfRangeAndTakesOneInRange()
         {
-            var view = FirstRangeView(new ParameterTableView(ScanDrive()));
+            var view = FirstRangeView(new ParameterTableView(Tests.Drive.DriveModelTests.ScanDrive()));
 
             view.UserParamEditing = true;
             Assert.Throws<ApplicationException>(() => view.Value = "500.1");
@@ -64,7 +56,7 @@ namespace Tests.Parameters
         [Fact]
         public void BrowsingGroupsListsTheGroupAndAnEditMarksTheTableChanged()
         {
-            var drive = ScanDrive();
+            var drive = Tests.Drive.DriveModelTests.ScanDrive();
             var table = new ParameterTableView(drive);
             int? announced = null;
             table.SelectedGroupChanged += (sender, group) => announced = group;
@@ -82,7 +74,7 @@ namespace Tests.Parameters
         [Fact]
         public void AnOnlineDriveIsReadOnceOnSelection()
         {
-            var table = new ParameterTableView(ScanDrive());
+            var table = new ParameterTableView(Tests.Drive.DriveModelTests.ScanDrive());
 
             Assert.True(table.UploadAllParametersNeeded());
             Assert.True(table.SetupCommunication(out string error), error);
@@ -95,7 +87,7 @@ namespace Tests.Parameters
         [Fact]
         public void SavedParameterFileLoadsBackAndAsAnOfflineDriveInPlaceOfTheOneAtItsAddress()
         {
-            var drive = ScanDrive();
+            var drive = Tests.Drive.DriveModelTests.ScanDrive();
             var table = new ParameterTableView(drive);
             FirstRangeView(table).Value = "25.5";
             var file = Path.GetTempFileName();
@@ -129,7 +121,7 @@ namespace Tests.Parameters
         [Fact]
         public void FactoryAndUserDefaultsAreRestoredInTheDrive()
         {
-            var drive = ScanDrive();
+            var drive = Tests.Drive.DriveModelTests.ScanDrive();
             var table = new ParameterTableView(drive);
             var view = FirstRangeView(table);
             view.Value = "20";
@@ -173,7 +165,7 @@ namespace Tests.Parameters
         [Fact]
         public void ControlModeIsGuardedOnlyWhileTheConnectedDriveRuns()
         {
-            var drive = ScanDrive();
+            var drive = Tests.Drive.DriveModelTests.ScanDrive();
             var controlMode = new ListParameterView(drive.GetGroupParameters(drive.DefaultGroupName).OfType<ListParameter>().Single(parameter => parameter.ParamNum == 12), drive);
             var panel = new Elrivia.Monitor.DriveControlPanelView(new Elrivia.Monitor.Drive(drive));
             drive.IsMonitorEnable = true;

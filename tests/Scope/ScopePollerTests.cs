@@ -13,14 +13,6 @@ namespace Tests.Scope
     /// </summary>
     public class ScopePollerTests
     {
-        private static global::DriveSupport.Drive ScanDrive()
-        {
-            var driveSupport = new global::DriveSupport.DriveSupport();
-            Assert.True(driveSupport.SetupCommunication(null, out string error), error);
-            driveSupport.B1STTRLTMMD(null, 247);
-            return driveSupport.LD3GTDVISLT().Single(drive => drive.Address == 1);
-        }
-
         /// <summary>The scanned drive running under local control at the speed given.</summary>
         private static Elrivia.Monitor.Drive Run(global::DriveSupport.Drive drive, double speed)
         {
@@ -33,7 +25,7 @@ namespace Tests.Scope
         [Fact]
         public void LoggedDataTableStoresSamplesInTheOrderTheScopeReadsThem()
         {
-            var drive = ScanDrive();
+            var drive = Tests.Drive.DriveModelTests.ScanDrive();
             var monitor = Run(drive, 0);
             LoggableItemDefinition[] items = drive.ScopeItemList.Take(2).ToArray();
             var poller = new DriveDataPollerController(5, 4, drive);
@@ -69,7 +61,7 @@ namespace Tests.Scope
         [Fact]
         public void LevelTriggerFiresOnceTheFirstChannelCrossesTheLevel()
         {
-            var drive = ScanDrive();
+            var drive = Tests.Drive.DriveModelTests.ScanDrive();
             var monitor = Run(drive, 10);
             LoggableItemDefinition speedItem = drive.ScopeItemList.First();
             var poller = new DriveDataPollerController(5, 4, drive);
@@ -97,7 +89,7 @@ namespace Tests.Scope
         [Fact]
         public void PolledSamplesAreConvertedByEachChannelsRule()
         {
-            var drive = ScanDrive();
+            var drive = Tests.Drive.DriveModelTests.ScanDrive();
             var monitor = Run(drive, 20);
             monitor.Reverse();
             var poller = new DriveDataPollerController(5, 4, drive);
