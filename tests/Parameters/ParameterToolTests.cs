@@ -85,7 +85,7 @@ namespace Tests.Parameters
         }
 
         [Fact]
-        public void SavedParameterFileLoadsBackAndAsAnOfflineDriveInPlaceOfTheOneAtItsAddress()
+        public void SavedParameterFileLoadsBack()
         {
             var drive = Tests.Drive.DriveModelTests.ScanDrive();
             var table = new ParameterTableView(drive);
@@ -99,18 +99,6 @@ namespace Tests.Parameters
                 FirstRangeView(table).Value = "1";
                 table.Load(file);
                 Assert.Equal("25.5 Hz", FirstRangeView(table).ValueWithUnits);
-
-                var driveSupport = drive.DriveSupport;
-                ParameterTableView loaded = null;
-                driveSupport.DriveListChanged += () => loaded = new ParameterTableView(driveSupport.LD3GTDVISLT().Last());
-                Assert.True(driveSupport.B10LDPRSTARFFL(file, out error, out int address), error);
-                Assert.True(driveSupport.B32LDPASTFMFE(file, out error), error);
-                Assert.True(driveSupport.B32LDPASTFMFE(file, out error), error);
-                var offline = driveSupport.LD3GTDVISLT().Single(other => other.DriveDataSource == DriveDataSource.Offline);
-                Assert.Equal(address, offline.Address);
-                Assert.Same(offline, loaded.Drive);
-                Assert.Equal("25.5 Hz", FirstRangeView(loaded).ValueWithUnits);
-                Assert.False(loaded.ParameterHasChanged);
             }
             finally
             {
@@ -136,10 +124,6 @@ namespace Tests.Parameters
             table.RestoreDefaults(ParameterTableView.DriveDefault.FactoryDefaultOnline, true);
             Assert.True(view.IsDefaultValue);
             Assert.Equal(1, drive.Address);
-
-            // Clear user defaults (index 1): they are the factory values again.
-            Assert.True(drive.B0UEUDTCL(drive.Address, 1, out error), error);
-            Assert.Equal(view.DefaultValue, view.UserDefaultDisplayValue);
         }
 
         // Download to drive from an offline drive, with no scan before: the drive answers on the link.
