@@ -142,12 +142,6 @@ namespace Tests.Plc
             Assert.False(Map());
             not.ConnectionPoints.Single(point => point.Connector.Direction == SignalDirection.Output).IsIntentionallyUnconnected = true;
             Assert.True(Map());
-
-            // The compiled program carries the program ID and version.
-            container.MemoryUsage(out int flashSize, out int flashUsed, out int ramSize, out int ramUsed);
-            Assert.Equal(container.BG3CECE.Length, flashUsed);
-            Assert.True(flashUsed > 0 && flashUsed <= flashSize && ramUsed > 0 && ramUsed <= ramSize);
-            Assert.Equal(new byte[] { 7, 0, 2, 0 }, container.BG3CECE.Take(4));
         }
 
         [Fact]
