@@ -69,6 +69,33 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Activate.
+        /// </summary>
+        public static string activationMenuItemHeader {
+            get {
+                return ResourceManager.GetString("activationMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Registration ID:.
+        /// </summary>
+        public static string ActivationWindowIdLabel {
+            get {
+                return ResourceManager.GetString("ActivationWindowIdLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Activation key:.
+        /// </summary>
+        public static string ActivationWindowKeyLabel {
+            get {
+                return ResourceManager.GetString("ActivationWindowKeyLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Add Drive.
         /// </summary>
         public static string addDriveButtonName {
@@ -146,6 +173,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string autoUpgradeFail {
             get {
                 return ResourceManager.GetString("autoUpgradeFail", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Automatic.
+        /// </summary>
+        public static string autoUpgradeMenuItemHeader {
+            get {
+                return ResourceManager.GetString("autoUpgradeMenuItemHeader", resourceCulture);
             }
         }
         
@@ -258,6 +294,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Change Lift to Lite.
+        /// </summary>
+        public static string changeLifttoLiteMenuItemHeader {
+            get {
+                return ResourceManager.GetString("changeLifttoLiteMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Change Lite to Lift.
+        /// </summary>
+        public static string changeLitetoLiftMenuItemHeader {
+            get {
+                return ResourceManager.GetString("changeLitetoLiftMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Change the name of the {0}.
         /// </summary>
         public static string ChangeOptistickName {
@@ -348,11 +402,29 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Power unit.
+        /// </summary>
+        public static string changeUnitMenuItemHeader {
+            get {
+                return ResourceManager.GetString("changeUnitMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Enter the new PIN code for the {0}..
         /// </summary>
         public static string ChangingPinCode {
             get {
                 return ResourceManager.GetString("ChangingPinCode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Check for program updates.
+        /// </summary>
+        public static string checkForUpdatesMenuItemHeader {
+            get {
+                return ResourceManager.GetString("checkForUpdatesMenuItemHeader", resourceCulture);
             }
         }
         
@@ -425,6 +497,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string CloseParameterSet {
             get {
                 return ResourceManager.GetString("CloseParameterSet", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Close project.
+        /// </summary>
+        public static string closeProjectMenuItemHeader {
+            get {
+                return ResourceManager.GetString("closeProjectMenuItemHeader", resourceCulture);
             }
         }
         
@@ -627,6 +708,42 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to I have read the warning and want to change the control mode..
+        /// </summary>
+        public static string controlModeChangeConfirmText {
+            get {
+                return ResourceManager.GetString("controlModeChangeConfirmText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Changing the control mode changes how the drive is started and stopped. The motor may start or stop. Make sure that this is safe..
+        /// </summary>
+        public static string controlModeChangeWarningText {
+            get {
+                return ResourceManager.GetString("controlModeChangeWarningText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Convert drive type.
+        /// </summary>
+        public static string convertDriveTypeMenuItemHeader {
+            get {
+                return ResourceManager.GetString("convertDriveTypeMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Copy.
+        /// </summary>
+        public static string copyMenuItemHeader {
+            get {
+                return ResourceManager.GetString("copyMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Connect to the {0} before creating a PIN code..
         /// </summary>
         public static string CreatePin_notConnected {
@@ -699,6 +816,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Cut.
+        /// </summary>
+        public static string cutMenuItemHeader {
+            get {
+                return ResourceManager.GetString("cutMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to This data file is protected and can only be used with a registered copy of {0}..
         /// </summary>
         public static string DataFileSecuritySetAndUnlicenseOTS {
@@ -708,11 +834,38 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Do not update automatically.
+        /// </summary>
+        public static string ddfAutoUpdateDisableMenuItemHeader {
+            get {
+                return ResourceManager.GetString("ddfAutoUpdateDisableMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Update automatically.
+        /// </summary>
+        public static string ddfAutoUpdateEnableMenuItemHeader {
+            get {
+                return ResourceManager.GetString("ddfAutoUpdateEnableMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The drive data file update failed:.
         /// </summary>
         public static string DDFUpdateFailed {
             get {
                 return ResourceManager.GetString("DDFUpdateFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Drive data file updates.
+        /// </summary>
+        public static string ddfUpdateMenuItemHeader {
+            get {
+                return ResourceManager.GetString("ddfUpdateMenuItemHeader", resourceCulture);
             }
         }
         
@@ -996,6 +1149,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Edit.
+        /// </summary>
+        public static string editMenuHeader {
+            get {
+                return ResourceManager.GetString("editMenuHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Edit the value.
         /// </summary>
         public static string editValueTooltip {
@@ -1037,6 +1199,33 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string EnterPinCode {
             get {
                 return ResourceManager.GetString("EnterPinCode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Erase stick.
+        /// </summary>
+        public static string EraseOptistickButtonContent {
+            get {
+                return ResourceManager.GetString("EraseOptistickButtonContent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Erase NFC.
+        /// </summary>
+        public static string EraseOptistickNFCButtonContent {
+            get {
+                return ResourceManager.GetString("EraseOptistickNFCButtonContent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Erase pairing key.
+        /// </summary>
+        public static string EraseOptistickPinCodeBTNContent {
+            get {
+                return ResourceManager.GetString("EraseOptistickPinCodeBTNContent", resourceCulture);
             }
         }
         
@@ -1176,6 +1365,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Update Ethernet module.
+        /// </summary>
+        public static string EthernetModuleUpgradeMenuItemHeader {
+            get {
+                return ResourceManager.GetString("EthernetModuleUpgradeMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Scanning for Ethernet devices....
         /// </summary>
         public static string ethernetScanningOngoing {
@@ -1203,6 +1401,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Exit.
+        /// </summary>
+        public static string exitMenuItemHeader {
+            get {
+                return ResourceManager.GetString("exitMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Export all drive parameters.
+        /// </summary>
+        public static string exportAllViariablesMenuItemHeader {
+            get {
+                return ResourceManager.GetString("exportAllViariablesMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Failed to load the file..
         /// </summary>
         public static string failLoadFile {
@@ -1217,6 +1433,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string fileCSVNumberConvertError {
             get {
                 return ResourceManager.GetString("fileCSVNumberConvertError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to File.
+        /// </summary>
+        public static string fileMenuHeader {
+            get {
+                return ResourceManager.GetString("fileMenuHeader", resourceCulture);
             }
         }
         
@@ -1437,6 +1662,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Help topics.
+        /// </summary>
+        public static string helpFileMenuItemHeader {
+            get {
+                return ResourceManager.GetString("helpFileMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Help.
+        /// </summary>
+        public static string helpMenuHeader {
+            get {
+                return ResourceManager.GetString("helpMenuHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The PIN code is incorrect..
         /// </summary>
         public static string IncorrectPinCode {
@@ -1482,6 +1725,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Install drivers.
+        /// </summary>
+        public static string InstallDriversMenuItemHeader {
+            get {
+                return ResourceManager.GetString("InstallDriversMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Invalid IP address.
         /// </summary>
         public static string invalidIpAddress {
@@ -1496,6 +1748,42 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string isLocalColumnHeaderName {
             get {
                 return ResourceManager.GetString("isLocalColumnHeaderName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Language of the system.
+        /// </summary>
+        public static string languageAutoMenuItemHeader {
+            get {
+                return ResourceManager.GetString("languageAutoMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to English.
+        /// </summary>
+        public static string languageEnglishMenuItemHeader {
+            get {
+                return ResourceManager.GetString("languageEnglishMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Deutsch.
+        /// </summary>
+        public static string languageGermanMenuItemHeader {
+            get {
+                return ResourceManager.GetString("languageGermanMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Language.
+        /// </summary>
+        public static string languageMenuItemHeader {
+            get {
+                return ResourceManager.GetString("languageMenuItemHeader", resourceCulture);
             }
         }
         
@@ -1608,6 +1896,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Open project.
+        /// </summary>
+        public static string loadProjectMenuItemHeader {
+            get {
+                return ResourceManager.GetString("loadProjectMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Date.
         /// </summary>
         public static string logFileDateTitle {
@@ -1698,6 +1995,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Stop monitoring all drives.
+        /// </summary>
+        public static string monitorAllOffMenuItemHeader {
+            get {
+                return ResourceManager.GetString("monitorAllOffMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Monitor all drives.
+        /// </summary>
+        public static string monitorAllOnMenuItemHeader {
+            get {
+                return ResourceManager.GetString("monitorAllOnMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Address {0}.
         /// </summary>
         public static string monitorDriveAddress {
@@ -1712,6 +2027,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string monitorDriveRunningWarnMsg {
             get {
                 return ResourceManager.GetString("monitorDriveRunningWarnMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Drive control panel.
+        /// </summary>
+        public static string monitorPopupCtrlButtonContent {
+            get {
+                return ResourceManager.GetString("monitorPopupCtrlButtonContent", resourceCulture);
             }
         }
         
@@ -1892,6 +2216,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string newDrivePowerUnitKw {
             get {
                 return ResourceManager.GetString("newDrivePowerUnitKw", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New project.
+        /// </summary>
+        public static string newProjectMenuItemHeader {
+            get {
+                return ResourceManager.GetString("newProjectMenuItemHeader", resourceCulture);
             }
         }
         
@@ -2112,6 +2445,33 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Instructions.
+        /// </summary>
+        public static string oledHelpMenuItemHeader {
+            get {
+                return ResourceManager.GetString("oledHelpMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Update option firmware.
+        /// </summary>
+        public static string oledProgramMenuItemHeader {
+            get {
+                return ResourceManager.GetString("oledProgramMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OLED display.
+        /// </summary>
+        public static string oledUpgradeMenuItemHeader {
+            get {
+                return ResourceManager.GetString("oledUpgradeMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Open the {0} settings.
         /// </summary>
         public static string OpenOptistickSettingsToolTip {
@@ -2189,6 +2549,33 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string OptionSelectFileTitle {
             get {
                 return ResourceManager.GetString("OptionSelectFileTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to TFT keypad.
+        /// </summary>
+        public static string optipadTFTUpgradeMenuItemHeader {
+            get {
+                return ResourceManager.GetString("optipadTFTUpgradeMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OLED keypad.
+        /// </summary>
+        public static string optipadUpgradeMenuItemHeader {
+            get {
+                return ResourceManager.GetString("optipadUpgradeMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Serial port option.
+        /// </summary>
+        public static string optiportUpgradeMenuItemHeader {
+            get {
+                return ResourceManager.GetString("optiportUpgradeMenuItemHeader", resourceCulture);
             }
         }
         
@@ -2292,6 +2679,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Stick settings.
+        /// </summary>
+        public static string OptistickSmartSettingsButtonContent {
+            get {
+                return ResourceManager.GetString("OptistickSmartSettingsButtonContent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Name of the {0}.
         /// </summary>
         public static string OptistickSmartSettingsName {
@@ -2337,6 +2733,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Clear user defaults.
+        /// </summary>
+        public static string paramClearUserDefMenuItemHeader {
+            get {
+                return ResourceManager.GetString("paramClearUserDefMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The user parameters have been cleared..
         /// </summary>
         public static string parameterClearUserParameterSuccess {
@@ -2346,11 +2751,47 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Clone drive.
+        /// </summary>
+        public static string parameterCloneButtonContent {
+            get {
+                return ResourceManager.GetString("parameterCloneButtonContent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Write NFC.
+        /// </summary>
+        public static string parameterDownloadToNFCButtonContent {
+            get {
+                return ResourceManager.GetString("parameterDownloadToNFCButtonContent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Write stick.
+        /// </summary>
+        public static string parameterDownloadToOptiStickButtonContent {
+            get {
+                return ResourceManager.GetString("parameterDownloadToOptiStickButtonContent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The parameter value is not valid..
         /// </summary>
         public static string parameterInvalidError {
             get {
                 return ResourceManager.GetString("parameterInvalidError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open.
+        /// </summary>
+        public static string parameterLoadButtonContent {
+            get {
+                return ResourceManager.GetString("parameterLoadButtonContent", resourceCulture);
             }
         }
         
@@ -2391,11 +2832,29 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Save.
+        /// </summary>
+        public static string parameterSaveButtonContent {
+            get {
+                return ResourceManager.GetString("parameterSaveButtonContent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The user parameters have been saved..
         /// </summary>
         public static string parameterSetUserParameterSuccess {
             get {
                 return ResourceManager.GetString("parameterSetUserParameterSuccess", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Parameters.
+        /// </summary>
+        public static string parametersMenuHeader {
+            get {
+                return ResourceManager.GetString("parametersMenuHeader", resourceCulture);
             }
         }
         
@@ -2418,6 +2877,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Copy parameters to a new drive.
+        /// </summary>
+        public static string parameterTableCopyMenuItemHeader {
+            get {
+                return ResourceManager.GetString("parameterTableCopyMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Write parameters to drive.
+        /// </summary>
+        public static string parameterTableDownloadToDriveMenuItemHeader {
+            get {
+                return ResourceManager.GetString("parameterTableDownloadToDriveMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Write parameters to the {0} (NFC).
         /// </summary>
         public static string parameterTableDownloadToNFCMenuItemText {
@@ -2432,6 +2909,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string parameterTableDownloadToOptiStickMenuItemText {
             get {
                 return ResourceManager.GetString("parameterTableDownloadToOptiStickMenuItemText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Export changed parameters.
+        /// </summary>
+        public static string parameterTableExportDiffMenuItemHeader {
+            get {
+                return ResourceManager.GetString("parameterTableExportDiffMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Export parameters.
+        /// </summary>
+        public static string parameterTableExportMenuItemHeader {
+            get {
+                return ResourceManager.GetString("parameterTableExportMenuItemHeader", resourceCulture);
             }
         }
         
@@ -2553,6 +3048,87 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Open parameter project.
+        /// </summary>
+        public static string parameterTableGroupLoadMenuItemHeader {
+            get {
+                return ResourceManager.GetString("parameterTableGroupLoadMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save parameter project.
+        /// </summary>
+        public static string parameterTableGroupSaveMenuItemHeader {
+            get {
+                return ResourceManager.GetString("parameterTableGroupSaveMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open parameter file.
+        /// </summary>
+        public static string parameterTableLoadMenuItemHeader {
+            get {
+                return ResourceManager.GetString("parameterTableLoadMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Recent parameter files.
+        /// </summary>
+        public static string parameterTableRecentFilesMenuItemHeader {
+            get {
+                return ResourceManager.GetString("parameterTableRecentFilesMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save parameter file as.
+        /// </summary>
+        public static string parameterTableSaveAsMenuItemHeader {
+            get {
+                return ResourceManager.GetString("parameterTableSaveAsMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save parameter file.
+        /// </summary>
+        public static string parameterTableSaveMenuItemHeader {
+            get {
+                return ResourceManager.GetString("parameterTableSaveMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Reset to factory defaults.
+        /// </summary>
+        public static string parameterTableSetAsFactoryDefMenuItemHeader {
+            get {
+                return ResourceManager.GetString("parameterTableSetAsFactoryDefMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Reset to user defaults.
+        /// </summary>
+        public static string parameterTableSetAsUserDefMenuItemHeader {
+            get {
+                return ResourceManager.GetString("parameterTableSetAsUserDefMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Read parameters from drive.
+        /// </summary>
+        public static string parameterTableUploadFromDriveMenuItemHeader {
+            get {
+                return ResourceManager.GetString("parameterTableUploadFromDriveMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Read parameters from the {0} (NFC).
         /// </summary>
         public static string parameterTableUploadFromNFCMenuItemText {
@@ -2661,11 +3237,74 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Read NFC.
+        /// </summary>
+        public static string parameterUploadFromNFCButtonContent {
+            get {
+                return ResourceManager.GetString("parameterUploadFromNFCButtonContent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Read stick.
+        /// </summary>
+        public static string parameterUploadFromOptiStickButtonContent {
+            get {
+                return ResourceManager.GetString("parameterUploadFromOptiStickButtonContent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The value must be between {0} and {1}..
         /// </summary>
         public static string parameterValidRangeError {
             get {
                 return ResourceManager.GetString("parameterValidRangeError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save drive values as user defaults.
+        /// </summary>
+        public static string paramSetUserDefMenuItemHeader {
+            get {
+                return ResourceManager.GetString("paramSetUserDefMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Show factory defaults.
+        /// </summary>
+        public static string paramTableFactoryDefaultMenuItemHeader {
+            get {
+                return ResourceManager.GetString("paramTableFactoryDefaultMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Show user defaults.
+        /// </summary>
+        public static string paramTableUserDefaultMenuItemHeader {
+            get {
+                return ResourceManager.GetString("paramTableUserDefaultMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Paste.
+        /// </summary>
+        public static string pasteMenuItemHeader {
+            get {
+                return ResourceManager.GetString("pasteMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add sheet.
+        /// </summary>
+        public static string plcAddSheetMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcAddSheetMenuItemHeader", resourceCulture);
             }
         }
         
@@ -2819,6 +3458,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string plcConstantInputWrong {
             get {
                 return ResourceManager.GetString("plcConstantInputWrong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete sheet.
+        /// </summary>
+        public static string plcDeleteSheetMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcDeleteSheetMenuItemHeader", resourceCulture);
             }
         }
         
@@ -3021,6 +3669,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Enter simulation.
+        /// </summary>
+        public static string plcEnterMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcEnterMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Erase PLC program in drive.
+        /// </summary>
+        public static string plcEraseInDriveMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcEraseInDriveMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Erase the PLC program in the {0}.
         /// </summary>
         public static string plcEraseInOptiStickButtonTooltip {
@@ -3039,6 +3705,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Exit simulation.
+        /// </summary>
+        public static string plcExitMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcExitMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Find blocks.
         /// </summary>
         public static string plcFindBlockMenuItemText {
@@ -3053,6 +3728,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string plcFlipBlockMenuItemText {
             get {
                 return ResourceManager.GetString("plcFlipBlockMenuItemText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Hide errors.
+        /// </summary>
+        public static string plcHideErrorsMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcHideErrorsMenuItemHeader", resourceCulture);
             }
         }
         
@@ -3174,6 +3858,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Write data file to drive.
+        /// </summary>
+        public static string plcLoadDataFileMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcLoadDataFileMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open PLC program.
+        /// </summary>
+        public static string plcLoadProgramMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcLoadProgramMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to CSV file.
         /// </summary>
         public static string plcLookupTableImportCsvFilter {
@@ -3188,6 +3890,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string plcLookupTableRowsLabel {
             get {
                 return ResourceManager.GetString("plcLookupTableRowsLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to PLC.
+        /// </summary>
+        public static string plcMenuHeader {
+            get {
+                return ResourceManager.GetString("plcMenuHeader", resourceCulture);
             }
         }
         
@@ -3233,6 +3944,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string plcNetValueTrue {
             get {
                 return ResourceManager.GetString("plcNetValueTrue", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New.
+        /// </summary>
+        public static string plcNewButtonContent {
+            get {
+                return ResourceManager.GetString("plcNewButtonContent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New PLC program.
+        /// </summary>
+        public static string plcNewProgramMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcNewProgramMenuItemHeader", resourceCulture);
             }
         }
         
@@ -3318,11 +4047,29 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Pause simulation.
+        /// </summary>
+        public static string plcPauseMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcPauseMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to PLC program.
         /// </summary>
         public static string plcProgramDefaultFileName {
             get {
                 return ResourceManager.GetString("plcProgramDefaultFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Write PLC program to drive.
+        /// </summary>
+        public static string plcProgramDownloadToDriveMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcProgramDownloadToDriveMenuItemHeader", resourceCulture);
             }
         }
         
@@ -3390,6 +4137,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Recent PLC programs.
+        /// </summary>
+        public static string plcRecentProgramsMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcRecentProgramsMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Revision.
         /// </summary>
         public static string plcRevisionLabel {
@@ -3399,11 +4155,38 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Save data file.
+        /// </summary>
+        public static string plcSaveDataFileMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcSaveDataFileMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Disclaimer.
         /// </summary>
         public static string plcSaveDisclaimerLink {
             get {
                 return ResourceManager.GetString("plcSaveDisclaimerLink", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save PLC program as.
+        /// </summary>
+        public static string plcSaveProgramAsMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcSaveProgramAsMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save PLC program.
+        /// </summary>
+        public static string plcSaveProgramMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcSaveProgramMenuItemHeader", resourceCulture);
             }
         }
         
@@ -3453,6 +4236,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Show errors.
+        /// </summary>
+        public static string plcShowErrorsMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcShowErrorsMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Button {0}.
         /// </summary>
         public static string plcSimInputButton {
@@ -3485,6 +4277,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string plcSimulatorStatusStopHeaderName {
             get {
                 return ResourceManager.GetString("plcSimulatorStatusStopHeaderName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Start simulation.
+        /// </summary>
+        public static string plcStartMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcStartMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Stop simulation.
+        /// </summary>
+        public static string plcStopMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcStopMenuItemHeader", resourceCulture);
             }
         }
         
@@ -3552,11 +4362,38 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Zoom in.
+        /// </summary>
+        public static string plcZoomInMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcZoomInMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Zoom out.
+        /// </summary>
+        public static string plcZoomOutMenuItemHeader {
+            get {
+                return ResourceManager.GetString("plcZoomOutMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Printing failed..
         /// </summary>
         public static string PrintFail {
             get {
                 return ResourceManager.GetString("PrintFail", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Print.
+        /// </summary>
+        public static string printMenuItemHeader {
+            get {
+                return ResourceManager.GetString("printMenuItemHeader", resourceCulture);
             }
         }
         
@@ -3575,6 +4412,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string projectLoadDialogFilterText {
             get {
                 return ResourceManager.GetString("projectLoadDialogFilterText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Project.
+        /// </summary>
+        public static string projectMenuHeader {
+            get {
+                return ResourceManager.GetString("projectMenuHeader", resourceCulture);
             }
         }
         
@@ -3606,11 +4452,29 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Recent projects.
+        /// </summary>
+        public static string recentProjectsMenuItemHeader {
+            get {
+                return ResourceManager.GetString("recentProjectsMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Recording pre-trigger....
         /// </summary>
         public static string recordingPreTriggerStateLabel {
             get {
                 return ResourceManager.GetString("recordingPreTriggerStateLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Redo.
+        /// </summary>
+        public static string redoMenuItemHeader {
+            get {
+                return ResourceManager.GetString("redoMenuItemHeader", resourceCulture);
             }
         }
         
@@ -3696,11 +4560,47 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to All.
+        /// </summary>
+        public static string resetAllMenuItemHeader {
+            get {
+                return ResourceManager.GetString("resetAllMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Reset drive counters.
+        /// </summary>
+        public static string resetDriveMenuItemHeader {
+            get {
+                return ResourceManager.GetString("resetDriveMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to All parameters of drive {0} will be set to factory defaults..
         /// </summary>
         public static string ResetFactoryParametersWarning {
             get {
                 return ResourceManager.GetString("ResetFactoryParametersWarning", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Fan run time.
+        /// </summary>
+        public static string resetFanMenuItemHeader {
+            get {
+                return ResourceManager.GetString("resetFanMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Fire mode time.
+        /// </summary>
+        public static string resetFireMenuItemHeader {
+            get {
+                return ResourceManager.GetString("resetFireMenuItemHeader", resourceCulture);
             }
         }
         
@@ -3732,6 +4632,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Energy meter.
+        /// </summary>
+        public static string resetWhMeterMenuItemHeader {
+            get {
+                return ResourceManager.GetString("resetWhMeterMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Restore default.
         /// </summary>
         public static string restoreDefaultMenuItemName {
@@ -3746,6 +4655,33 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string samplingPeriodLabel {
             get {
                 return ResourceManager.GetString("samplingPeriodLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save data file from drive.
+        /// </summary>
+        public static string saveDataFileFromDriveMenuItemHeader {
+            get {
+                return ResourceManager.GetString("saveDataFileFromDriveMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save project as.
+        /// </summary>
+        public static string saveProjectAsMenuItemHeader {
+            get {
+                return ResourceManager.GetString("saveProjectAsMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save project.
+        /// </summary>
+        public static string saveProjectMenuItemHeader {
+            get {
+                return ResourceManager.GetString("saveProjectMenuItemHeader", resourceCulture);
             }
         }
         
@@ -3858,6 +4794,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Export scope data.
+        /// </summary>
+        public static string scopeExportDataMenuItemHeader {
+            get {
+                return ResourceManager.GetString("scopeExportDataMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Time (s).
         /// </summary>
         public static string scopeExportTimeTitle {
@@ -3890,6 +4835,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string scopeIsNotSupport {
             get {
                 return ResourceManager.GetString("scopeIsNotSupport", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open scope settings.
+        /// </summary>
+        public static string scopeLoadConfigMenuItemHeader {
+            get {
+                return ResourceManager.GetString("scopeLoadConfigMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open scope data.
+        /// </summary>
+        public static string scopeLoadDataMenuItemHeader {
+            get {
+                return ResourceManager.GetString("scopeLoadDataMenuItemHeader", resourceCulture);
             }
         }
         
@@ -3957,6 +4920,51 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Read data from drive.
+        /// </summary>
+        public static string scopeReadDataButtonContent {
+            get {
+                return ResourceManager.GetString("scopeReadDataButtonContent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Hide samples.
+        /// </summary>
+        public static string scopeSampleOffButtonContent {
+            get {
+                return ResourceManager.GetString("scopeSampleOffButtonContent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Show samples.
+        /// </summary>
+        public static string scopeSampleOnButtonContent {
+            get {
+                return ResourceManager.GetString("scopeSampleOnButtonContent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save scope settings.
+        /// </summary>
+        public static string scopeSaveConfigMenuItemHeader {
+            get {
+                return ResourceManager.GetString("scopeSaveConfigMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save scope data.
+        /// </summary>
+        public static string scopeSaveDataMenuItemHeader {
+            get {
+                return ResourceManager.GetString("scopeSaveDataMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to There is no scope data to save..
         /// </summary>
         public static string scopeSaveNoDataText {
@@ -4020,6 +5028,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Service.
+        /// </summary>
+        public static string serviceMenuHeader {
+            get {
+                return ResourceManager.GetString("serviceMenuHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Reading the service parameters....
         /// </summary>
         public static string ServiceParamReadProgress {
@@ -4043,6 +5060,33 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string setMotorSpeedColumnHeaderName {
             get {
                 return ResourceManager.GetString("setMotorSpeedColumnHeaderName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Pairing key.
+        /// </summary>
+        public static string SetOptistickPinCodeButtonContent {
+            get {
+                return ResourceManager.GetString("SetOptistickPinCodeButtonContent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Adds firewall rules that let this program receive data from devices in the local subnet, such as Ethernet modules. Administrator rights are needed..
+        /// </summary>
+        public static string SetupFireWallDescriptionText {
+            get {
+                return ResourceManager.GetString("SetupFireWallDescriptionText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Set up firewall.
+        /// </summary>
+        public static string SetupFireWallMenuItemHeader {
+            get {
+                return ResourceManager.GetString("SetupFireWallMenuItemHeader", resourceCulture);
             }
         }
         
@@ -4097,6 +5141,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string splashScreenCheckingForUpdatesText {
             get {
                 return ResourceManager.GetString("splashScreenCheckingForUpdatesText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Close.
+        /// </summary>
+        public static string splashScreenCloseButtonText {
+            get {
+                return ResourceManager.GetString("splashScreenCloseButtonText", resourceCulture);
             }
         }
         
@@ -4254,6 +5307,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to TFT display.
+        /// </summary>
+        public static string tftUpgradeMenuItemHeader {
+            get {
+                return ResourceManager.GetString("tftUpgradeMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Third-party components.
+        /// </summary>
+        public static string thirdPartyMenuItemHeader {
+            get {
+                return ResourceManager.GetString("thirdPartyMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to This overwrites the parameters in the drive. Continue?.
         /// </summary>
         public static string ThisWillOverwriteDrive {
@@ -4263,11 +5334,38 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Tools.
+        /// </summary>
+        public static string toolMenuTextHeader {
+            get {
+                return ResourceManager.GetString("toolMenuTextHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Also set the parameters as user defaults.
+        /// </summary>
+        public static string transferToOptiStickUserDefaultText {
+            get {
+                return ResourceManager.GetString("transferToOptiStickUserDefaultText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Trip code.
         /// </summary>
         public static string triggerTripCodeComboBoxItem {
             get {
                 return ResourceManager.GetString("triggerTripCodeComboBoxItem", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Undo.
+        /// </summary>
+        public static string undoMenuItemHeader {
+            get {
+                return ResourceManager.GetString("undoMenuItemHeader", resourceCulture);
             }
         }
         
@@ -4286,6 +5384,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string updateColumnHeaderName {
             get {
                 return ResourceManager.GetString("updateColumnHeaderName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Update drive firmware.
+        /// </summary>
+        public static string updateFirmwareMenuItemHeader {
+            get {
+                return ResourceManager.GetString("updateFirmwareMenuItemHeader", resourceCulture);
             }
         }
         
@@ -4367,6 +5474,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string uploadingStateLabel {
             get {
                 return ResourceManager.GetString("uploadingStateLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Licence agreement.
+        /// </summary>
+        public static string userAgreementMenuItemHeader {
+            get {
+                return ResourceManager.GetString("userAgreementMenuItemHeader", resourceCulture);
             }
         }
         
