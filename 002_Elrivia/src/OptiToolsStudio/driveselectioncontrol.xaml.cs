@@ -394,8 +394,8 @@ namespace Elrivia.OptiToolsStudio
 
             PowerType powerType = PowerType.KW;
             string culture = CultureInfo.CurrentCulture.ToString();
-            // Only the exact culture names en-US and en-CA default the dialog to US115 power.
-            // Every other culture, including plain "en", gets Normal.
+            // Only the exact culture names en-US and en-CA default the dialog to HP power.
+            // Every other culture, including plain "en", gets KW.
             if (culture == "en-US" || culture == "en-CA")
             {
                 powerType = PowerType.HP;

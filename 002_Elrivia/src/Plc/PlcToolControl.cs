@@ -701,14 +701,12 @@ namespace Elrivia.Plc
                     // type other than 0, and a licence. OptiStick erase below does not check the
                     // licence type.
                     programDownloadToOptiStickMenuItem.IsEnabled = ((driveSystem.CommsType == CommsType.Wired)
-                                                                  || (driveSystem.CommsType == CommsType.Bluetooth)
-                                                                  || (driveSystem.CommsType == CommsType.Wired))
+                                                                  || (driveSystem.CommsType == CommsType.Bluetooth))
                                                                   && (LicenseType != 0) && Licensed; // Trial mode, to be allow bluetooth because of BLE
                     programDownloadToNFCMenuItem.IsEnabled = Licensed; // no license, no download
                     eraseDrivePlcMenuItem.IsEnabled = Licensed; // no license, no save data file
                     eraseOptiStickPlcMenuItem.IsEnabled = ((driveSystem.CommsType == CommsType.Wired)
-                                                                  || (driveSystem.CommsType == CommsType.Bluetooth)
-                                                                  || (driveSystem.CommsType == CommsType.Wired))
+                                                                  || (driveSystem.CommsType == CommsType.Bluetooth))
                                                                   && Licensed; // Trial mode, to be allow bluetooth because of BLE
                     addSheetMenuItem.IsEnabled = true;
                     zoomInMenuItem.IsEnabled = true;
@@ -746,8 +744,7 @@ namespace Elrivia.Plc
                 programDownloadToNFCMenuItem.IsEnabled = false;
                 eraseDrivePlcMenuItem.IsEnabled = Licensed; // no license, no save data file
                 eraseOptiStickPlcMenuItem.IsEnabled = ((driveSystem.CommsType == CommsType.Wired)
-                                                                  || (driveSystem.CommsType == CommsType.Bluetooth)
-                                                                  || (driveSystem.CommsType == CommsType.Wired))
+                                                                  || (driveSystem.CommsType == CommsType.Bluetooth))
                                                                   && Licensed; // Trial mode, to be allow bluetooth because of BLE
                 addSheetMenuItem.IsEnabled = true;
                 zoomInMenuItem.IsEnabled = true;

@@ -362,7 +362,8 @@ namespace Elrivia.Scope
         }
 
         /// <summary>
-        /// Any trigger type other than Off or DigitalInput is treated as a value trigger. Any edge
+        /// Trip sets the drive's trigger off, DigitalInput its digital input trigger; any other
+        /// trigger type is treated as a value trigger. Any edge
         /// other than FallingEdge is treated as rising.
         /// </summary>
         public void SetTriggerValues(LoggingTriggerEvents triggerType, LoggingEdge edge, double triggerlevel,

@@ -124,8 +124,8 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
         private void RefreshCommports()
         {
             // The handler is detached while the list is cleared and refilled. Otherwise the
-            // passing selection changes would switch currentCommunicationsType between BleNrf and
-            // BleBgApi.
+            // passing selection changes would switch currentCommunicationsType between BLES and
+            // BLED.
             BLEComPorts.SelectionChanged -= BLEComPorts_OnSelectionChanged;
             BLEComPorts.Items.Clear();
             BTComPorts.Items.Clear();
@@ -208,8 +208,8 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
             }
             else if (selected == BrandingStrings.optiStickBLEMenuName)
             {
-                // BLE starts as BleNrf. CheckBleSelection, reached through SetupVisibility,
-                // switches it to BleBgApi when an adapter port rather than the inbuilt entry is
+                // BLE starts as BLES. CheckBleSelection, reached through SetupVisibility,
+                // switches it to BLED when an adapter port rather than the inbuilt entry is
                 // selected.
                 currentCommunicationsType = CommsType.BLES;
             }
@@ -475,7 +475,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
             string btportStr = communicationsAllSerialPorts[0];
             BTComPorts.SelectedIndex = CommsHelper.GetIndexOfSerialPort(BTComPorts, btportStr);
 
-            // Under BleNrf the first entry is selected, which is the inbuilt option when
+            // Under BLES the first entry is selected, which is the inbuilt option when
             // hasInternalBtOption is set.
             if (currentCommunicationsType == CommsType.BLES)
             {//Device uses inbuilt as default when drive gui first opens.
