@@ -1,6 +1,6 @@
 // Stand-in for the maker's drive-communication library (not available): moving a drive's PLC
-// program. The simulated drives keep their PLC program in memory, by drive address; there is no
-// Optistick and no NFC reader.
+// program. The simulated drives keep their PLC program in memory, by drive address; the simulated
+// stick (Stick.cs) keeps one.
 using System.Collections.Generic;
 
 namespace DriveSupport
@@ -53,22 +53,29 @@ namespace DriveSupport
             }
         }
 
-        /// <summary>Writes the PLC program to an Optistick: there is none.</summary>
+        /// <summary>Writes the container's program, compiled and locked if protect is set, to the stick while it answers over BLE.</summary>
         public bool B1WEPCTOIK(IProgressFeedback progress, bool protect)
         {
-            return false;
+            if (!DriveSupport.StickLinked)
+            {
+                return false;
+            }
+            B1WEPCTOIKBC(progress, protect);
+            return true;
         }
 
-        /// <summary>Writes the PLC program to an Optistick over NFC: there is no reader.</summary>
+        /// <summary>Writes the container's program, compiled and locked if protect is set, to the stick on the NFC reader.</summary>
         public NFC.NfcErrors B1WEPCTOIKBC(IProgressFeedback progress, bool protect)
         {
-            return NFC.NfcErrors.NoReaderFound;
+            plcContainer.V7LKCTPM(protect);
+            DriveSupport.Stick.PlcProgram = (byte[])plcContainer.BG3CECE.Clone();
+            return NFC.NfcErrors.None;
         }
 
-        /// <summary>Erases the PLC program in an Optistick: there is none.</summary>
+        /// <summary>Erases the PLC program in the stick while it answers over BLE.</summary>
         public bool B1EEPLOTK(IProgressFeedback progress)
         {
-            return false;
+            return DriveSupport.StickLinked && DriveSupport.Stick.Erase(8);
         }
 
         /// <summary>The lock flag follows the program ID and version in the compiled program.</summary>

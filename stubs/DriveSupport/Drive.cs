@@ -396,17 +396,26 @@ namespace DriveSupport
       }
 
       /// <summary>
-      /// No stick is found here.
+      /// Stores the drive's values in the stick while it answers over BLE.
       /// </summary>
-      public bool B0WEPMSTOP(IProgressFeedback progress, Drive drive, bool setAsUserDefault, int versionNumber) => false;
+      public bool B0WEPMSTOP(IProgressFeedback progress, Drive drive, bool setAsUserDefault, int versionNumber)
+      {
+         if (!DriveSupport.StickLinked)
+         {
+            return false;
+         }
+         DriveSupport.Stick.Parameters = drive.PP0SEPMT2XL();
+         return true;
+      }
 
       /// <summary>
-      /// No NFC reader is found here.
+      /// Stores this drive's values in the stick on the NFC reader.
       /// </summary>
       public bool B0WEPMSTOPBC(IProgressFeedback progress, out NFC.NfcErrors errorCode)
       {
-         errorCode = NFC.NfcErrors.NoReaderFound;
-         return false;
+         errorCode = NFC.NfcErrors.None;
+         DriveSupport.Stick.Parameters = PP0SEPMT2XL();
+         return true;
       }
 
       /// <summary>

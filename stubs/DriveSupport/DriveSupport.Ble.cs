@@ -1,6 +1,6 @@
 // Stand-in for the maker's drive-communication library (DriveSupport): its Bluetooth LE members.
-// The inbuilt BLE link (BLES) hands on to the project's own BLE.DriveBLE; no BLE dongle (BLED) is
-// found here.
+// The inbuilt BLE link (BLES) hands on to the project's own BLE.DriveBLE, and the simulated stick
+// (Stick.cs) answers while it holds a link; no BLE dongle (BLED) is found here.
 using System;
 using BLE;
 
@@ -79,11 +79,14 @@ namespace DriveSupport
       public DriveBLE.ConnectionStatus BLEConnectDevice(OptiStickProperty device, string pinCode, bool isPairingRequired)
       {
          BLESelectedDevice = device;
-         return DriveBle.Connect(device, pinCode, isPairingRequired);
+         var status = DriveBle.Connect(device, pinCode, isPairingRequired);
+         StickLinked = status == DriveBLE.ConnectionStatus.Success;
+         return status;
       }
 
       public void BLEDisconnectDevice(bool unPair)
       {
+         StickLinked = false;
          DriveBle.Disconnect(false, unPair);
       }
 

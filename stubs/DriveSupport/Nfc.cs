@@ -1,5 +1,5 @@
-// Stand-in for the maker's drive-communication library (DriveSupport): the NFC reader link. No reader
-// is found here (the members that would use one answer NoReaderFound).
+// Stand-in for the maker's drive-communication library (DriveSupport): the NFC reader link's answers.
+// The one simulated reader is always found, with the simulated stick on it (Stick.cs).
 namespace DriveSupport
 {
    public static class NFC

@@ -153,23 +153,26 @@ namespace DriveSupport
    }
 
    /// <summary>
-   /// The stick (OptiStick) and NFC members: no stick and no NFC reader are found here.
+   /// The stick (OptiStick) and NFC members: they act on the simulated stick (Stick.cs).
    /// </summary>
    public partial class DriveSupport
    {
       internal const string NoStick = "No stick is connected.";
 
-      public bool ReadFromOptiStick(IProgressFeedback progress) => false;
+      public bool ReadFromOptiStick(IProgressFeedback progress) => StickLinked && CreateDriveFromStick();
 
+      /// <summary>
+      /// The stick's application version while it answers, else 0.
+      /// </summary>
       public int ReadOptiStickInfo(IProgressFeedback progress, out bool newFeaturesSupported)
       {
-         newFeaturesSupported = false;
-         return 0;
+         newFeaturesSupported = StickLinked;
+         return StickLinked ? Stick.Version.AppVersion : 0;
       }
 
       public void ReadOptistickSmartVersionNumbers(out DriveFirmwareUpdater.OptistickSmartInfo information)
       {
-         information = null;
+         information = StickLinked ? Stick.Version : null;
       }
 
       public bool IsOptistickUpToDate(IProgressFeedback progress, DriveFirmwareUpdater.OptistickSmartInfo information, out string releaseNotes)
@@ -178,25 +181,28 @@ namespace DriveSupport
          return true;
       }
 
-      public OptistickInfo_E906 CheckOptistickEnabledFeatures() => new OptistickInfo_E906();
+      public OptistickInfo_E906 CheckOptistickEnabledFeatures() => new OptistickInfo_E906 { IsSecurityEnabled = BLEStickLocked(), IsEraseSupported = StickLinked };
 
-      public bool EraseParametersOrFormatOptistick(UInt16 command) => false;
+      public bool EraseParametersOrFormatOptistick(UInt16 command) => StickLinked && Stick.Erase(command);
 
-      public ChangeOptistickNameErrorCode ChangeOptistickSmartName(string name) => ChangeOptistickNameErrorCode.ConnectionNotActive;
+      public ChangeOptistickNameErrorCode ChangeOptistickSmartName(string name) => StickLinked ? Stick.Rename(name) : ChangeOptistickNameErrorCode.ConnectionNotActive;
 
-      public bool BLEStickLocked() => false;
+      /// <summary>
+      /// The stick answers with its security on: a PIN is set.
+      /// </summary>
+      public bool BLEStickLocked() => StickLinked && Stick.Pin != 0;
 
       public bool EraseOptistickViaNfc(IProgressFeedback progress, bool eraseE, bool eraseP, bool eraseV, bool erasePlc, out NFC.NfcErrors errorCode)
       {
-         errorCode = NFC.NfcErrors.NoReaderFound;
-         return false;
+         errorCode = NFC.NfcErrors.None;
+         return Stick.Erase((eraseE ? 1 : 0) | (eraseP ? 2 : 0) | (eraseV ? 4 : 0) | (erasePlc ? 8 : 0));
       }
 
       public bool B9RAFMOTSCBN(IProgressFeedback progress, out string tempFile, out NFC.NfcErrors errorCode)
       {
          tempFile = "";
-         errorCode = NFC.NfcErrors.NoReaderFound;
-         return false;
+         errorCode = Stick.Parameters == null ? NFC.NfcErrors.NoPayloadData : NFC.NfcErrors.None;
+         return CreateDriveFromStick();
       }
 
       /// <summary>
@@ -215,12 +221,17 @@ namespace DriveSupport
    public partial class Drive
    {
       /// <summary>
-      /// No stick answers: a comms error.
+      /// Sets the stick's PIN (0 erases it); a comms error when the stick does not answer.
       /// </summary>
       public string SetBLEPinCode(int pinCode, bool save, out bool commsError)
       {
-         commsError = true;
-         return DriveSupport.NoStick;
+         commsError = !DriveSupport.StickLinked;
+         if (commsError)
+         {
+            return DriveSupport.NoStick;
+         }
+         DriveSupport.Stick.Pin = pinCode;
+         return "The PIN code of " + DriveSupport.Stick.Name + (pinCode == 0 ? " was erased." : " was set.");
       }
    }
 }

@@ -145,6 +145,24 @@ namespace Tests.Parameters
             Assert.Equal("12.5 Hz", FirstRangeView(new ParameterTableView(device)).ValueWithUnits);
         }
 
+        // Download to the stick by NFC, then its upload (DriveSystemView.CreateDriveFromNfcUpload).
+        [Fact]
+        public void AParameterSetWrittenToTheStickComesBackAsANewDrive()
+        {
+            var drive = Tests.Drive.DriveModelTests.ScanDrive();
+            Assert.False(drive.DriveSupport.B9RAFMOTSCBN(null, out _, out NFC.NfcErrors empty));
+            Assert.Equal(NFC.NfcErrors.NoPayloadData, empty);
+            var table = new ParameterTableView(drive);
+            FirstRangeView(table).Value = "33.3";
+
+            Assert.True(table.DownloadToOptiStickbyNFC(out string message), message);
+            FirstRangeView(table).Value = "1";
+            Assert.True(drive.DriveSupport.B9RAFMOTSCBN(null, out _, out NFC.NfcErrors error));
+
+            var copy = drive.DriveSupport.LD3GTDVISLT().Single(other => other != drive);
+            Assert.Equal("33.3 Hz", FirstRangeView(new ParameterTableView(copy)).ValueWithUnits);
+        }
+
         // The editor's control-mode rule (ParameterValueEditControl.OnComboSelectionChanged).
         [Fact]
         public void ControlModeIsGuardedOnlyWhileTheConnectedDriveRuns()
