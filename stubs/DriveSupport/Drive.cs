@@ -82,7 +82,7 @@ namespace DriveSupport
       public DriveSupport DriveSupport { get; }
       public DriveDataSource DriveDataSource { get; set; }
       public int DriveCode { get; set; }
-      public int SubCode { get; }
+      internal int SubCode { get; }
       internal UInt16 DriveSetting { get; set; }
       public PowerType DrivePowerUnits { get; set; }
       private bool isConnected;
@@ -237,16 +237,6 @@ namespace DriveSupport
       /// The simulated drive has no icon of its own.
       /// </summary>
       public byte[] DriveIcon() => null;
-
-      /// <summary>
-      /// The simulated drive has no power unit data: -1.
-      /// </summary>
-      public int GetPowerUnitData(out string name, out int current, out int insideA, out int outsideA)
-      {
-         name = "";
-         current = insideA = outsideA = 0;
-         return -1;
-      }
 
       public bool CheckValidSerialNumber() => IsOnline;
 

@@ -13,7 +13,7 @@ namespace DriveSupport
    {
       public string driveID { get; private set; }
       public string driveCommsProtocol { get; private set; }
-      public string DriveName { get; private set; }
+      internal string DriveName { get; private set; }
       public parameterSet[] paramSet { get; private set; }
       public string driveTypeCode { get; private set; }
       public decimal firmwareVersion { get; private set; }

@@ -217,11 +217,12 @@ namespace DriveSupport
       }
 
       /// <summary>
-      /// Scans addresses 1 to maxAddress: the simulated drive answers at address 1.
+      /// Scans addresses 1 to maxAddress: the simulated drive answers at address 1. Online, the
+      /// list holds the drives found alone: the offline drives leave it.
       /// </summary>
       public void B1STTRLTMMD(IProgressFeedback progress, int maxAddress)
       {
-         drives.RemoveAll(drive => drive.IsOnline);
+         drives.Clear();
          if (maxAddress >= 1)
          {
             drives.Add(DeviceAt(1) ?? device);
@@ -394,7 +395,8 @@ namespace DriveSupport
       }
 
       /// <summary>
-      /// Reads the drive at the address: its values come into an offline copy of it.
+      /// Reads the drive at the address: an offline copy of it, with its values in place, takes the
+      /// place of an offline drive at that address, as a loaded file does.
       /// </summary>
       public void ReadFromDrive(int address, IProgressFeedback progress, bool showProgress)
       {
@@ -403,9 +405,9 @@ namespace DriveSupport
          {
             return;
          }
-         var copy = CreateDrive(source.Definition, source.DriveCode, source.DrivePowerUnits, DriveDataSource.Offline, source.SubCode);
+         var copy = source.PP0SEPMT2XL();
          copy.Address = address;
-         copy.CopyValuesFrom(source);
+         CreateDrive(copy, DriveDataSource.Offline);
       }
 
       public Drive CloneFromDrive(int address, int targetAddress, IProgressFeedback progress, bool licensed, bool allowReadPlc, out bool isLicenceNotObtained)
@@ -416,7 +418,8 @@ namespace DriveSupport
          {
             return null;
          }
-         var clone = CreateDrive(source.Definition, source.DriveCode, source.DrivePowerUnits, DriveDataSource.Clone, source.SubCode);
+         // The clone is the source of a clone job alone: it stays off the drive list.
+         var clone = new Drive(source.Definition, source.DriveCode, this, source.DrivePowerUnits, source.SubCode, false) { DriveDataSource = DriveDataSource.Clone };
          clone.Address = targetAddress;
          clone.CopyValuesFrom(source);
          return clone;

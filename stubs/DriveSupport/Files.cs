@@ -133,7 +133,7 @@ namespace DriveSupport
    {
       /// <summary>
       /// The drive of a file joins the list with its values in place; an offline one takes the
-      /// place of an offline drive at its address.
+      /// place of an offline drive at its address; a clone stays off the list.
       /// </summary>
       private Drive CreateDrive(ParamProgram program, DriveDataSource source)
       {
@@ -145,7 +145,10 @@ namespace DriveSupport
          {
             drives.RemoveAll(other => other.DriveDataSource == DriveDataSource.Offline && other.Address == program.Address);
          }
-         Add(drive);
+         if (source != DriveDataSource.Clone)
+         {
+            Add(drive);
+         }
          return drive;
       }
 

@@ -50,8 +50,7 @@ namespace DriveSupport
 
       public enum TargetDevice
       {
-         Drive,
-         iStick
+         Drive
       }
 
       private readonly DriveSupport driveSupport;
@@ -89,7 +88,7 @@ namespace DriveSupport
       public int Index { get; set; }
       public string Name { get; set; }
       public string Units { get; set; } = "";
-      public int Value { get; set; }
+      internal int Value { get; set; }
 
       public string GetDisplayString() => Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
    }

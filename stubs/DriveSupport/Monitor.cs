@@ -20,7 +20,7 @@ namespace DriveSupport
       /// <summary>
       /// The value is worked out from the simulated drive's state.
       /// </summary>
-      public double Value => Owner.SourceValue(Source);
+      internal double Value => Owner.SourceValue(Source);
 
       public string DisplayValue => Value.ToString("0.0", CultureInfo.InvariantCulture);
    }

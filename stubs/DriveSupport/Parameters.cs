@@ -67,9 +67,9 @@ namespace DriveSupport
    public class RangeParameter : Parameter
    {
       public string Units { get; set; } = "";
-      public int Minimum { get; set; }
-      public int Maximum { get; set; }
-      public int DecimalPlaces { get; set; }
+      internal int Minimum { get; set; }
+      internal int Maximum { get; set; }
+      internal int DecimalPlaces { get; set; }
       public bool ShowAuto { get; set; }
 
       private string Format(int value)

@@ -1,6 +1,7 @@
 // Stand-in for the maker's drive-communication library (DriveSupport): the scope (data logger) of
 // a drive. Its items come from the drive type's definition; samples are computed from the
-// simulated drive's values (speed, current, DC bus, power) at the time they are read.
+// simulated drive's values (speed, current, DC bus, power): a continuous frame at the time it is
+// due, a triggered capture at the time the trigger fired.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,8 +17,7 @@ namespace DriveSupport
       {
          power115Volt,
          power230Volt,
-         power400Volt,
-         power575Volt
+         power400Volt
       }
 
       public enum TriggerType
@@ -113,6 +113,10 @@ namespace DriveSupport
    {
       private const int PolePairs = 2;
       private const int BaseSpeed = 50;
+      /// <summary>
+      /// A continuous frame comes every 100 ms (the acquisition interval the program's continuous mode takes).
+      /// </summary>
+      private const int FrameInterval = 100;
 
       private LoggableItemList scopeItemList;
       private LoggingTripCodeList scopeTripCodeList;
@@ -121,6 +125,11 @@ namespace DriveSupport
       private int[] triggerChannels = new int[0];
       private int[] triggerSettings = new int[17];
       private bool scopeCommsOpen;
+      private long nextFrame;
+      /// <summary>
+      /// The samples of the armed channels taken when the trigger fired.
+      /// </summary>
+      private int[] capture = new int[0];
 
       private XElement ScopeElement => Definition.scope;
 
@@ -225,7 +234,8 @@ namespace DriveSupport
       }
 
       /// <summary>
-      /// One sample per channel, in channel order; null while the scope link is closed.
+      /// The next frame, once it is due: one sample per channel, in channel order; null while the
+      /// scope link is closed.
       /// </summary>
       public int[] IG5PLDVFRDT(float preTrigger, int triggerLevel, int triggerType, int edge, int[] channelIndex, int[] channelIndexForLowRes, ref int polePairs, ref int baseSpeed, ref uint timeTag)
       {
@@ -233,6 +243,12 @@ namespace DriveSupport
          {
             return null;
          }
+         var wait = nextFrame - Environment.TickCount64;
+         if (wait > 0)
+         {
+            System.Threading.Thread.Sleep((int)wait);
+         }
+         nextFrame = Environment.TickCount64 + FrameInterval;
          polePairs = PolePairs;
          baseSpeed = BaseSpeed;
          timeTag = (uint)(Environment.TickCount & 0xFFFF);
@@ -313,6 +329,7 @@ namespace DriveSupport
          {
             triggered = 1;
             DriveHasTriggerData = true;
+            capture = triggerChannels.Select(Sample).ToArray();
          }
          return true;
       }
@@ -325,8 +342,9 @@ namespace DriveSupport
       }
 
       /// <summary>
-      /// Reads the triggered capture: NumbersTriggerDatas samples of every enabled channel, over the
-      /// scope link or the program's open link. Returns 0 when the link is lost, 2 when cancelled, 1 otherwise.
+      /// Reads the stored capture: NumbersTriggerDatas samples of every enabled channel as the trigger
+      /// found them, over the scope link or the program's open link. Returns 0 when the link is
+      /// lost, 2 when cancelled, 1 otherwise.
       /// </summary>
       public int I2RETEDTFACNS(bool[] channelIsEnabled, IScopeProgressControl progress)
       {
@@ -353,7 +371,7 @@ namespace DriveSupport
             {
                if (channelIsEnabled[channel])
                {
-                  data[channel].Add(Sample(channel < triggerChannels.Length ? triggerChannels[channel] : 0));
+                  data[channel].Add(channel < capture.Length ? capture[channel] : 0);
                }
             }
             progress.Current = i + 1;

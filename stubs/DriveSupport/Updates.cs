@@ -204,15 +204,6 @@ namespace DriveSupport
          errorCode = Stick.Parameters == null ? NFC.NfcErrors.NoPayloadData : NFC.NfcErrors.None;
          return CreateDriveFromStick();
       }
-
-      /// <summary>
-      /// The definition files carry no such value: -1.
-      /// </summary>
-      public int ReadParameterFromDDFS(int group, int index, out int value)
-      {
-         value = 0;
-         return -1;
-      }
    }
 }
 
