@@ -82,7 +82,7 @@ namespace DriveSupport
       public DriveSupport DriveSupport { get; }
       public DriveDataSource DriveDataSource { get; set; }
       public int DriveCode { get; set; }
-      public int SubCode { get; }
+      internal int SubCode { get; }
       internal UInt16 DriveSetting { get; set; }
       public PowerType DrivePowerUnits { get; set; }
       private bool isConnected;
@@ -238,16 +238,6 @@ namespace DriveSupport
       /// </summary>
       public byte[] DriveIcon() => null;
 
-      /// <summary>
-      /// The simulated drive has no power unit data: -1.
-      /// </summary>
-      public int GetPowerUnitData(out string name, out int current, out int insideA, out int outsideA)
-      {
-         name = "";
-         current = insideA = outsideA = 0;
-         return -1;
-      }
-
       public bool CheckValidSerialNumber() => IsOnline;
 
       public bool CheckVisibleSetEnable() => false;
@@ -396,17 +386,26 @@ namespace DriveSupport
       }
 
       /// <summary>
-      /// No stick is found here.
+      /// Stores the drive's values in the stick while it answers over BLE.
       /// </summary>
-      public bool B0WEPMSTOP(IProgressFeedback progress, Drive drive, bool setAsUserDefault, int versionNumber) => false;
+      public bool B0WEPMSTOP(IProgressFeedback progress, Drive drive, bool setAsUserDefault, int versionNumber)
+      {
+         if (!DriveSupport.StickLinked)
+         {
+            return false;
+         }
+         DriveSupport.Stick.Parameters = drive.PP0SEPMT2XL();
+         return true;
+      }
 
       /// <summary>
-      /// No NFC reader is found here.
+      /// Stores this drive's values in the stick on the NFC reader.
       /// </summary>
       public bool B0WEPMSTOPBC(IProgressFeedback progress, out NFC.NfcErrors errorCode)
       {
-         errorCode = NFC.NfcErrors.NoReaderFound;
-         return false;
+         errorCode = NFC.NfcErrors.None;
+         DriveSupport.Stick.Parameters = PP0SEPMT2XL();
+         return true;
       }
 
       /// <summary>
