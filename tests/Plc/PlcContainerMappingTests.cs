@@ -13,60 +13,23 @@ namespace Tests.Plc
         private readonly PlcContainer container;
         private readonly PlcEntryMapping entryMapping = new PlcEntryMapping();
         private readonly PlcRegisterMapping registerMapping = new PlcRegisterMapping();
+        private readonly PlcDataView tool;
         private readonly Dictionary<int, SimpleBlock> library = new Dictionary<int, SimpleBlock>();
-        private readonly BlockDiagramSystem system = new BlockDiagramSystem("Pump", "E2", 1.00m) { Id = "7", Revision = "2" };
+        private readonly BlockDiagramSystem system = new BlockDiagramSystem("Pump", "P2", 1.00m) { Id = "7", Revision = "2" };
 
         public PlcContainerMappingTests()
         {
-            container = new PlcContainer(definition);
+            global::DriveSupport.Drive drive = Drive.DriveModelTests.ScanDrive();
+            container = drive.plcContainer;
+            tool = new PlcDataView(drive, entryMapping, registerMapping);
         }
 
-        /// <summary>The library block of a definition entry, set up as the PLC tool does it.</summary>
+        /// <summary>The library block of a definition entry, made by the PLC tool's own block creation.</summary>
         private SimpleBlock Library(int id)
         {
-            if (library.TryGetValue(id, out SimpleBlock known))
-                return known;
-            plcEntry entry = definition.group.SelectMany(group => group.entry).Single(e => e.id == id);
-            BlockType type = entry.type == plcEntryType.FunctionBlock ? BlockType.Function
-                           : entry.type == plcEntryType.ConstantInput ? BlockType.Input : BlockType.Output;
-            var block = new SimpleBlock(entry.name, entry.id, type);
-            AddConnectors(block, entry.Items, SignalDirection.Input);
-            AddConnectors(block, entry.Items1, SignalDirection.Output);
-            if (entry.useSign)
-                block.Properties.Add(new SelectionProperty("Sign", "Signed", new[] { "Signed", "Unsigned" }));
-            if (type != BlockType.Function)
-            {
-                // The registers an input block reads or an output block writes.
-                bool data = block.Connectors[0].Type == SignalType.Data;
-                var sources = new List<string>();
-                foreach (PlcRegisterEntryWrapper register in container.RegisterArray)
-                {
-                    if (register.isData == data && (type == BlockType.Input ? register.isReadable : register.isWriteable))
-                    {
-                        sources.Add(register.RegisterName);
-                        registerMapping.AddMapping(block, register.RegisterName, register);
-                    }
-                }
-                block.Properties.Add(new SelectionProperty("Source", "", sources));
-            }
-            entryMapping.AddMapping(block, entry);
-            library.Add(id, block);
+            if (!library.TryGetValue(id, out SimpleBlock block))
+                library.Add(id, block = tool.CreateSimpleBlock(definition.group.SelectMany(group => group.entry).Single(e => e.id == id)));
             return block;
-        }
-
-        private static void AddConnectors(SimpleBlock block, object[] pins, SignalDirection direction)
-        {
-            foreach (object pin in pins ?? new object[0])
-            {
-                var single = pin as plcPin;
-                var dynamic = pin as plcDynamicPinBlock;
-                Connector connector = single != null
-                    ? new Connector(single.label, direction, single.type == plcPinType.Data ? SignalType.Data : SignalType.Logic)
-                    : new Connector(dynamic.label, direction, dynamic.type == plcPinType.Data ? SignalType.Data : SignalType.Logic,
-                                    dynamic.minNumPins, dynamic.maxNumPins, dynamic.defaultNumPins);
-                connector.CanMarkIntentionallyUnconnected = direction == SignalDirection.Output && block.Type == BlockType.Function;
-                block.Connectors.Add(connector);
-            }
         }
 
         private BlockInstantiation Place(SimpleBlock block, string source = null)

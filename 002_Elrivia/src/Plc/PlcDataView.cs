@@ -87,6 +87,17 @@ namespace Elrivia.Plc
             }
         }
 
+        /// <summary>
+        /// The drive's block creation alone (CreateSimpleBlock into the given mappings), without
+        /// the block library, whose group icons need WPF.
+        /// </summary>
+        internal PlcDataView(Drive drive, PlcEntryMapping entryMapping, PlcRegisterMapping registerMapping)
+        {
+            PLCDrive = drive;
+            PlcEntryMapping = entryMapping;
+            PlcRegisterMapping = registerMapping;
+        }
+
         public static IProgressFeedback ProgressIndicator { get; set; }
 
         public Drive PLCDrive { get; }
@@ -909,7 +920,7 @@ namespace Elrivia.Plc
                         case plcEntryType.DataInput:
                         case plcEntryType.LinkFrom:
                         case plcEntryType.LinkTo:
-                            CreateSimpleBlock(entry, blockLibraryGroup);
+                            blockLibraryGroup.Entries.Add(new SimpleBlockLibraryEntry(CreateSimpleBlock(entry)));
                             break;
                         case plcEntryType.CompositeBlock:
                             CreateCompositeBlock(entry, blockLibraryGroup);
@@ -1053,7 +1064,7 @@ namespace Elrivia.Plc
         /// connectors are extracted before properties because LookupPossibleSources needs
         /// Connectors[0].
         /// </summary>
-        private void CreateSimpleBlock(plcEntry entry, BlockLibraryGroup blockLibraryGroup)
+        internal SimpleBlock CreateSimpleBlock(plcEntry entry)
         {
             BlockType type;
 
@@ -1093,10 +1104,8 @@ namespace Elrivia.Plc
             ExtractConnectors(entry, simpleBlock);
             ExtractPropertyData(entry, simpleBlock);
 
-
-            blockLibraryGroup.Entries.Add(new SimpleBlockLibraryEntry(simpleBlock));
-
             PlcEntryMapping.AddMapping(simpleBlock, entry);
+            return simpleBlock;
         }
 
         private void CreateCompositeBlock(plcEntry entry, BlockLibraryGroup blockLibraryGroup)
@@ -1145,9 +1154,7 @@ namespace Elrivia.Plc
                     var plcpin = inputPin as plcPin;
                     if (plcpin != null)
                     {
-                        // This cast depends on SignalType's numeric values. Data pins become 0 and
-                        // every other pin type becomes 1.
-                        var type = (SignalType)(plcpin.type == plcPinType.Data ? 0 : 1);
+                        var type = plcpin.type == plcPinType.Data ? SignalType.Data : SignalType.Logic;
                         var connector = new Connector(plcpin.label, SignalDirection.Input, type);
                         block.Connectors.Add(connector);
                         continue;
@@ -1156,7 +1163,7 @@ namespace Elrivia.Plc
                     var dynamicPinBlock = inputPin as plcDynamicPinBlock;
                     if (dynamicPinBlock != null)
                     {
-                        var type = (SignalType)(dynamicPinBlock.type == plcPinType.Data ? 0 : 1);
+                        var type = dynamicPinBlock.type == plcPinType.Data ? SignalType.Data : SignalType.Logic;
                         var connector = new Connector(dynamicPinBlock.label, SignalDirection.Input, type,
                                                       dynamicPinBlock.minNumPins, dynamicPinBlock.maxNumPins,
                                                       dynamicPinBlock.defaultNumPins);
@@ -1175,7 +1182,7 @@ namespace Elrivia.Plc
                     var plcpin = outputPin as plcPin;
                     if (plcpin != null)
                     {
-                        var type = (SignalType)(plcpin.type == plcPinType.Data ? 0 : 1);
+                        var type = plcpin.type == plcPinType.Data ? SignalType.Data : SignalType.Logic;
                         var connector = new Connector(plcpin.label, SignalDirection.Output, type);
                         if (block.Type == BlockType.Function)
                         {
@@ -1190,7 +1197,7 @@ namespace Elrivia.Plc
                     var dynamicPinBlock = outputPin as plcDynamicPinBlock;
                     if (dynamicPinBlock != null)
                     {
-                        var type = (SignalType)(dynamicPinBlock.type == plcPinType.Data ? 0 : 1);
+                        var type = dynamicPinBlock.type == plcPinType.Data ? SignalType.Data : SignalType.Logic;
                         var connector = new Connector(dynamicPinBlock.label, SignalDirection.Output, type,
                                                       dynamicPinBlock.minNumPins, dynamicPinBlock.maxNumPins,
                                                       dynamicPinBlock.defaultNumPins);
