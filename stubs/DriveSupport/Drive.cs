@@ -116,9 +116,18 @@ namespace DriveSupport
       public string DriveType => Definition.driveID;
       public string DriveCommsProtocol => Definition.driveCommsProtocol;
       public int DriveTypeCode => DriveCode;
-      public double DriveFirmwareVersion => 1.0;
-      public bool DriveHasPlc => false;
-      public bool DriveHasLockedPlc => false;
+      public double DriveFirmwareVersion => (double)Definition.firmwareVersion;
+      /// <summary>
+      /// An online drive has a PLC program when one was downloaded to its address.
+      /// </summary>
+      public bool DriveHasPlc
+      {
+         get { lock (plcMemory) return IsOnline && plcMemory.ContainsKey(Address); }
+      }
+      public bool DriveHasLockedPlc
+      {
+         get { lock (plcMemory) return IsOnline && plcMemory.TryGetValue(Address, out byte[] code) && IsLocked(code); }
+      }
       public bool IsOnline => DriveDataSource == DriveDataSource.Online;
       public bool SupportVisible => false;
       public bool SupportsPlcParam => false;
