@@ -2589,6 +2589,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The PLC program has been written to the {0}..
+        /// </summary>
+        public static string OptistickPlcTransferSuccessMsgBox {
+            get {
+                return ResourceManager.GetString("OptistickPlcTransferSuccessMsgBox", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The {0} is protected by a PIN code..
         /// </summary>
         public static string OptistickSecurityInfoMessage {
@@ -3399,7 +3408,7 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Flash: {0}%  RAM: {1}%.
+        ///   Looks up a localized string similar to Flash: {0:0.0}%  RAM: {1:0.0}%.
         /// </summary>
         public static string PlcCompilationMemoryUsage {
             get {
