@@ -638,8 +638,8 @@ namespace Elrivia.OptiToolsStudio
         public bool CheckForApplicationUpdates(bool quiet, out int result)
         {
 
-            // -4 is the only value this method assigns to result.
-            result = -4;
+            // 1: no update location, or the check found no update; 0: the check failed.
+            result = 1;
 
             // A new helper on every call, so IsUpdateAvailable reflects this check only.
             Update_helper = new UpdateHelper();
@@ -657,6 +657,7 @@ namespace Elrivia.OptiToolsStudio
             }
             catch
             {
+                result = 0;
                 return false;
             }
 
