@@ -1,5 +1,6 @@
 // Stand-in for the maker's drive-communication library (DriveSupport): the definition of a drive
-// type, read from DriveDefinition.xml beside this assembly (one simulated drive type).
+// type, read from DriveDefinition.xml beside this assembly (one simulated drive type) and from the
+// definition files the update server put beside it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -32,11 +33,25 @@ namespace DriveSupport
       }
 
       /// <summary>
-      /// Reads every drive type of the data file that lies beside this assembly.
+      /// The definitions folder: the one beside this assembly.
+      /// </summary>
+      internal static string Folder => Path.GetDirectoryName(typeof(DriveDefinition).Assembly.Location);
+
+      /// <summary>
+      /// Reads every drive type of the data files in the definitions folder (DriveDefinition.xml and
+      /// those the update server put beside it); DriveDefinition.xml comes first, its name being the
+      /// start of the others.
       /// </summary>
       internal static List<DriveDefinition> LoadAll()
       {
-         var path = Path.Combine(Path.GetDirectoryName(typeof(DriveDefinition).Assembly.Location), "DriveDefinition.xml");
+         return Directory.GetFiles(Folder, "DriveDefinition*.xml").OrderBy(Path.GetFileNameWithoutExtension, StringComparer.Ordinal).SelectMany(Read).ToList();
+      }
+
+      /// <summary>
+      /// Reads every drive type of one data file.
+      /// </summary>
+      internal static List<DriveDefinition> Read(string path)
+      {
          return XDocument.Load(path).Root.Elements("drive").Select(element => new DriveDefinition
          {
             Source = element,

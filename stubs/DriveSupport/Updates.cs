@@ -1,16 +1,50 @@
 // Stand-in for the maker's drive-communication library (DriveSupport): the update server (new
 // definition and firmware files) and the firmware updater of drives, option modules and sticks.
-// Neither the server nor a device to upgrade can be reached here: the checks report the server
-// unreachable, the updater tells the user through the program's notifications and reports their answer.
+// The update server is a local folder named by an environment variable (UpdateServer); the updater
+// reads an Intel HEX file and sends it in blocks to the simulated device at the chosen address.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
 
 namespace DriveSupport
 {
+   /// <summary>
+   /// The update server: the folder named by the environment variable ELRIVIA_UPDATE_SERVER, laid out
+   /// as the program's local folders: definitions/ (definition files DriveDefinition*.xml), firmware/
+   /// (drive and display firmware), optionFirmware/&lt;option&gt;/ (option firmware). Not set or
+   /// missing: the server cannot be reached.
+   /// </summary>
+   internal static class UpdateServer
+   {
+      internal const string Unreachable = "The update server cannot be reached.";
+      internal const string Definitions = "definitions";
+      internal const string Firmware = "firmware";
+      internal const string OptionFirmware = "optionFirmware";
+
+      /// <summary>
+      /// The server folder, or null when it cannot be reached.
+      /// </summary>
+      internal static string Folder
+      {
+         get
+         {
+            var folder = Environment.GetEnvironmentVariable("ELRIVIA_UPDATE_SERVER");
+            return !string.IsNullOrEmpty(folder) && Directory.Exists(folder) ? folder : null;
+         }
+      }
+
+      /// <summary>
+      /// The program's local data folder, which holds firmware/ and optionFirmware/.
+      /// </summary>
+      internal static string LocalFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), DriveSupport.APP_NAME);
+
+      internal static string[] Files(string folder, string pattern = "*") => Directory.Exists(folder) ? Directory.GetFiles(folder, pattern) : new string[0];
+   }
+
    public class DefinitionFileUpdateChecker
    {
-      internal const string ServerUnreachable = "The update server cannot be reached.";
-
       private readonly DriveSupport driveSupport;
 
       public DefinitionFileUpdateChecker(DriveSupport driveSupport)
@@ -18,12 +52,38 @@ namespace DriveSupport
          this.driveSupport = driveSupport;
       }
 
+      /// <summary>
+      /// Copies the server's definition files that hold a drive type of a higher file version than
+      /// the installed definitions (or a type not installed) into the definitions folder.
+      /// </summary>
       public bool DownLoadNewDefinitionFiles(string companyName, List<DriveDefinition> definitions, IProgressFeedback progress, out string errorMessage, out bool hasNewFiles, out bool isPopupX)
       {
-         errorMessage = ServerUnreachable;
+         errorMessage = "";
          hasNewFiles = false;
          isPopupX = false;
-         return false;
+         var server = UpdateServer.Folder;
+         if (server == null)
+         {
+            errorMessage = UpdateServer.Unreachable;
+            return false;
+         }
+         try
+         {
+            foreach (var file in UpdateServer.Files(Path.Combine(server, UpdateServer.Definitions), "DriveDefinition*.xml"))
+            {
+               if (DriveDefinition.Read(file).Any(offered => !definitions.Any(installed => installed.driveID == offered.driveID && installed.fileVersion >= offered.fileVersion)))
+               {
+                  File.Copy(file, Path.Combine(DriveDefinition.Folder, Path.GetFileName(file)), true);
+                  hasNewFiles = true;
+               }
+            }
+            return true;
+         }
+         catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException || exception is System.Xml.XmlException)
+         {
+            errorMessage = exception.Message;
+            return false;
+         }
       }
 
       /// <summary>
@@ -36,8 +96,15 @@ namespace DriveSupport
       }
    }
 
+   /// <summary>
+   /// Copies the server's firmware files that the local folders don't hold yet; the files that came
+   /// this way are listed in downloadedFirmware.txt of the local data folder.
+   /// </summary>
    public class FileUpDateChecker
    {
+      private static readonly string Downloaded = Path.Combine(UpdateServer.LocalFolder, "downloadedFirmware.txt");
+      private static readonly string ToDelete = Path.Combine(UpdateServer.LocalFolder, "deleteFirmware.txt");
+
       private readonly DriveSupport driveSupport;
 
       public FileUpDateChecker(DriveSupport driveSupport)
@@ -47,30 +114,88 @@ namespace DriveSupport
 
       public bool DownLoadNewFirmwareFiles(string companyName, IProgressFeedback progress, out string errorMessage, out bool hasNewFile)
       {
-         errorMessage = DefinitionFileUpdateChecker.ServerUnreachable;
-         hasNewFile = false;
-         return false;
+         return CopyNewFiles(new[] { UpdateServer.Firmware }, out errorMessage, out hasNewFile);
       }
 
+      /// <summary>
+      /// The firmware of every option the server holds.
+      /// </summary>
       public bool DownLoadNewOptionFirmwareFiles(string companyName, IProgressFeedback progress, out string errorMessage, out bool hasNewFile)
       {
-         return DownLoadNewFirmwareFiles(companyName, progress, out errorMessage, out hasNewFile);
+         var folder = Path.Combine(UpdateServer.Folder ?? "", UpdateServer.OptionFirmware);
+         var options = Directory.Exists(folder) ? Directory.GetDirectories(folder).Select(Path.GetFileName).ToList() : new List<string>();
+         return DownLoadNewOptionFirmwareFiles(companyName, progress, options, out errorMessage, out hasNewFile);
       }
 
       public bool DownLoadNewOptionFirmwareFiles(string companyName, IProgressFeedback progress, List<string> options, out string errorMessage, out bool hasNewFile)
       {
-         return DownLoadNewFirmwareFiles(companyName, progress, out errorMessage, out hasNewFile);
+         return CopyNewFiles(options.Select(option => Path.Combine(UpdateServer.OptionFirmware, option)), out errorMessage, out hasNewFile);
       }
 
       /// <summary>
-      /// No firmware files were downloaded, so there are none to clean or delete.
+      /// Copies the files of the server's folders (given relative to the server) that the same local
+      /// folders don't hold yet.
+      /// </summary>
+      private static bool CopyNewFiles(IEnumerable<string> folders, out string errorMessage, out bool hasNewFile)
+      {
+         errorMessage = "";
+         hasNewFile = false;
+         var server = UpdateServer.Folder;
+         if (server == null)
+         {
+            errorMessage = UpdateServer.Unreachable;
+            return false;
+         }
+         try
+         {
+            foreach (var folder in folders)
+            {
+               foreach (var file in UpdateServer.Files(Path.Combine(server, folder)))
+               {
+                  var target = Path.Combine(UpdateServer.LocalFolder, folder, Path.GetFileName(file));
+                  if (!File.Exists(target))
+                  {
+                     Directory.CreateDirectory(Path.GetDirectoryName(target));
+                     File.Copy(file, target);
+                     File.AppendAllLines(Downloaded, new[] { target });
+                     hasNewFile = true;
+                  }
+               }
+            }
+            return true;
+         }
+         catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException)
+         {
+            errorMessage = exception.Message;
+            return false;
+         }
+      }
+
+      /// <summary>
+      /// Deletes the downloaded firmware files that PrepareDeleteFirmware marked.
       /// </summary>
       public void CleanFirmwareFiles()
       {
+         if (File.Exists(ToDelete))
+         {
+            foreach (var file in File.ReadAllLines(ToDelete))
+            {
+               File.Delete(file);
+            }
+            File.Delete(ToDelete);
+         }
       }
 
+      /// <summary>
+      /// Marks every firmware file downloaded so far for deletion by the next CleanFirmwareFiles.
+      /// </summary>
       public void PrepareDeleteFirmware()
       {
+         if (File.Exists(Downloaded))
+         {
+            File.AppendAllLines(ToDelete, File.ReadAllLines(Downloaded));
+            File.Delete(Downloaded);
+         }
       }
    }
 
@@ -88,6 +213,7 @@ namespace DriveSupport
       }
 
       internal const string DeviceUnreachable = "The device to upgrade cannot be reached.";
+      private const int BlockSize = 256;
 
       private readonly DriveSupport driveSupport;
       private readonly int driveAddress;
@@ -99,28 +225,84 @@ namespace DriveSupport
       }
 
       /// <summary>
-      /// A manual upgrade first asks for the firmware file; then the user is told that the device
-      /// cannot be reached. The result says what the user chose.
+      /// The newest file (by its time) of the pattern in the folder, or null.
       /// </summary>
-      private FirmwareUpgradeResult Upgrade(bool isManual, string extension, string fileText)
+      internal static string NewestFile(string folder, string pattern)
       {
-         if (isManual && string.IsNullOrEmpty(Notification.ShowOpenFileNotification(extension, fileText)))
+         return UpdateServer.Files(folder, pattern).OrderByDescending(file => File.GetLastWriteTimeUtc(file)).FirstOrDefault();
+      }
+
+      /// <summary>
+      /// Reads the Intel HEX file and sends its data to the device in blocks, asking before each block
+      /// whether the device answers, with the progress in bytes. "" when done, else the error.
+      /// </summary>
+      internal static string Transfer(IProgressFeedback progress, string fileName, Func<bool> deviceAnswers)
+      {
+         string error;
+         var records = IntelHex.Read(fileName, out error);
+         if (records == null)
          {
-            return FirmwareUpgradeResult.FUR_Cancel;
+            return error;
          }
-         return Notification.ShowNotification(DeviceUnreachable, "", Notification.NotificationButtons.OK, Notification.NotificationIcons.Error)
+         var data = records.SelectMany(record => record.Value).ToArray();
+         progress.Message = "Upgrading the firmware from " + Path.GetFileName(fileName);
+         progress.Minimum = 0;
+         progress.Maximum = data.Length;
+         progress.Current = 0;
+         var sent = 0;
+         do
+         {
+            if (!deviceAnswers())
+            {
+               return DeviceUnreachable;
+            }
+            // The time the link takes for a block.
+            Thread.Sleep(10);
+            sent = Math.Min(sent + BlockSize, data.Length);
+            progress.Current = sent;
+         }
+         while (sent < data.Length);
+         return "";
+      }
+
+      /// <summary>
+      /// The firmware file (manual: the one the user picks; automatic: the newest one named after the
+      /// upgrade mode in the local firmware folder) goes to the simulated drive at the address. An
+      /// error is told through the program's notifications and the result says what the user chose.
+      /// </summary>
+      private FirmwareUpgradeResult Upgrade(IProgressFeedback progress, bool isManual, UpdateMode updateMode, string fileText)
+      {
+         var fileName = isManual
+            ? Notification.ShowOpenFileNotification(".hex", fileText)
+            : NewestFile(Path.Combine(UpdateServer.LocalFolder, UpdateServer.Firmware), updateMode + "*.hex");
+         if (string.IsNullOrEmpty(fileName))
+         {
+            return isManual ? FirmwareUpgradeResult.FUR_Cancel : Fail("No " + updateMode + "*.hex firmware file is in the firmware folder.");
+         }
+         var error = Transfer(progress, fileName, () => driveSupport.IsCommsSetup && driveSupport.DeviceAt(driveAddress) != null);
+         if (error != "")
+         {
+            return Fail(error);
+         }
+         Notification.ShowNotification("The firmware upgrade is complete.", "", Notification.NotificationButtons.OK, Notification.NotificationIcons.Information);
+         return FirmwareUpgradeResult.FUR_OK;
+      }
+
+      private static FirmwareUpgradeResult Fail(string message)
+      {
+         return Notification.ShowNotification(message, "", Notification.NotificationButtons.OK, Notification.NotificationIcons.Error)
             ? FirmwareUpgradeResult.FUR_Back
             : FirmwareUpgradeResult.FUR_Cancel;
       }
 
       public FirmwareUpgradeResult PerformDriveTestsAndUpgradeIfPermitted(IProgressFeedback progress, bool isManual, UpdateMode updateMode, bool supportPlcReserve, bool firmwareVersionCheck, bool silent, string fileName, string text1, string text2)
       {
-         return Upgrade(isManual, ".hex", "Drive firmware file");
+         return Upgrade(progress, isManual, updateMode, "Drive firmware file");
       }
 
       public FirmwareUpgradeResult PerformOLEDUpgradeIfPermitted(IProgressFeedback progress, bool isManual, UpdateMode updateMode)
       {
-         return Upgrade(isManual, ".hex", updateMode + " firmware file");
+         return Upgrade(progress, isManual, updateMode, updateMode + " firmware file");
       }
 
       public bool OptiStickUpgradeAuto(IProgressFeedback progress, out string errorMessage)
@@ -230,8 +412,12 @@ namespace DriveSupport.serviceDownloads
    public class DownloadService
    {
       /// <summary>
-      /// The server cannot be reached: no list.
+      /// The names of the update server's definition files; null when it cannot be reached.
       /// </summary>
-      public string[] GetDefinitionFileList(string companyName, int keyVersion) => null;
+      public string[] GetDefinitionFileList(string companyName, int keyVersion)
+      {
+         var server = UpdateServer.Folder;
+         return server == null ? null : UpdateServer.Files(Path.Combine(server, UpdateServer.Definitions), "DriveDefinition*.xml").Select(Path.GetFileName).ToArray();
+      }
    }
 }
