@@ -40,11 +40,12 @@ namespace DriveSupport
       /// <summary>
       /// Reads every drive type of the data files in the definitions folder (DriveDefinition.xml and
       /// those the update server put beside it); DriveDefinition.xml comes first, its name being the
-      /// start of the others.
+      /// start of the others. Of a drive type read more than once, the highest file version is kept.
       /// </summary>
       internal static List<DriveDefinition> LoadAll()
       {
-         return Directory.GetFiles(Folder, "DriveDefinition*.xml").OrderBy(Path.GetFileNameWithoutExtension, StringComparer.Ordinal).SelectMany(Read).ToList();
+         return Directory.GetFiles(Folder, "DriveDefinition*.xml").OrderBy(Path.GetFileNameWithoutExtension, StringComparer.Ordinal).SelectMany(Read)
+            .GroupBy(definition => definition.driveID).Select(type => type.OrderByDescending(definition => definition.fileVersion).First()).ToList();
       }
 
       /// <summary>

@@ -4,6 +4,7 @@
 // reads an Intel HEX file and sends it in blocks to the simulated device at the chosen address.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -305,25 +306,84 @@ namespace DriveSupport
          return Upgrade(progress, isManual, updateMode, updateMode + " firmware file");
       }
 
-      public bool OptiStickUpgradeAuto(IProgressFeedback progress, out string errorMessage)
-      {
-         errorMessage = DeviceUnreachable;
-         return false;
-      }
+      /// <summary>
+      /// The stick's firmware folder under the root (the local data folder or the server): the
+      /// program's option folder of the stick.
+      /// </summary>
+      internal static string StickFolder(string root) => Path.Combine(root, UpdateServer.OptionFirmware, "OptistickSmartServerName".GetFormattedString());
 
-      public bool OptistickUpgradeManual(IProgressFeedback progress, out string connectionStatus)
+      /// <summary>
+      /// The version a stick firmware file is named with, in hundredths: Stick_2.60.upgas gives 260; 0 when none.
+      /// </summary>
+      internal static ushort StickVersionOf(string fileName)
       {
-         connectionStatus = DeviceUnreachable;
-         return false;
+         var name = Path.GetFileNameWithoutExtension(fileName);
+         decimal version;
+         return decimal.TryParse(name.Substring(name.LastIndexOf('_') + 1), NumberStyles.Number, CultureInfo.InvariantCulture, out version) ? (ushort)(version * 100) : (ushort)0;
       }
 
       /// <summary>
-      /// Bit 0 set: the upgrade ended here (no stick answers).
+      /// The stick firmware file of the highest version in the folder, or null.
+      /// </summary>
+      internal static string NewestStickFile(string folder) => UpdateServer.Files(folder, "*.upgas").OrderByDescending(StickVersionOf).FirstOrDefault();
+
+      /// <summary>
+      /// Sends the file to the simulated stick, which then runs the version the file is named with.
+      /// "" when done, else the error.
+      /// </summary>
+      private string UpgradeStick(IProgressFeedback progress, string fileName)
+      {
+         var error = Transfer(progress, fileName, () => driveSupport.StickLinked);
+         if (error == "")
+         {
+            driveSupport.Stick.Version.AppVersion = StickVersionOf(fileName);
+         }
+         return error;
+      }
+
+      /// <summary>
+      /// The newest stick firmware file of the local stick folder goes to the stick.
+      /// </summary>
+      public bool OptiStickUpgradeAuto(IProgressFeedback progress, out string errorMessage)
+      {
+         var fileName = NewestStickFile(StickFolder(UpdateServer.LocalFolder));
+         errorMessage = fileName == null ? "No stick firmware file is in the firmware folder." : UpgradeStick(progress, fileName);
+         if (errorMessage != "")
+         {
+            return false;
+         }
+         errorMessage = "The stick firmware was upgraded from " + Path.GetFileName(fileName) + ".";
+         return true;
+      }
+
+      /// <summary>
+      /// The stick firmware file the user picks goes to the stick; a cancelled choice tells nothing.
+      /// </summary>
+      public bool OptistickUpgradeManual(IProgressFeedback progress, out string connectionStatus)
+      {
+         var fileName = Notification.ShowOpenFileNotification(".upgas", "Stick firmware file");
+         connectionStatus = string.IsNullOrEmpty(fileName) ? "" : UpgradeStick(progress, fileName);
+         if (connectionStatus != "" || string.IsNullOrEmpty(fileName))
+         {
+            return false;
+         }
+         connectionStatus = "The stick firmware was upgraded from " + Path.GetFileName(fileName) + ".";
+         return true;
+      }
+
+      /// <summary>
+      /// Without a file (askUser): bit 0 set when no stick answers, else bit 1 (the link is held).
+      /// With the file: it goes to the stick; 0 when done, bit 0 set on an error.
       /// </summary>
       public int PerformOptiStickUpgradeIfPermittedViaBluetooth(IProgressFeedback progress, bool isManual, bool askUser, string fileName)
       {
-         Notification.ShowNotification(DeviceUnreachable, "", Notification.NotificationButtons.OK, Notification.NotificationIcons.Error);
-         return 0x01;
+         var error = !driveSupport.StickLinked ? DeviceUnreachable : askUser ? "" : UpgradeStick(progress, fileName);
+         if (error != "")
+         {
+            Notification.ShowNotification(error, "", Notification.NotificationButtons.OK, Notification.NotificationIcons.Error);
+            return 0x01;
+         }
+         return askUser ? 0x02 : 0;
       }
    }
 
@@ -357,10 +417,16 @@ namespace DriveSupport
          information = StickLinked ? Stick.Version : null;
       }
 
+      /// <summary>
+      /// Up to date unless the update server holds a stick firmware file of a higher version; its
+      /// name is then the release note.
+      /// </summary>
       public bool IsOptistickUpToDate(IProgressFeedback progress, DriveFirmwareUpdater.OptistickSmartInfo information, out string releaseNotes)
       {
-         releaseNotes = "";
-         return true;
+         var newest = UpdateServer.Folder == null ? null : DriveFirmwareUpdater.NewestStickFile(DriveFirmwareUpdater.StickFolder(UpdateServer.Folder));
+         var upToDate = newest == null || DriveFirmwareUpdater.StickVersionOf(newest) <= information.AppVersion;
+         releaseNotes = upToDate ? "" : Path.GetFileName(newest);
+         return upToDate;
       }
 
       public OptistickInfo_E906 CheckOptistickEnabledFeatures() => new OptistickInfo_E906 { IsSecurityEnabled = BLEStickLocked(), IsEraseSupported = StickLinked };
