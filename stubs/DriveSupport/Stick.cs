@@ -1,5 +1,5 @@
 // Stand-in for the maker's drive-communication library (DriveSupport): the one simulated stick
-// (OptiStick) and the simulated NFC reader. The stick keeps in memory a name, a PIN, one stored
+// and the simulated NFC reader. The stick keeps in memory a name, a PIN, one stored
 // parameter set, one PLC program and its firmware version numbers. It answers over BLE while the
 // program holds a BLE link, and always on the NFC reader, which is found with the stick on it.
 namespace DriveSupport

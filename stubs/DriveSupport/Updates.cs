@@ -395,7 +395,7 @@ namespace DriveSupport
    }
 
    /// <summary>
-   /// The stick (OptiStick) and NFC members: they act on the simulated stick (Stick.cs).
+   /// The stick and NFC members: they act on the simulated stick (Stick.cs).
    /// </summary>
    public partial class DriveSupport
    {
