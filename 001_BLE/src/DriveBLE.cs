@@ -391,10 +391,10 @@ namespace BLE
                         {
                             CryptographicBuffer.CopyToByteArray((await characteristic.ReadValueAsync()).Value,
                                 out var bytes);
-                            // Unlike ReadBleChipVersionAsync, this parse uses the current culture,
-                            // so a stick version like "1.28" may parse differently on a
-                            // comma-decimal system. Trace mode skips this version check.
-                            if (double.Parse(Encoding.ASCII.GetString(bytes)) <
+                            // Parsed as ReadBleChipVersionAsync does, with the invariant
+                            // culture. Trace mode skips this version check.
+                            if (double.Parse(Encoding.ASCII.GetString(bytes),
+                                    NumberStyles.Any, CultureInfo.InvariantCulture) <
                                 ReleaseVersion && !StickLogProcess.Trace)
                             {
                                 return ConnectionStatus.PreReleaseChip;
@@ -571,8 +571,9 @@ namespace BLE
             var sw = Stopwatch.StartNew();
             try
             {
-                // The service and device are released before unpairing, so the link can drop. The
-                // GC pass and the 500 ms delay give the system time to close the handles.
+                // The service is released first, so the link can drop; the device is unpaired
+                // (when asked) before it is released. The GC pass and the 500 ms delay give the
+                // system time to close the handles.
                 selectedCharacteristic = null;
                 selectedService?.Dispose();
                 selectedService = null;
@@ -580,6 +581,8 @@ namespace BLE
             catch { }
 
             if (extraLog) PrintMsg("1" + sw.Elapsed.TotalSeconds.ToString("F2"));
+            if (unPair)
+                await UnPairAsync();
             currentBleDevice?.Dispose();
             currentBleDevice = null;
             if (extraLog) PrintMsg("2" + sw.Elapsed.TotalSeconds.ToString("F2"));
@@ -587,13 +590,6 @@ namespace BLE
             GC.Collect();
             if (extraLog) PrintMsg("3" + sw.Elapsed.TotalSeconds.ToString("F2"));
             await Task.Delay(500);
-            // unPair=true unpairs through currentBleDevice, which is null by now, so the exception
-            // is swallowed. The other branch also checks currentBleDevice, which is null, so
-            // neither branch unpairs anything here.
-            if (unPair)
-                UnpairDevice();
-            else
-                await UnPairAsync();
             if (extraLog)
                 PrintMsg("4" + sw.Elapsed.TotalSeconds.ToString("F2"));
 

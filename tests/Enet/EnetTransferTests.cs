@@ -42,7 +42,7 @@ namespace Tests.Enet
             var progress = Transfer(file, "secret", Enet_Transfer_Progress.EnTransferProtocol.FTP);
 
             Assert.Equal((Enet_Transfer_Progress.EnTransferStatus.Success, "Complete"), (progress.TransferStatus, progress.Feedback));
-            Assert.Equal("type=APP\nsize=1024\nkey=0\nsignatureA=A1\nsignatureB=B2\nHW_Version=411\nPBL_Version=1.02\n" +
+            Assert.Equal("type=APP\nsize=1024\nkey=7\nsignatureA=A1\nsignatureB=B2\nHW_Version=411\nPBL_Version=1.02\n" +
                          "APP_Version=1.23 4 42\nLANChip=LAN9\nProtocol=Ethernet/IP\nEOF",
                 File.ReadAllText(Path.Combine(server.Root, "Config File")));
             Assert.Equal(Firmware, File.ReadAllBytes(Path.Combine(server.Root, "Application Firmware")));
@@ -71,7 +71,7 @@ namespace Tests.Enet
             var progress = Transfer(file, "", Enet_Transfer_Progress.EnTransferProtocol.TFTP);
 
             Assert.Equal((Enet_Transfer_Progress.EnTransferStatus.Success, "Complete"), (progress.TransferStatus, progress.Feedback));
-            Assert.Equal("type=APP\r\nsize=1024\r\nkey=0\r\nsignatureA=A1\r\nsignatureB=B2\r\nEOF",
+            Assert.Equal("type=APP\r\nsize=1024\r\nkey=7\r\nsignatureA=A1\r\nsignatureB=B2\r\nEOF",
                 Encoding.ASCII.GetString(server.Files["Config File"]));
             Assert.Equal(Firmware, server.Files["Application Firmware"]);
         }

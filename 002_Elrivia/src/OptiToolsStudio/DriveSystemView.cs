@@ -438,7 +438,7 @@ namespace Elrivia.OptiToolsStudio
         {
           newDrive = null;
         }
-        if (newDrive == selectedDrive)
+        if (newDrive == selectedScopeDrive)
         {
           return;
         }
@@ -1813,15 +1813,17 @@ namespace Elrivia.OptiToolsStudio
               //if previous connection was lost, reconnect
               if ((result & 0x02) == 0x00)
               {
+                var bledDevice = BledSelectedDevice;
+                var bleDevice = BleSelectedDevice;
                 BLEDisconnectDevice();
                 Thread.Sleep(7000);
                 if (CommsType == CommsType.BLED)
                 {
-                  BLEDConnectDevice(BledSelectedDevice, "");
+                  BLEDConnectDevice(bledDevice, "");
                 }
                 else
                 {
-                  BleConnectDevice(BleSelectedDevice, "", false);
+                  BleConnectDevice(bleDevice, "", false);
                 }
                 Thread.Sleep(3000);
               }

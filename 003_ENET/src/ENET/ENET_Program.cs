@@ -185,8 +185,7 @@ namespace ENET
                 // becomes 416.
                 var fwSize = Convert.ToInt32(Details.Size, 16);
                 writer.Write("size={1}{0}", newLine, fwSize);
-                // The key is always written as 0, whatever the file's key attribute holds.
-                writer.Write("key={1}{0}", newLine, 0);
+                writer.Write("key={1}{0}", newLine, Details.key);
                 writer.Write("signatureA={1}{0}", newLine, Details.SigA);
                 writer.Write("signatureB={1}{0}", newLine, Details.SigB);
 
