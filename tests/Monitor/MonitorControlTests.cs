@@ -1,6 +1,7 @@
 using System.Linq;
 using DriveSupport;
 using Elrivia.Monitor;
+using Elrivia.OptiToolsStudio.Properties;
 using Xunit;
 
 namespace Tests.Monitor
@@ -53,14 +54,27 @@ namespace Tests.Monitor
             Assert.False(panel.DriveIsStopping);
         }
 
+        // The monitor's optional columns: each change of the user's choice is saved with the
+        // settings (a new Settings reads what the next start reads) and comes back for the next
+        // online drive of the type.
         [Fact]
-        public void UserConfigurableVariablesAreTheUsersChoices()
+        public void ChosenUserVariablesAreSavedAndRestored()
         {
             var drive = new Elrivia.Monitor.Drive(Tests.Drive.DriveModelTests.ScanDrive());
+            var optional = drive.Definition.GetOptionalVariables().ToList();
+            var chosen = new UserVariables(drive.Definition, drive.ActualDrive);
+            foreach (var variable in chosen.GetSelected().ToList())
+            {
+                chosen.Remove(variable);
+            }
+            Assert.Equal(0, new Settings().MonitorP2User1);
 
-            Assert.Equal(new[] { "Speed", "Status" }, drive.Definition.GetMandatoryVariables().Select(variable => variable.Name));
-            Assert.Equal(new[] { "Motor current", "DC bus voltage", "Output power" }, drive.Definition.GetOptionalVariables().Select(variable => variable.Name));
-            Assert.Equal(4, drive.MaxUserVariablesCount);
+            chosen.Add(optional[2]);
+            chosen.Add(optional[0]);
+            var saved = new Settings();
+            Assert.Equal(new[] { optional[2].Address, optional[0].Address, 0 }, new[] { saved.MonitorP2User1, saved.MonitorP2User2, saved.MonitorP2User3 });
+            Assert.Equal(new[] { optional[2].Name, optional[0].Name },
+                new UserVariables(drive.Definition, drive.ActualDrive).GetSelected().Select(variable => variable.Name));
         }
     }
 }

@@ -126,6 +126,22 @@ namespace Tests.Parameters
             Assert.Equal(1, drive.Address);
         }
 
+        // Reset to user defaults of a drive that is not online (the offline branch of both callers).
+        [Fact]
+        public void AnOfflineDriveIsResetToItsUserDefaults()
+        {
+            var driveSupport = new global::DriveSupport.DriveSupport();
+            var drive = driveSupport.D4CTDVISN(driveSupport.GetDriveDefinitions().First(), 0x0202, PowerType.KW, DriveDataSource.Offline, 1, 0);
+            var table = new ParameterTableView(drive);
+            var view = FirstRangeView(table);
+            view.Value = "20";
+            Assert.True(drive.B0UEUDTCL(drive.Address, 0, out string error), error);
+            view.Value = "30";
+
+            table.RestoreDefaults(ParameterTableView.DriveDefault.UserDefaultOffline, true);
+            Assert.Equal("20.0 Hz", view.ValueWithUnits);
+        }
+
         // Download to drive from an offline drive, with no scan before: the drive answers on the link.
         [Fact]
         public void AnOfflineDriveIsWrittenToTheDriveAtTheChosenAddressOnly()

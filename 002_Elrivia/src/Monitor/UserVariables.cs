@@ -180,6 +180,7 @@ namespace Elrivia.Monitor {
                     }
                 }
             }
+            Settings.Default.Save();
         }
 
         private void RaiseAdded(DriveVariable variable)

@@ -1081,12 +1081,6 @@ namespace Elrivia.OptiToolsStudio
         return;
       }
 
-      // For offline drives, confirming the user-default reset does nothing further.
-      if (SelectedDrive.DataSource != DriveDataSource.Online)
-      {
-        return;
-      }
-
       if (SelectedDrive.DataSource == DriveDataSource.Online)
       {
         if (!SetupCommunication())
@@ -1097,6 +1091,10 @@ namespace Elrivia.OptiToolsStudio
         SelectedDrive.ParameterTable.RestoreDefaults(ParameterTableView.DriveDefault.UserDefaultOnline, IsNetworkDriveAtAddress1());
 
         CloseCommunication();
+      }
+      else
+      {
+        SelectedDrive.ParameterTable.RestoreDefaults(ParameterTableView.DriveDefault.UserDefaultOffline, true);
       }
     }
 

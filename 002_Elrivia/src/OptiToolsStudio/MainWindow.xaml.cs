@@ -350,6 +350,7 @@ namespace Elrivia.OptiToolsStudio
 			string parameterFilePath = "";
 			string plcProgramFilePath = "";
 			string scopeCaptureFilePath = "";            
+			string scopeSettingFilePath = "";
 
 			// Branches are tried in order using EndsWith, so if one extension were a suffix of
 			// another the earlier branch would take it.
@@ -378,8 +379,7 @@ namespace Elrivia.OptiToolsStudio
 				}
 				else if (toolSelector.ScopeToolAvailable && filePath.EndsWith(BrandingStrings.scopeSettingFileExtension))
 				{
-					// A scope settings file only skips the splash selection. Its path is not kept,
-					// so the selection falls to the Parameter default below.
+					scopeSettingFilePath = filePath;
 					optitoolsFileDropped = false;
 				}
 			}
@@ -436,6 +436,10 @@ namespace Elrivia.OptiToolsStudio
 					    // LoadSelectedTool, see showSplashScreen below.
 					    showSplashScreen = true;
 				    }
+				    else if (scopeSettingFilePath != "")
+				    {
+					    toolSelector.Selection = Tools.Scope;
+				    }
 				    else
 				    {
 					    toolSelector.Selection = Tools.Parameter;
@@ -467,6 +471,11 @@ namespace Elrivia.OptiToolsStudio
 			{
 				scopeTool.InitialiseRequest = true;
 				scopeTool.InitialiseFilePath = scopeCaptureFilePath;
+			}
+			// A scope settings file is loaded as a dropped one is, once the Scope tool is active.
+			if (scopeSettingFilePath != "")
+			{
+				scopeTool.DropConfigFile(scopeSettingFilePath);
 			}
 			UpdateStatusTextBlock();               
             // Last step; the service menu depends on the licence level and on branding flags.

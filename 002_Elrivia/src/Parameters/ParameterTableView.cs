@@ -20,14 +20,13 @@ namespace Elrivia.Parameters
 		#region Definitions
 
 		/// <summary>
-		/// Both offline members have the value 0, so FactoryDefaultOffline == UserDefaultOffline.
-		/// Any test against one of them also matches the other.
+		/// The online values 1 and 2 are the indexes the drive takes.
 		/// </summary>
 		public enum DriveDefault : int
 		{
 			FactoryDefaultOffline = 0,
 			FactoryDefaultOnline = 1,
-			UserDefaultOffline = 0,
+			UserDefaultOffline = 3,
 			UserDefaultOnline = 2
 		}
 
@@ -126,15 +125,14 @@ namespace Elrivia.Parameters
         public event GroupsChangedEventHandler GroupsChanged;
 
         /// <summary>
-        /// Value 0 never touches the drive, so restoreSucceded stays true. Because both offline
-        /// members are 0, it always takes the factory branch. Online values 1 and 2 are passed to
-        /// the drive as plain ints, and a false result skips both refreshes.
+        /// The offline values never touch the drive, so restoreSucceded stays true. Online values 1
+        /// and 2 are passed to the drive as plain ints, and a false result skips both refreshes.
         /// </summary>
         public void RestoreDefaults(DriveDefault index, bool restoreAddress)
 		{
 			bool restoreSucceded = true;
 			int address = Drive.Address;
-			if (index != DriveDefault.FactoryDefaultOffline)
+			if (index == DriveDefault.FactoryDefaultOnline || index == DriveDefault.UserDefaultOnline)
 			{
 				restoreSucceded = Drive.B0STDTDM2DE(address, (int)index);
 			}

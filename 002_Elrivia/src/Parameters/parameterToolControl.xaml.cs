@@ -1454,7 +1454,7 @@ namespace Elrivia.Parameters
                 {
                     // Offline
                     driveSystem.SelectedDrive.ParameterTable.RestoreDefaults
-                                        (ParameterTableView.DriveDefault.FactoryDefaultOffline, true);
+                                        (ParameterTableView.DriveDefault.UserDefaultOffline, true);
                 }
             }
         }
