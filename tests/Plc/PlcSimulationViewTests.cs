@@ -18,10 +18,11 @@ namespace Tests.Plc
             BlockInstantiation status = Place(Library(40));
             Connect(status, Place(Library(10), "DO2"), 0);
             status.ConnectionPoints.Last().IsIntentionallyUnconnected = true;
+            Place(Library(44)).ConnectionPoints.Single().IsIntentionallyUnconnected = true;
             Assert.True(Map());
 
             var view = new SimulationView(container);
-            Assert.Equal(new[] { "AI1", "DI1" }, view.SimulationInputs.Select(input => input.Name));
+            Assert.Equal(new[] { "AI1", "DI1", "Parameter 1" }, view.SimulationInputs.Select(input => input.Name));
             Assert.Equal(new[] { "AO1", "DO1", "DO2" }, view.SimulationOutputs.Select(output => output.Name));
             Assert.True(view.ShowDriveStatus);
             // The status block's Run and Trip outputs give the running/stopped and tripped/healthy switches.
@@ -39,6 +40,10 @@ namespace Tests.Plc
             Assert.Equal(12.5, ((SimulationDataOutputView)outputs[0]).Value);
             running.State = true;
             Assert.True(((SimulationLogicOutputView)outputs[2]).Value);
+            // A read-parameter box takes the whole range it accepts, 32768..65535 included.
+            var parameter = view.SimulationInputs.OfType<SimulationReadParameterBlockValueView>().Single();
+            parameter.Value = "40000";
+            Assert.Equal("40000", parameter.Value);
         }
     }
 }

@@ -501,11 +501,11 @@ private void OnTopLevelBlockAdded(CompositeBlock block)
 {
     BlockDiagramView blockDiagramView = CreateTopLevelDiagram(block, false);
     topLevelDiagrams.Add(blockDiagramView);
-    // The new sheet is added to topLevelDiagrams before SelectedDiagram is set. The setter checks
-    // only the flat list, which is rebuilt on the next line.
-    SelectedDiagram = blockDiagramView;
     CreateFlatDiagramList();
     DiagramListChanged?.Invoke(this);
+    // The setter checks the flat list, so the new sheet is selected once the list and tabs are
+    // rebuilt.
+    SelectedDiagram = blockDiagramView;
     UpdateLinkLabelManager();
     UpdateUserParameterManager();
     DiagramSystem.UpdateSequenceNumbers();

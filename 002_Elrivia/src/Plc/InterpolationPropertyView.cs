@@ -280,9 +280,9 @@ namespace Elrivia.Plc
                     }
                     insertValues.Add(value);
                     rowCount++;
-                    // Throws as soon as the row count reaches MaxRowCount, so an accepted file has
-                    // fewer rows than MaxRowCount.
-                    if (rowCount >= property.Property.MaxRowCount)
+                    // Throws as soon as the row count passes MaxRowCount, so an accepted file has at
+                    // most MaxRowCount rows.
+                    if (rowCount > property.Property.MaxRowCount)
                     {
                         throw new System.IO.FileFormatException(Strings.csvFileSequenceOutOfRange);
                     }

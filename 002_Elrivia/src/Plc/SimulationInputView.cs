@@ -289,10 +289,7 @@ namespace Elrivia.Plc
                 {
                     return;
                 }
-                // Convert.ToInt16 throws OverflowException for 32768..65535 even though validation
-                // accepts them, and that exception is not caught here.
-                short num2 = Convert.ToInt16(value);
-                this.container.SetParameterBlockValue(this.name, (int)num2);
+                this.container.SetParameterBlockValue(this.name, Convert.ToInt32(value));
             }
         }
 

@@ -266,9 +266,9 @@ namespace Elrivia.Plc
                     }
                     tempValues.Add(value);
                     expectedLineCount++;
-                    // The count is checked after the row is added, so the row that brings it to
+                    // The count is checked after the row is added, so the row that takes it past
                     // MaxRowCount raises the error.
-                    if (expectedLineCount >= property.Property.MaxRowCount)
+                    if (expectedLineCount > property.Property.MaxRowCount)
                     {
                         throw new FileFormatException(Strings.csvFileSequenceOutOfRange);
                     }

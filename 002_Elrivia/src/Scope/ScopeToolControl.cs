@@ -2061,7 +2061,8 @@ namespace Elrivia.Scope
                 LoggingEdge edge = (LoggingEdge)Enum.Parse(typeof(LoggingEdge), xSettings[3]);
                 driveSystem.SelectedScopeDrive.ScopeViews.LoggingControllerView.Edge = edge;
                 driveSystem.SelectedScopeDrive.ScopeViews.LoggingControllerView.Interval = ConvertToDoubleVal(xSettings[4]);
-                driveSystem.SelectedScopeDrive.ScopeViews.LoggingControllerView.TriggerLevel = ConvertToDoubleVal(xSettings[5]);
+                triggerLevel = ConvertToDoubleVal(xSettings[5]);
+                driveSystem.SelectedScopeDrive.ScopeViews.LoggingControllerView.TriggerLevel = triggerLevel;
                 driveSystem.SelectedScopeDrive.ScopeViews.LoggingControllerView.PreTriggerPercentage = ConvertToDoubleVal(xSettings[6]);
                 driveSystem.SelectedScopeDrive.ScopeViews.MiniScopeView.IsAutoTimeScale = Convert.ToBoolean(xSettings[7]);
                 driveSystem.SelectedScopeDrive.ScopeViews.MiniScopeView.ManualTimeScale = ConvertToDoubleVal(xSettings[8]);
@@ -2306,7 +2307,7 @@ namespace Elrivia.Scope
                 currentDrive.ScopeViews.MiniScopeView.ManualTimeScale = ConvertToDoubleVal(xSettings[8]);
                 currentDrive.ScopeViews.LoggingControllerView.LogToFileEnabled = Convert.ToBoolean(xSettings[9]);
                 currentDrive.ScopeViews.LoggingControllerView.LogInterval = ConvertToDoubleVal(xSettings[10]);
-                currentDrive.ScopeViews.LoggingControllerView.MaxLogFileSize = ConvertToDoubleVal(xSettings[11]);
+                currentDrive.ScopeViews.LoggingControllerView.LogFileSize = Convert.ToInt32(xSettings[11]);
                 
 
                 loggingControl.LoggingControllerView = currentDrive.ScopeViews.LoggingControllerView;
@@ -2421,7 +2422,7 @@ namespace Elrivia.Scope
                 targetDrive.ScopeViews.MiniScopeView.ManualTimeScale = sourceDrive.ScopeViews.MiniScopeView.ManualTimeScale;
                 targetDrive.ScopeViews.LoggingControllerView.LogToFileEnabled = sourceDrive.ScopeViews.LoggingControllerView.LogToFileEnabled;
                 targetDrive.ScopeViews.LoggingControllerView.LogInterval = sourceDrive.ScopeViews.LoggingControllerView.LogInterval;
-                targetDrive.ScopeViews.LoggingControllerView.MaxLogFileSize = sourceDrive.ScopeViews.LoggingControllerView.MaxLogFileSize;
+                targetDrive.ScopeViews.LoggingControllerView.LogFileSize = sourceDrive.ScopeViews.LoggingControllerView.LogFileSize;
 
                 targetDrive.ScopeViews.ScopeView.IsTriggerEnabled = sourceDrive.ScopeViews.ScopeView.IsTriggerEnabled;
                 targetDrive.ScopeViews.MiniScopeView.TriggerMode = sourceDrive.ScopeViews.MiniScopeView.TriggerMode;
