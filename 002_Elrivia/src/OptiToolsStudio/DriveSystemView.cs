@@ -438,7 +438,7 @@ namespace Elrivia.OptiToolsStudio
         {
           newDrive = null;
         }
-        if (newDrive == selectedDrive)
+        if (newDrive == selectedScopeDrive)
         {
           return;
         }
@@ -1081,12 +1081,6 @@ namespace Elrivia.OptiToolsStudio
         return;
       }
 
-      // For offline drives, confirming the user-default reset does nothing further.
-      if (SelectedDrive.DataSource != DriveDataSource.Online)
-      {
-        return;
-      }
-
       if (SelectedDrive.DataSource == DriveDataSource.Online)
       {
         if (!SetupCommunication())
@@ -1097,6 +1091,10 @@ namespace Elrivia.OptiToolsStudio
         SelectedDrive.ParameterTable.RestoreDefaults(ParameterTableView.DriveDefault.UserDefaultOnline, IsNetworkDriveAtAddress1());
 
         CloseCommunication();
+      }
+      else
+      {
+        SelectedDrive.ParameterTable.RestoreDefaults(ParameterTableView.DriveDefault.UserDefaultOffline, true);
       }
     }
 
@@ -1813,15 +1811,17 @@ namespace Elrivia.OptiToolsStudio
               //if previous connection was lost, reconnect
               if ((result & 0x02) == 0x00)
               {
+                var bledDevice = BledSelectedDevice;
+                var bleDevice = BleSelectedDevice;
                 BLEDisconnectDevice();
                 Thread.Sleep(7000);
                 if (CommsType == CommsType.BLED)
                 {
-                  BLEDConnectDevice(BledSelectedDevice, "");
+                  BLEDConnectDevice(bledDevice, "");
                 }
                 else
                 {
-                  BleConnectDevice(BleSelectedDevice, "", false);
+                  BleConnectDevice(bleDevice, "", false);
                 }
                 Thread.Sleep(3000);
               }
