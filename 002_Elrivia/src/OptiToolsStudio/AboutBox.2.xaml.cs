@@ -14,9 +14,8 @@ namespace Elrivia.OptiToolsStudio
         private readonly List<System.Windows.Controls.TextBlock> websiteTextBlocks = new List<System.Windows.Controls.TextBlock>();
 
         public AboutBox(string licenseDescription, string versionNumber)
+            : this(licenseDescription)
         {
-            InitializeComponent();
-
             // Common system initialisation applies from here.
             this.Title = string.Format(Strings.aboutDialogTitle, BrandingStrings.applicationName);
             // Size comes from branding values, not from content, so long texts can be clipped.

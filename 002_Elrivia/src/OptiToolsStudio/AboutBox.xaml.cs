@@ -27,37 +27,15 @@ namespace Elrivia.OptiToolsStudio
             }
             // The branding flag selects between the assembly strings and the branded strings for
             // all three fields together.
-            ApplicationNameTextBlock.Text = Branding.useDefaultAssemblyDetails ? defaultAssemblyTitle : BrandingStrings.applicationName;
-            CompanyInformationTextBlock.Text = Branding.useDefaultAssemblyDetails ? Strings.AssemblyCompany : BrandingStrings.companyName;
-            CopyrightTextBlock.Text = Branding.useDefaultAssemblyDetails ? Strings.AssemblyCopyright : BrandingStrings.applicationCopyright;
+            ProductTextBlock.Text = Branding.useDefaultAssemblyDetails ? defaultAssemblyTitle : BrandingStrings.applicationName;
+            CompanyTextBlock.Text = Branding.useDefaultAssemblyDetails ? Strings.AssemblyCompany : BrandingStrings.companyName;
+            CopyrightTextBlock.Text = Branding.useDefaultAssemblyDetails ? Strings.AssemblyCopyright : BrandingStrings.companyCopyRight;
 
-            // MainWindow passes "" when the PLC tool is unavailable; the licence line then keeps
-            // its XAML visibility.
-            if (licenseDescription != "")
-            {
-                WithLicenseTextBlock.Text = licenseDescription;
-                WithLicenseTextBlock.Visibility = Visibility.Visible;
-            }
-
-            okButton.Focus();
-        }
-
-        public AboutBox(string licenseDescription, string version)
-            : this(licenseDescription)
-        {
-            VersionTextBlock.Text = version;
+            // The licence line and the version are filled by the constructor in AboutBox.2.xaml.cs.
         }
         #endregion
 
         #region - Events -
-        private void OnWebsiteLinkRequestNavigate(object sender, RequestNavigateEventArgs e)
-        {
-            System.Diagnostics.Process.Start(BrandingStrings.companyWebsite);
-            // Marking the event handled stops the hyperlink's own navigation; the branded website
-            // opens through the shell instead.
-            e.Handled = true;
-        }
-
         private void OkButtonClicked(object sender, RoutedEventArgs e)
         {
             this.Close();

@@ -66,6 +66,8 @@ namespace Elrivia.OptiToolsStudio
         // about box size
         public static int aboutBoxWidth { get { return 300; } }
         public static int aboutBoxHeight { get { return 220; } }
+        // false: the about box shows the branded product, company and copyright lines; true: the assembly's.
+        public static bool useDefaultAssemblyDetails { get { return false; } }
 
         // the value is "program revision number totally".
         public static int newP2S6MinimumVersion { get { return 250; } }

@@ -69,6 +69,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to All rights reserved..
+        /// </summary>
+        public static string aboutRightsReservedText {
+            get {
+                return ResourceManager.GetString("aboutRightsReservedText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Activate.
         /// </summary>
         public static string activationMenuItemHeader {
@@ -542,6 +551,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string commsEthernetLocalIpNotFoundWarning {
             get {
                 return ResourceManager.GetString("commsEthernetLocalIpNotFoundWarning", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter the module IP:.
+        /// </summary>
+        public static string commsEthernetManualIPCheckBox {
+            get {
+                return ResourceManager.GetString("commsEthernetManualIPCheckBox", resourceCulture);
             }
         }
         
@@ -2175,6 +2193,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Firmware version.
+        /// </summary>
+        public static string newDriveFirmwareVersionLabel {
+            get {
+                return ResourceManager.GetString("newDriveFirmwareVersionLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Input phases.
         /// </summary>
         public static string newDriveInputPhaseTitle {
@@ -2198,6 +2225,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string newDriveNotAvailableText {
             get {
                 return ResourceManager.GetString("newDriveNotAvailableText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Power rating.
+        /// </summary>
+        public static string newDrivePowerLabel {
+            get {
+                return ResourceManager.GetString("newDrivePowerLabel", resourceCulture);
             }
         }
         
@@ -3858,6 +3894,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Link label.
+        /// </summary>
+        public static string plcLinkLabelDialogTitle {
+            get {
+                return ResourceManager.GetString("plcLinkLabelDialogTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Write data file to drive.
         /// </summary>
         public static string plcLoadDataFileMenuItemHeader {
@@ -3872,6 +3917,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string plcLoadProgramMenuItemHeader {
             get {
                 return ResourceManager.GetString("plcLoadProgramMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Lookup table.
+        /// </summary>
+        public static string plcLookupTableDialogTitle {
+            get {
+                return ResourceManager.GetString("plcLookupTableDialogTitle", resourceCulture);
             }
         }
         
@@ -4542,6 +4596,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to This program is not registered. Register it to use all functions; the guide below shows how..
+        /// </summary>
+        public static string RegisterWindowWarningText {
+            get {
+                return ResourceManager.GetString("RegisterWindowWarningText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Rescan.
         /// </summary>
         public static string rescanButtonName {
@@ -4700,6 +4763,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string scanButtonTooltip {
             get {
                 return ResourceManager.GetString("scanButtonTooltip", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Scan up to address.
+        /// </summary>
+        public static string scanRangeLabelName {
+            get {
+                return ResourceManager.GetString("scanRangeLabelName", resourceCulture);
             }
         }
         
