@@ -1014,6 +1014,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Select the address of the drive:.
+        /// </summary>
+        public static string driveAddressSelectionPrompt {
+            get {
+                return ResourceManager.GetString("driveAddressSelectionPrompt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select drive.
+        /// </summary>
+        public static string driveAddressSelectionTitle {
+            get {
+                return ResourceManager.GetString("driveAddressSelectionTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to No communication type is selected..
         /// </summary>
         public static string DriveCommsNotSelectedMsgBox {
@@ -1217,6 +1235,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string EnterPinCode {
             get {
                 return ResourceManager.GetString("EnterPinCode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter PIN code.
+        /// </summary>
+        public static string EnterPINCodeTitle {
+            get {
+                return ResourceManager.GetString("EnterPINCodeTitle", resourceCulture);
             }
         }
         
@@ -1676,6 +1703,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string GenericSelectAFile {
             get {
                 return ResourceManager.GetString("GenericSelectAFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Warning.
+        /// </summary>
+        public static string GenericWarning {
+            get {
+                return ResourceManager.GetString("GenericWarning", resourceCulture);
             }
         }
         
@@ -2387,6 +2423,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string NfcError_WriteFailureError {
             get {
                 return ResourceManager.GetString("NfcError_WriteFailureError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select the NFC reader to use:.
+        /// </summary>
+        public static string nfcReaderSelectionPrompt {
+            get {
+                return ResourceManager.GetString("nfcReaderSelectionPrompt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select NFC reader.
+        /// </summary>
+        public static string nfcReaderSelectionTitle {
+            get {
+                return ResourceManager.GetString("nfcReaderSelectionTitle", resourceCulture);
             }
         }
         
@@ -3372,6 +3426,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Blocks.
+        /// </summary>
+        public static string plcBlockGroupsHeader {
+            get {
+                return ResourceManager.GetString("plcBlockGroupsHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The PLC program file cannot be loaded..
         /// </summary>
         public static string plcCannotLoadFile {
@@ -3476,6 +3539,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string plcConnectorInputSelectionLabel {
             get {
                 return ResourceManager.GetString("plcConnectorInputSelectionLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Name of the connector:.
+        /// </summary>
+        public static string plcConnectorNamePrompt {
+            get {
+                return ResourceManager.GetString("plcConnectorNamePrompt", resourceCulture);
             }
         }
         
@@ -3804,6 +3876,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Interpolation table.
+        /// </summary>
+        public static string plcInterpolationDialogTitle {
+            get {
+                return ResourceManager.GetString("plcInterpolationDialogTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The index values are not in ascending order..
         /// </summary>
         public static string plcInterpolationIndexNotInOrder {
@@ -4119,6 +4200,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Write PLC program.
+        /// </summary>
+        public static string plcProgramDownloadDialogTitle {
+            get {
+                return ResourceManager.GetString("plcProgramDownloadDialogTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Write PLC program to drive.
         /// </summary>
         public static string plcProgramDownloadToDriveMenuItemHeader {
@@ -4164,6 +4254,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Block properties.
+        /// </summary>
+        public static string plcPropertyEditDialogTitle {
+            get {
+                return ResourceManager.GetString("plcPropertyEditDialogTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to {0} must not be less than {1}..
         /// </summary>
         public static string plcPropertyOverLowerLimit {
@@ -4178,6 +4277,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string plcPropertyOverUpperLimit {
             get {
                 return ResourceManager.GetString("plcPropertyOverUpperLimit", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Read Modbus registers.
+        /// </summary>
+        public static string plcReadModbusDialogTitle {
+            get {
+                return ResourceManager.GetString("plcReadModbusDialogTitle", resourceCulture);
             }
         }
         
@@ -4241,6 +4349,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string plcSaveProgramMenuItemHeader {
             get {
                 return ResourceManager.GetString("plcSaveProgramMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sequence number.
+        /// </summary>
+        public static string plcSequenceNumberDialogTitle {
+            get {
+                return ResourceManager.GetString("plcSequenceNumberDialogTitle", resourceCulture);
             }
         }
         
@@ -4385,6 +4502,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string plcUpperLessThanLowerLimit {
             get {
                 return ResourceManager.GetString("plcUpperLessThanLowerLimit", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to User parameter.
+        /// </summary>
+        public static string plcUserParameterDialogTitle {
+            get {
+                return ResourceManager.GetString("plcUserParameterDialogTitle", resourceCulture);
             }
         }
         
@@ -4605,6 +4731,33 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Release notes.
+        /// </summary>
+        public static string ReleaseNotesTitle {
+            get {
+                return ResourceManager.GetString("ReleaseNotesTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New name of the drive:.
+        /// </summary>
+        public static string renameDrivePrompt {
+            get {
+                return ResourceManager.GetString("renameDrivePrompt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rename drive.
+        /// </summary>
+        public static string renameDriveTitle {
+            get {
+                return ResourceManager.GetString("renameDriveTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Rescan.
         /// </summary>
         public static string rescanButtonName {
@@ -4776,6 +4929,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Part of a 32-bit value.
+        /// </summary>
+        public static string scope32BitsChannelInstruction1 {
+            get {
+                return ResourceManager.GetString("scope32BitsChannelInstruction1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to {0} is a 32-bit value and uses the next channel as well..
         /// </summary>
         public static string scope32BitsChannelInstruction2 {
@@ -4799,6 +4961,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string scopeChannel1NotValid {
             get {
                 return ResourceManager.GetString("scopeChannel1NotValid", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Auto scale.
+        /// </summary>
+        public static string scopeChannelAutoScaleText {
+            get {
+                return ResourceManager.GetString("scopeChannelAutoScaleText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Hide.
+        /// </summary>
+        public static string scopeChannelHideTraceText {
+            get {
+                return ResourceManager.GetString("scopeChannelHideTraceText", resourceCulture);
             }
         }
         
