@@ -69,6 +69,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to All rights reserved..
+        /// </summary>
+        public static string aboutRightsReservedText {
+            get {
+                return ResourceManager.GetString("aboutRightsReservedText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Activate.
         /// </summary>
         public static string activationMenuItemHeader {
@@ -546,6 +555,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Enter the module IP:.
+        /// </summary>
+        public static string commsEthernetManualIPCheckBox {
+            get {
+                return ResourceManager.GetString("commsEthernetManualIPCheckBox", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to none.
         /// </summary>
         public static string commsEthernetNoSelectedIP {
@@ -996,6 +1014,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Select the address of the drive:.
+        /// </summary>
+        public static string driveAddressSelectionPrompt {
+            get {
+                return ResourceManager.GetString("driveAddressSelectionPrompt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select drive.
+        /// </summary>
+        public static string driveAddressSelectionTitle {
+            get {
+                return ResourceManager.GetString("driveAddressSelectionTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to No communication type is selected..
         /// </summary>
         public static string DriveCommsNotSelectedMsgBox {
@@ -1199,6 +1235,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string EnterPinCode {
             get {
                 return ResourceManager.GetString("EnterPinCode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter PIN code.
+        /// </summary>
+        public static string EnterPINCodeTitle {
+            get {
+                return ResourceManager.GetString("EnterPINCodeTitle", resourceCulture);
             }
         }
         
@@ -1658,6 +1703,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string GenericSelectAFile {
             get {
                 return ResourceManager.GetString("GenericSelectAFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Warning.
+        /// </summary>
+        public static string GenericWarning {
+            get {
+                return ResourceManager.GetString("GenericWarning", resourceCulture);
             }
         }
         
@@ -2175,6 +2229,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Firmware version.
+        /// </summary>
+        public static string newDriveFirmwareVersionLabel {
+            get {
+                return ResourceManager.GetString("newDriveFirmwareVersionLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Input phases.
         /// </summary>
         public static string newDriveInputPhaseTitle {
@@ -2198,6 +2261,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string newDriveNotAvailableText {
             get {
                 return ResourceManager.GetString("newDriveNotAvailableText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Power rating.
+        /// </summary>
+        public static string newDrivePowerLabel {
+            get {
+                return ResourceManager.GetString("newDrivePowerLabel", resourceCulture);
             }
         }
         
@@ -2351,6 +2423,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string NfcError_WriteFailureError {
             get {
                 return ResourceManager.GetString("NfcError_WriteFailureError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select the NFC reader to use:.
+        /// </summary>
+        public static string nfcReaderSelectionPrompt {
+            get {
+                return ResourceManager.GetString("nfcReaderSelectionPrompt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select NFC reader.
+        /// </summary>
+        public static string nfcReaderSelectionTitle {
+            get {
+                return ResourceManager.GetString("nfcReaderSelectionTitle", resourceCulture);
             }
         }
         
@@ -3345,6 +3435,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Blocks.
+        /// </summary>
+        public static string plcBlockGroupsHeader {
+            get {
+                return ResourceManager.GetString("plcBlockGroupsHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The PLC program file cannot be loaded..
         /// </summary>
         public static string plcCannotLoadFile {
@@ -3449,6 +3548,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string plcConnectorInputSelectionLabel {
             get {
                 return ResourceManager.GetString("plcConnectorInputSelectionLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Name of the connector:.
+        /// </summary>
+        public static string plcConnectorNamePrompt {
+            get {
+                return ResourceManager.GetString("plcConnectorNamePrompt", resourceCulture);
             }
         }
         
@@ -3777,6 +3885,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Interpolation table.
+        /// </summary>
+        public static string plcInterpolationDialogTitle {
+            get {
+                return ResourceManager.GetString("plcInterpolationDialogTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The index values are not in ascending order..
         /// </summary>
         public static string plcInterpolationIndexNotInOrder {
@@ -3867,6 +3984,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Link label.
+        /// </summary>
+        public static string plcLinkLabelDialogTitle {
+            get {
+                return ResourceManager.GetString("plcLinkLabelDialogTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Write data file to drive.
         /// </summary>
         public static string plcLoadDataFileMenuItemHeader {
@@ -3881,6 +4007,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string plcLoadProgramMenuItemHeader {
             get {
                 return ResourceManager.GetString("plcLoadProgramMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Lookup table.
+        /// </summary>
+        public static string plcLookupTableDialogTitle {
+            get {
+                return ResourceManager.GetString("plcLookupTableDialogTitle", resourceCulture);
             }
         }
         
@@ -4074,6 +4209,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Write PLC program.
+        /// </summary>
+        public static string plcProgramDownloadDialogTitle {
+            get {
+                return ResourceManager.GetString("plcProgramDownloadDialogTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Write PLC program to drive.
         /// </summary>
         public static string plcProgramDownloadToDriveMenuItemHeader {
@@ -4119,6 +4263,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Block properties.
+        /// </summary>
+        public static string plcPropertyEditDialogTitle {
+            get {
+                return ResourceManager.GetString("plcPropertyEditDialogTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to {0} must not be less than {1}..
         /// </summary>
         public static string plcPropertyOverLowerLimit {
@@ -4133,6 +4286,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string plcPropertyOverUpperLimit {
             get {
                 return ResourceManager.GetString("plcPropertyOverUpperLimit", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Read Modbus registers.
+        /// </summary>
+        public static string plcReadModbusDialogTitle {
+            get {
+                return ResourceManager.GetString("plcReadModbusDialogTitle", resourceCulture);
             }
         }
         
@@ -4196,6 +4358,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string plcSaveProgramMenuItemHeader {
             get {
                 return ResourceManager.GetString("plcSaveProgramMenuItemHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sequence number.
+        /// </summary>
+        public static string plcSequenceNumberDialogTitle {
+            get {
+                return ResourceManager.GetString("plcSequenceNumberDialogTitle", resourceCulture);
             }
         }
         
@@ -4340,6 +4511,15 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string plcUpperLessThanLowerLimit {
             get {
                 return ResourceManager.GetString("plcUpperLessThanLowerLimit", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to User parameter.
+        /// </summary>
+        public static string plcUserParameterDialogTitle {
+            get {
+                return ResourceManager.GetString("plcUserParameterDialogTitle", resourceCulture);
             }
         }
         
@@ -4551,6 +4731,42 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to This program is not registered. Register it to use all functions; the guide below shows how..
+        /// </summary>
+        public static string RegisterWindowWarningText {
+            get {
+                return ResourceManager.GetString("RegisterWindowWarningText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Release notes.
+        /// </summary>
+        public static string ReleaseNotesTitle {
+            get {
+                return ResourceManager.GetString("ReleaseNotesTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New name of the drive:.
+        /// </summary>
+        public static string renameDrivePrompt {
+            get {
+                return ResourceManager.GetString("renameDrivePrompt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rename drive.
+        /// </summary>
+        public static string renameDriveTitle {
+            get {
+                return ResourceManager.GetString("renameDriveTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Rescan.
         /// </summary>
         public static string rescanButtonName {
@@ -4713,6 +4929,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Scan up to address.
+        /// </summary>
+        public static string scanRangeLabelName {
+            get {
+                return ResourceManager.GetString("scanRangeLabelName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Part of a 32-bit value.
+        /// </summary>
+        public static string scope32BitsChannelInstruction1 {
+            get {
+                return ResourceManager.GetString("scope32BitsChannelInstruction1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to {0} is a 32-bit value and uses the next channel as well..
         /// </summary>
         public static string scope32BitsChannelInstruction2 {
@@ -4736,6 +4970,24 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources {
         public static string scopeChannel1NotValid {
             get {
                 return ResourceManager.GetString("scopeChannel1NotValid", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Auto scale.
+        /// </summary>
+        public static string scopeChannelAutoScaleText {
+            get {
+                return ResourceManager.GetString("scopeChannelAutoScaleText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Hide.
+        /// </summary>
+        public static string scopeChannelHideTraceText {
+            get {
+                return ResourceManager.GetString("scopeChannelHideTraceText", resourceCulture);
             }
         }
         
