@@ -48,7 +48,7 @@ namespace Tests.Resources
 
         private static string Placeholders(string value)
         {
-            return string.Join(",", Regex.Matches(value, @"\{\d+\}").Select(m => m.Value).Distinct().OrderBy(v => v));
+            return string.Join(",", Regex.Matches(value, @"\{\d+[^}]*\}").Select(m => m.Value).Distinct().OrderBy(v => v));
         }
     }
 }
