@@ -53,7 +53,7 @@ namespace DriveSupport
             }
         }
 
-        /// <summary>Writes the container's program, compiled and locked if protect is set, to the stick while it answers over BLE.</summary>
+        /// <summary>Writes the container's program, compiled and locked if protect is set, to the stick while it answers.</summary>
         public bool B1WEPCTOIK(IProgressFeedback progress, bool protect)
         {
             if (!DriveSupport.StickLinked)
@@ -72,7 +72,7 @@ namespace DriveSupport
             return NFC.NfcErrors.None;
         }
 
-        /// <summary>Erases the PLC program in the stick while it answers over BLE.</summary>
+        /// <summary>Erases the PLC program in the stick while it answers.</summary>
         public bool B1EEPLOTK(IProgressFeedback progress)
         {
             return DriveSupport.StickLinked && DriveSupport.Stick.Erase(8);

@@ -395,15 +395,18 @@ namespace DriveSupport
       }
 
       /// <summary>
-      /// Stores the drive's values in the stick while it answers over BLE.
+      /// Stores the drive's values in the stick while it answers, and tells the outcome through the
+      /// program's notifications.
       /// </summary>
       public bool B0WEPMSTOP(IProgressFeedback progress, Drive drive, bool setAsUserDefault, int versionNumber)
       {
          if (!DriveSupport.StickLinked)
          {
+            Notification.ShowNotification(DriveSupport.NoStick, "", Notification.NotificationButtons.OK, Notification.NotificationIcons.Error);
             return false;
          }
          DriveSupport.Stick.Parameters = drive.PP0SEPMT2XL();
+         Notification.ShowNotification("The parameter set was stored in " + DriveSupport.Stick.Name + ".", "", Notification.NotificationButtons.OK, Notification.NotificationIcons.Information);
          return true;
       }
 

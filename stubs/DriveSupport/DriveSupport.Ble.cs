@@ -80,13 +80,13 @@ namespace DriveSupport
       {
          BLESelectedDevice = device;
          var status = DriveBle.Connect(device, pinCode, isPairingRequired);
-         StickLinked = status == DriveBLE.ConnectionStatus.Success;
+         BleLinked = status == DriveBLE.ConnectionStatus.Success;
          return status;
       }
 
       public void BLEDisconnectDevice(bool unPair)
       {
-         StickLinked = false;
+         BleLinked = false;
          DriveBle.Disconnect(false, unPair);
       }
 

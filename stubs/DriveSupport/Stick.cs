@@ -1,7 +1,8 @@
 // Stand-in for the maker's drive-communication library (DriveSupport): the one simulated stick
 // and the simulated NFC reader. The stick keeps in memory a name, a PIN, one stored
 // parameter set, one PLC program and its firmware version numbers. It answers over BLE while the
-// program holds a BLE link, and always on the NFC reader, which is found with the stick on it.
+// program holds a BLE link, on the wired link while communication is set up, on the stick's serial
+// link once its port is chosen, and always on the NFC reader, which is found with the stick on it.
 namespace DriveSupport
 {
    internal class SimulatedStick
@@ -83,9 +84,17 @@ namespace DriveSupport
       internal SimulatedStick Stick { get; } = new SimulatedStick();
 
       /// <summary>
-      /// The stick answers over BLE: BLEConnectDevice succeeded and no BLEDisconnectDevice came since.
+      /// A BLE link is held: BLEConnectDevice succeeded and no BLEDisconnectDevice came since.
       /// </summary>
-      internal bool StickLinked { get; private set; }
+      internal bool BleLinked { get; private set; }
+
+      /// <summary>
+      /// The stick answers: over BLE while a BLE link is held, on the wired link while communication
+      /// is set up, and on the stick's serial link (Bluetooth) once its port is chosen.
+      /// </summary>
+      internal bool StickLinked => BleLinked
+         || CommunicationType == CommsType.Wired && IsCommsSetup
+         || CommunicationType == CommsType.Bluetooth && IsCOMportSet;
 
       /// <summary>
       /// The stored set comes back as a new drive of the stick on the drive list; false when none is stored.

@@ -313,13 +313,15 @@ namespace DriveSupport
       internal static string StickFolder(string root) => Path.Combine(root, UpdateServer.OptionFirmware, "OptistickSmartServerName".GetFormattedString());
 
       /// <summary>
-      /// The version a stick firmware file is named with, in hundredths: Stick_2.60.upgas gives 260; 0 when none.
+      /// The version a stick firmware file is named with, in hundredths: Stick_2.60.upgas gives 260; 0 when
+      /// none or one it can't hold.
       /// </summary>
       internal static ushort StickVersionOf(string fileName)
       {
          var name = Path.GetFileNameWithoutExtension(fileName);
          decimal version;
-         return decimal.TryParse(name.Substring(name.LastIndexOf('_') + 1), NumberStyles.Number, CultureInfo.InvariantCulture, out version) ? (ushort)(version * 100) : (ushort)0;
+         return decimal.TryParse(name.Substring(name.LastIndexOf('_') + 1), NumberStyles.Number, CultureInfo.InvariantCulture, out version)
+            && version >= 0 && version * 100 <= ushort.MaxValue ? (ushort)(version * 100) : (ushort)0;
       }
 
       /// <summary>
@@ -328,11 +330,15 @@ namespace DriveSupport
       internal static string NewestStickFile(string folder) => UpdateServer.Files(folder, "*.upgas").OrderByDescending(StickVersionOf).FirstOrDefault();
 
       /// <summary>
-      /// Sends the file to the simulated stick, which then runs the version the file is named with.
-      /// "" when done, else the error.
+      /// Sends the file to the simulated stick, which then runs the version the file is named with;
+      /// a file named with no version is refused. "" when done, else the error.
       /// </summary>
       private string UpgradeStick(IProgressFeedback progress, string fileName)
       {
+         if (StickVersionOf(fileName) == 0)
+         {
+            return Path.GetFileName(fileName) + " is not named with a valid stick firmware version (e.g. Stick_2.60.upgas).";
+         }
          var error = Transfer(progress, fileName, () => driveSupport.StickLinked);
          if (error == "")
          {

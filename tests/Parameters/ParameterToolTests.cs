@@ -126,12 +126,13 @@ namespace Tests.Parameters
             Assert.Equal(1, drive.Address);
         }
 
-        // Reset to user defaults of a drive that is not online (the offline branch of both callers).
+        // Reset to user defaults of a drive that is not online (the offline branch of both callers),
+        // at an address where no drive answers.
         [Fact]
         public void AnOfflineDriveIsResetToItsUserDefaults()
         {
             var driveSupport = new global::DriveSupport.DriveSupport();
-            var drive = driveSupport.D4CTDVISN(driveSupport.GetDriveDefinitions().First(), 0x0202, PowerType.KW, DriveDataSource.Offline, 1, 0);
+            var drive = driveSupport.D4CTDVISN(driveSupport.GetDriveDefinitions().First(), 0x0202, PowerType.KW, DriveDataSource.Offline, 2, 0);
             var table = new ParameterTableView(drive);
             var view = FirstRangeView(table);
             view.Value = "20";
