@@ -402,11 +402,11 @@ namespace DriveSupport
       {
          if (!DriveSupport.StickLinked)
          {
-            Notification.ShowNotification(DriveSupport.NoStick, "", Notification.NotificationButtons.OK, Notification.NotificationIcons.Error);
+            Notification.ShowDirectMessage(DriveSupport.NoStick, Notification.NotificationIcons.Error);
             return false;
          }
          DriveSupport.Stick.Parameters = drive.PP0SEPMT2XL();
-         Notification.ShowNotification("The parameter set was stored in " + DriveSupport.Stick.Name + ".", "", Notification.NotificationButtons.OK, Notification.NotificationIcons.Information);
+         Notification.ShowDirectMessage("The parameter set was stored in " + DriveSupport.Stick.Name + ".", Notification.NotificationIcons.Information);
          return true;
       }
 

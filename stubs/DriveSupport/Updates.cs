@@ -285,13 +285,13 @@ namespace DriveSupport
          {
             return Fail(error);
          }
-         Notification.ShowNotification("The firmware upgrade is complete.", "", Notification.NotificationButtons.OK, Notification.NotificationIcons.Information);
+         Notification.ShowDirectMessage("The firmware upgrade is complete.", Notification.NotificationIcons.Information);
          return FirmwareUpgradeResult.FUR_OK;
       }
 
       private static FirmwareUpgradeResult Fail(string message)
       {
-         return Notification.ShowNotification(message, "", Notification.NotificationButtons.OK, Notification.NotificationIcons.Error)
+         return Notification.ShowDirectMessage(message, Notification.NotificationIcons.Error)
             ? FirmwareUpgradeResult.FUR_Back
             : FirmwareUpgradeResult.FUR_Cancel;
       }
@@ -335,14 +335,15 @@ namespace DriveSupport
       /// </summary>
       private string UpgradeStick(IProgressFeedback progress, string fileName)
       {
-         if (StickVersionOf(fileName) == 0)
+         var version = StickVersionOf(fileName);
+         if (version == 0)
          {
             return Path.GetFileName(fileName) + " is not named with a valid stick firmware version (e.g. Stick_2.60.upgas).";
          }
          var error = Transfer(progress, fileName, () => driveSupport.StickLinked);
          if (error == "")
          {
-            driveSupport.Stick.Version.AppVersion = StickVersionOf(fileName);
+            driveSupport.Stick.Version.AppVersion = version;
          }
          return error;
       }
@@ -386,7 +387,7 @@ namespace DriveSupport
          var error = !driveSupport.StickLinked ? DeviceUnreachable : askUser ? "" : UpgradeStick(progress, fileName);
          if (error != "")
          {
-            Notification.ShowNotification(error, "", Notification.NotificationButtons.OK, Notification.NotificationIcons.Error);
+            Notification.ShowDirectMessage(error, Notification.NotificationIcons.Error);
             return 0x01;
          }
          return askUser ? 0x02 : 0;
