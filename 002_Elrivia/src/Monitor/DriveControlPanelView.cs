@@ -296,6 +296,10 @@ namespace Elrivia.Monitor {
         /// </summary>
         public void EnterTargetMotorSpeed(double speed)
         {
+            if (!this.CanEnterTargetMotorSpeed) {
+                throw new InvalidOperationException("The target motor speed may not be entered.");
+            }
+
             this.drive.TargetMotorSpeed = speed;
         }
 
