@@ -19,6 +19,7 @@ namespace Elrivia.Monitor
     {
         private readonly DriveView driveView;
         private readonly bool showMoreVariables;
+        private bool sliderPropertyUpdating;
 
         /// <summary>
         /// Each delegate gets the target control and its values packed in an object array. The
@@ -334,8 +335,8 @@ namespace Elrivia.Monitor
         {
             Slider targetSpeedSlider = sender as Slider;
             // ValueChanged also fires when Value is set in code, such as by SliderPropertyUpdate
-            // during a drive update, so those changes are sent back through EnterTargetMotorSpeed
-            // too.
+            // during a drive update. Those changes are not sent back through EnterTargetMotorSpeed.
+            if (sliderPropertyUpdating) return;
             UpdateSliderValue(targetSpeedSlider.Value);
         }
 
@@ -746,10 +747,18 @@ namespace Elrivia.Monitor
             if (arguments.Length == 5 && arguments[0] is Slider && arguments[1] is double && arguments[2] is double && arguments[3] is double && arguments[4] is double)
             {
                 Slider slider = arguments[0] as Slider;
-                slider.Maximum = (double)arguments[1];
-                slider.Minimum = (double)arguments[2];
-                slider.Value = (double)arguments[3];
-                slider.SmallChange = (double)arguments[4];
+                sliderPropertyUpdating = true;
+                try
+                {
+                    slider.Maximum = (double)arguments[1];
+                    slider.Minimum = (double)arguments[2];
+                    slider.Value = (double)arguments[3];
+                    slider.SmallChange = (double)arguments[4];
+                }
+                finally
+                {
+                    sliderPropertyUpdating = false;
+                }
             }
         }
     }
