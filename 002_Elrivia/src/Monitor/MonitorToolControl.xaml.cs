@@ -122,6 +122,8 @@ namespace Elrivia.Monitor
 
 			monitorWarningTextBlock = warningMsgTextBlock;
 
+			this.monitorDriveCtrlPanelButton = mainWindow.monitorPopupCtrlButton;
+
 			// Setting DriveSystem subscribes to its events and builds the table immediately.
 			DriveSystem = driveSystem;
 			this.monitorToolScrollViewer.SizeChanged += OnMonitorScollerSizeChanged;
@@ -139,7 +141,6 @@ namespace Elrivia.Monitor
 			this.commsLedControl = mainWindow.commsLedControl;
 			this.commsTextBlock = mainWindow.commsTextBlock;
 			this.statusTextBlock = mainWindow.statusTextBlock;
-			this.monitorDriveCtrlPanelButton = mainWindow.monitorPopupCtrlButton;
 
 			this.monitorDriveCtrlPanelButton.Click += OnShowDriveCtrlPanel;
 
@@ -1355,6 +1356,11 @@ namespace Elrivia.Monitor
 			int driveIndex = 0;
 			foreach (DriveView drive in driveViews)
 			{
+				if (drive == null)
+				{
+					driveIndex++;
+					continue;
+				}
 				if (driveIndex == 0)
 				{
 					// The speed and local-control columns are shown at their first recorded
@@ -1746,7 +1752,7 @@ namespace Elrivia.Monitor
 			int driveIndex = 0;
 			foreach (DriveView drive in this.driveViews)
 			{
-				if (!drive.Drive.ActualDrive.IsMonitorEnable)
+				if (drive != null && !drive.Drive.ActualDrive.IsMonitorEnable)
 				{
 					drive.Drive.ActualDrive.CommsDown = false; //To recover the highlight canvas that disappear by changing to params
 					drive.Drive.ActualDrive.IsRealtimeCommsOngoing = true;
@@ -2016,10 +2022,10 @@ namespace Elrivia.Monitor
 				if (targetSpeed != null)
 				{
 					double driveSpeedKnobPosition;
-					// Only digits and one decimal separator of the UI culture are accepted. A
-					// sign, group separators or surrounding spaces fail the parse and show the
+					// Only a leading sign, digits and one decimal separator of the UI culture are
+					// accepted. Group separators or surrounding spaces fail the parse and show the
 					// invalid-value message.
-					if (!double.TryParse(targetSpeed, NumberStyles.AllowDecimalPoint, DriveSupport.DriveSupport.CurrentUiCulture,
+					if (!double.TryParse(targetSpeed, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, DriveSupport.DriveSupport.CurrentUiCulture,
 							out driveSpeedKnobPosition))
 					{
 						MainWindow.ShowErrorMessage(Strings.targetMotorSpeedInvalidMessage, "");
@@ -2164,6 +2170,11 @@ namespace Elrivia.Monitor
 				object[] highlightUpdateParams = new object[2];
 				foreach (DriveView drive in this.driveViews)
 				{
+					if (drive == null)
+					{
+						driveIndex++;
+						continue;
+					}
 					// A drive reporting CommsDown gets its grey overlay shown; the overlay is
 					// collapsed for all other drives.
 					if (drive.Drive.ActualDrive.CommsDown)
