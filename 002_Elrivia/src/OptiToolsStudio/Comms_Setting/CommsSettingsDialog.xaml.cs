@@ -231,6 +231,8 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
         private void SetupEthernet()
         {
             localIpList = commsHelper.GetLocalIpAddress();
+            ethernetLocalIPComboBox.ItemsSource = null;
+            ethernetLocalIPComboBox.Items.Clear();
             if (localIpList.Count == 0)
             {
                 ethernetLocalIPComboBox.Items.Add(Strings.commsEthernetLocalIpNotFoundWarning);
@@ -523,7 +525,9 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
                     {
                         case DriveBLE.ConnectionStatus.Pairing:
                         case DriveBLE.ConnectionStatus.Bonding:
-                            break;
+                            MainWindow.ShowErrorMessage(Strings.bleSettingCommsErrorMsg, "", this);
+                            curs.Dispose();
+                            return true;
                         case DriveBLE.ConnectionStatus.Connected:
                             driveSystem.BluetoothLowEnergy = bleSelectedDevice;
                             break;
@@ -895,7 +899,8 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
                     ethernetSelectedDevice = null;
                 }
             }
-            okButton.IsEnabled = bleSelectedDevice != null || ethernetSelectedDevice != null;
+            okButton.IsEnabled = bleSelectedDevice != null ||
+                                 (currentCommunicationsType == CommsType.Ethernet && ethernetSelectedDevice != null);
         }
 
         private void CancelButton_OnClick(object sender, RoutedEventArgs e)
