@@ -227,6 +227,8 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
         private void SetupEthernet()
         {
             localIpList = CommsHelper.GetLocalIpAddress();
+            ethernetLocalIPComboBox.ItemsSource = null;
+            ethernetLocalIPComboBox.Items.Clear();
 
             // With no local address only a warning entry is shown, and the selected module label
             // is left unchanged.
@@ -757,9 +759,10 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
                 }
             }
 
-            // OK is enabled when either a BLE device or an Ethernet module is selected, whichever
-            // type is current.
-            okButton.IsEnabled = bleSelectedDevice != null || ethernetSelectedDevice != null;
+            // OK is enabled when a device of the current type is selected.
+            okButton.IsEnabled = currentCommunicationsType == CommsType.Ethernet
+                ? ethernetSelectedDevice != null
+                : bleSelectedDevice != null;
         }
 
         private void OnDeviceUnchecked(object sender, RoutedEventArgs eventArguments)
@@ -800,7 +803,9 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
                 }
             }
 
-            okButton.IsEnabled = bleSelectedDevice != null || ethernetSelectedDevice != null;
+            okButton.IsEnabled = currentCommunicationsType == CommsType.Ethernet
+                ? ethernetSelectedDevice != null
+                : bleSelectedDevice != null;
         }
 
         /// <summary>
