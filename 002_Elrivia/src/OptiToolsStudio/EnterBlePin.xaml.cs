@@ -160,7 +160,7 @@ namespace Elrivia.OptiToolsStudio {
             // When entering, 4 to 6 characters enable OK. A new or changed PIN needs exactly 6.
             if (PinCodeTextBox.Text.Length == 6 || (PinCodeTextBox.Text.Length >= 4 ) && pinConf == PinConfig.Entering)
             {
-                if (int.TryParse(PinCodeTextBox.Text.Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out var pinNear))
+                if (int.TryParse(PinCodeTextBox.Text.Trim(), NumberStyles.None, CultureInfo.InvariantCulture, out var pinNear))
                 {
 
                     switch (pinConf)
