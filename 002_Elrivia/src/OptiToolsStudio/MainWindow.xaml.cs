@@ -1297,13 +1297,7 @@ namespace Elrivia.OptiToolsStudio
         /// </summary>
         private void OnExitClick(object sender, RoutedEventArgs eventArguments)
         {
-            // The port is closed here and again in OnClosing; the IsOpen check makes the second
-            // close a no-op.
-            if ((driveSupport.serialPort != null) && (driveSupport.serialPort.IsOpen == true))
-            {
-                driveSupport.serialPort.Close();
-            }
-
+            // OnClosing closes the port once the close is not cancelled.
             Close();
         }
 
@@ -1312,15 +1306,8 @@ namespace Elrivia.OptiToolsStudio
         /// </summary>
         private void OnClosing(object sender, System.ComponentModel.CancelEventArgs eventArguments)
         {
-            // The port is closed before the CanClose checks, so it is closed even when the close
-            // is cancelled.
-            if ((driveSupport.serialPort != null) && (driveSupport.serialPort.IsOpen == true))
-            {
-                driveSupport.serialPort.Close();
-            }
-
-            // Both CanClose checks run, so each tool can prompt. The steps after them run whether
-            // or not Cancel was set.
+            // Both CanClose checks run, so each tool can prompt. The steps after them run only
+            // when Cancel was not set.
             if (toolSelector.PlcToolAvailable && !plcTool.CanClose())
             {
                 eventArguments.Cancel = true;
@@ -1329,6 +1316,18 @@ namespace Elrivia.OptiToolsStudio
             if (toolSelector.ParameterToolAvailable && !parameterTool.CanClose())
             {
                 eventArguments.Cancel = true;
+            }
+
+            if (eventArguments.Cancel)
+            {
+                return;
+            }
+
+            // The port is closed after the CanClose checks, so it stays open when the close is
+            // cancelled.
+            if ((driveSupport.serialPort != null) && (driveSupport.serialPort.IsOpen == true))
+            {
+                driveSupport.serialPort.Close();
             }
 
             if (toolSelector.MonitorToolAvailable)
