@@ -174,10 +174,12 @@ namespace Elrivia.OptiToolsStudio
                 if (isBle)
                 {
                     // The locked notice appears only when operations are not allowed and the stick
-                    // reports itself locked. The request below is sent either way.
+                    // reports itself locked. In that case the request below is not sent.
                     if (!driveSystem.SelectedDrive.Drive.DriveSupport.comms.IsOperationAllowed() && driveSystem.SelectedDrive.Drive.DriveSupport.BLEStickLocked())
                     {
                         MainWindow.ShowInformationMessage(string.Format(OptiToolsStudio.Resources.StringResources.Strings.OptionOptistickLocked, OptiToolsStudio.Resources.Branding_Resources.BrandingStrings.optiStickBLEMenuName), "", null);
+                        IsEnabled = true;
+                        return;
                     }
 
                     // Bluetooth sends a single command word; see GetCommandValue.
