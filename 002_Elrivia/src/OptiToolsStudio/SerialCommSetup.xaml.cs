@@ -100,6 +100,14 @@ namespace Elrivia.OptiToolsStudio
            // Converts back to the 1-based type number; no selection (-1) gives 0, which counts as
            // serial.
            bool isSerial = IsSerialModbus(CommsTypeComboBox.SelectedIndex + 1);
+            if (isSerial && SerialPortComboBox.Items.Count == 0)
+            {
+                SerialPortComboBox.Items.Add("");
+                foreach (string port in SerialPort.GetPortNames())
+                {
+                    SerialPortComboBox.Items.Add(port);
+                }
+            }
             SerialPortComboBox.IsEnabled = isSerial;
             BaudRateLabel.IsEnabled = isSerial;
             BaudRateComboBox.IsEnabled = isSerial;
