@@ -45,7 +45,7 @@ namespace Elrivia.OptiToolsStudio
 			// for the program to the local subnet.
 			var udpRule =
 				string.Format(
-					"advfirewall firewall add rule name = \"" + assemblyName + "_domain\" dir =in action = allow program = \"{0}.exe\" enable = yes LocalSubnet profile = domain",
+					"advfirewall firewall add rule name = \"" + assemblyName + "_domain\" dir =in action = allow program = \"{0}.exe\" enable = yes remoteip = localsubnet profile = domain",
 					assemblyPath);
 
 			//Build the process information
@@ -58,7 +58,7 @@ namespace Elrivia.OptiToolsStudio
 
 			var firewallPuRule =
 				string.Format(
-					"advfirewall firewall add rule name = \"" + assemblyName + "_public\" dir =in action = allow program = \"{0}.exe\" enable = yes LocalSubnet profile = public",
+					"advfirewall firewall add rule name = \"" + assemblyName + "_public\" dir =in action = allow program = \"{0}.exe\" enable = yes remoteip = localsubnet profile = public",
 					assemblyPath);
 
 			//Build the process information
@@ -71,7 +71,7 @@ namespace Elrivia.OptiToolsStudio
 
 			var firewallPvRule =
 				string.Format(
-					"advfirewall firewall add rule name = \"" + assemblyName + "_private\" dir =in action = allow program = \"{0}.exe\" enable = yes LocalSubnet profile = private",
+					"advfirewall firewall add rule name = \"" + assemblyName + "_private\" dir =in action = allow program = \"{0}.exe\" enable = yes remoteip = localsubnet profile = private",
 					assemblyPath);
 
 			//Build the process information
@@ -82,10 +82,10 @@ namespace Elrivia.OptiToolsStudio
 				CreateNoWindow = true
 			};
 
-			// The TFTP rules name no program or port, so they allow UDP in or out for any program
-			// on the machine.
+			// The TFTP rules name no port, so they allow UDP in or out on any port for the
+			// program.
 			var udpTftpRuleIn =
-				string.Format("advfirewall firewall add rule name=\"" + assemblyName + "_TFTPIn\" dir=in action=allow protocol=UDP ");
+				string.Format("advfirewall firewall add rule name=\"" + assemblyName + "_TFTPIn\" dir=in action=allow protocol=UDP program=\"{0}.exe\" ", assemblyPath);
 
 			//Build the process information
 			var firewallTftpInProcessInfo = new ProcessStartInfo("netsh", udpTftpRuleIn)
@@ -96,7 +96,7 @@ namespace Elrivia.OptiToolsStudio
 			};
 
 			var udpTftpRuleOut =
-				string.Format("advfirewall firewall add rule name=\"" + assemblyName + "_TFTPOut\" dir=out action=allow protocol=UDP ");
+				string.Format("advfirewall firewall add rule name=\"" + assemblyName + "_TFTPOut\" dir=out action=allow protocol=UDP program=\"{0}.exe\" ", assemblyPath);
 
 			//Build the process information
 			var firewallTftpOutProcessInfo = new ProcessStartInfo("netsh", udpTftpRuleOut)
