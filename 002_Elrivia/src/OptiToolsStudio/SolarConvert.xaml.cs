@@ -140,9 +140,9 @@ namespace Elrivia.OptiToolsStudio
                 // 25.
                 return 0x10008000;
             }
-            // maxCurrentDDF / 10 is integer division before the add: 12.5 + 57 / 10 = 12.5 + 5 =
-            // 17.5.
-            if ((ratedCurrent + maxCurrentDDF / 10) > maxCurrent)
+            // maxCurrentDDF is in tenths of an amp: 12.5 + 57 / 10.0 = 12.5 + 5.7 =
+            // 18.2.
+            if ((ratedCurrent + maxCurrentDDF / 10.0) > maxCurrent)
             {
                 return D5FormConstants.ConvertP2SolarFailDDFTooSmall;
             }
