@@ -223,11 +223,14 @@ namespace Elrivia.OptiToolsStudio
             {
                 if (!driveSystemView.SelectedDrive.Drive.IsDriveStatusChecked)
                 {
-                    driveSystemView.SelectedDrive.Drive.B0RDSAR(driveSystemView.SelectedDrive.Drive.Address, out bitmask);
-                    driveSystemView.SelectedDrive.Drive.IsDriveStatusChecked = true;
-                    // Bit 0x80 of bitmask[5] sets IsDriveInExt24V. The drive is marked checked so
-                    // the read happens once per drive.
-                    driveSystemView.SelectedDrive.Drive.IsDriveInExt24V = (bitmask[5] & 0x80) != 0;
+                    if (driveSystemView.SelectedDrive.Drive.B0RDSAR(driveSystemView.SelectedDrive.Drive.Address, out bitmask))
+                    {
+                        driveSystemView.SelectedDrive.Drive.IsDriveStatusChecked = true;
+                        // Bit 0x80 of bitmask[5] sets IsDriveInExt24V. A successful read marks the
+                        // drive checked so the read happens once per drive.
+                        driveSystemView.SelectedDrive.Drive.IsDriveInExt24V = (bitmask[5] & 0x80) != 0;
+                    }
+                    else driveSystemView.SelectedDrive.Drive.IsDriveInExt24V = false;
                 }
                 UpdateConnectButtonStatus();
             }
@@ -644,9 +647,12 @@ namespace Elrivia.OptiToolsStudio
                         // selection.
                         if (driveSystemView.SetupCommunication())
                         {
-                            driveSystemView.SelectedDrive.Drive.B0RDSAR(driveSystemView.SelectedDrive.Drive.Address, out BITMASK);
-                            driveSystemView.SelectedDrive.Drive.IsDriveStatusChecked = true;
-                            driveSystemView.SelectedDrive.Drive.IsDriveInExt24V = (BITMASK[5] & 0x80) != 0;
+                            if (driveSystemView.SelectedDrive.Drive.B0RDSAR(driveSystemView.SelectedDrive.Drive.Address, out BITMASK))
+                            {
+                                driveSystemView.SelectedDrive.Drive.IsDriveStatusChecked = true;
+                                driveSystemView.SelectedDrive.Drive.IsDriveInExt24V = (BITMASK[5] & 0x80) != 0;
+                            }
+                            else driveSystemView.SelectedDrive.Drive.IsDriveInExt24V = false;
                             driveSystemView.CloseCommunication();
                         }
                     }
