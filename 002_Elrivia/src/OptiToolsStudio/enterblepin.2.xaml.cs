@@ -177,7 +177,7 @@ namespace Elrivia.OptiToolsStudio
             // Entering accepts 4 to 6 digits; creating or changing needs exactly 6.
             if (PinCodeTextBox.Text.Length == 6 || (  PinCodeTextBox.Text.Length >= 4 && pinConf == PinConfig.Entering ))
              {
-                 if (int.TryParse(PinCodeTextBox.Text.Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out var intValue))
+                 if (int.TryParse(PinCodeTextBox.Text.Trim(), NumberStyles.None, CultureInfo.InvariantCulture, out var intValue))
                  {
                      switch (pinConf)
                      {
