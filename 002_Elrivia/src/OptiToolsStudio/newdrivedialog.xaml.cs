@@ -635,14 +635,14 @@ namespace Elrivia.OptiToolsStudio
                 int elementInputPhase = (DriveSupport.DriveSupport.ParseHexValue(element.code) & 0x40) == 0x40 ? 1 : 3;
                 if (this.PowerUnits == PowerType.KW)
                 {
-                    if (element.voltage_kW == volt && elementInputPhase == inputPhase && element.power_kW == power && size != element.size)
+                    if (element.voltage_kW == volt && elementInputPhase == inputPhase && decimal.Parse(element.power_kW, new CultureInfo("en-US").NumberFormat).ToString() == power && size != element.size)
                     {
                         return GetPowerComboTotalString(power, size);
                     }
                 }
                 else if (this.PowerUnits == PowerType.HP)
                 {
-                    if (element.voltage_HP == volt && elementInputPhase == inputPhase && element.power_HP == power && element.size != size)
+                    if (element.voltage_HP == volt && elementInputPhase == inputPhase && decimal.Parse(element.power_HP, new CultureInfo("en-US").NumberFormat).ToString() == power && element.size != size)
                     {
                         return GetPowerComboTotalString(power, size);
                     }
