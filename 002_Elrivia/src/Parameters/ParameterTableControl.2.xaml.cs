@@ -51,6 +51,14 @@ namespace Elrivia.Parameters
             }
             set
             {
+                if (parameterTableView != null)
+                {
+                    parameterTableView.GroupsChanged -= OnGroupsChanged;
+                    foreach (ParameterView oldParamView in parameterTableView.AllParameters)
+                    {
+                        oldParamView.PropertyChanged -= OnParameterValueChanged;
+                    }
+                }
                 parameterTableView = value;
                 if (parameterTableView == null)
                 {
@@ -517,6 +525,10 @@ namespace Elrivia.Parameters
         /// </summary>
         private void OnGroupSelectionChanged(object sender, SelectionChangedEventArgs eventArguments)
         {
+            if (parameterTableView == null)
+            {
+                return;
+            }
             TabItem selectedTab = (TabItem)this.groupTabControl.SelectedItem;
             Grid tabHeader = selectedTab.Header as Grid;
             parameterTableView.SelectedGroup = ((tabHeader.Children[1] as TextBlock).Text);
