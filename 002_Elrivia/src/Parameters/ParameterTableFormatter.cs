@@ -1001,7 +1001,7 @@ namespace Elrivia.Parameters
                     {
                         if (userDef)
                         {
-                            defaultString += (subParam as ListParameter).UserDefaultValue.ToString();
+                            defaultString += (subParam as ListParameter).UserDefaultDisplayValue;
                         }
                         else
                         {
