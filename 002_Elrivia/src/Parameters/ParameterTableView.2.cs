@@ -452,6 +452,8 @@ namespace Elrivia.Parameters
          string errorMessage;
          if (!this.drive.DriveSupport.SetupCommunication(ProgressIndicator, out errorMessage))
          {
+            ProgressIndicator.IsEnabled = false;
+            MainWindow.ShowErrorMessage(errorMessage);
             return false;
          }
 
@@ -503,7 +505,7 @@ namespace Elrivia.Parameters
                success = this.drive.ReadBulkParamGroup0FromDrive(this.drive.Address, ProgressIndicator, comms);
             }
 
-            if (!success)
+            if (!hasReadGroup0 || !success)
             {
                success = this.drive.B0RPMGZRFDV(this.drive.Address, ProgressIndicator, comms);
             }
