@@ -328,13 +328,13 @@ namespace Elrivia.Parameters
 			}
 			if (success)
 			{
-				// B0RPMGZRFDV runs only when a triggered bulk read returns false. If the trigger
-				// itself failed, success still holds the result of the list read.
+				// B0RPMGZRFDV runs when the bulk trigger fails or when a triggered bulk read
+				// returns false.
 				if (bulkParam0Triggered)
 				{
 					success = Drive.ReadBulkParamGroup0FromDrive(Drive.Address, ProgressIndicator, comms);
 				}
-				if (!success)
+				if (!bulkParam0Triggered || !success)
 				{
 					success = Drive.B0RPMGZRFDV(Drive.Address, ProgressIndicator, comms);
 				}
