@@ -139,7 +139,7 @@ namespace Elrivia.Parameters
             if (driveSystem.SelectedDrive != null)
             {
                 // Captured once at construction and not updated when the selection changes.
-                // CanClose returns true straight away while this is null.
+                // CanClose checks every drive instead of relying on this.
                 parameterData = driveSystem.SelectedDrive.ParameterTable;
             }
 
@@ -808,7 +808,7 @@ namespace Elrivia.Parameters
         /// <returns>boolean specifying whether close is allowed</returns>
         public bool CanClose()
         {
-            if (parameterData == null)
+            if (driveSystem.Drives == null)
             {
                 return true;
             }
@@ -1667,7 +1667,8 @@ namespace Elrivia.Parameters
             {
                 if (driveSystem.SelectedDrive == null)
                 {
-                    throw new ApplicationException(Strings.parameterToolNoDriveSelectedErrorText);
+                    MainWindow.ShowErrorMessage(Strings.parameterToolNoDriveSelectedErrorText);
+                    return;
                 }
 
                 // Connected drive, just load the file
@@ -2407,8 +2408,8 @@ namespace Elrivia.Parameters
                 return;
             }
 
-            // The online shortcut needs both the drive system and the selected drive to be online.
-            if ((driveSystem.IsOnline) && (driveSystem.SelectedDrive.IsOnline))
+            // The online shortcut needs the drive system online and any selected drive online.
+            if ((driveSystem.IsOnline) && (driveSystem.SelectedDrive == null || driveSystem.SelectedDrive.IsOnline))
             {
                 // Exit here - shortcut as when between iterms the wrap-up code needs to know the new master address
                 // to reconnect. Because uploading from drive has no need to change and re-establish
