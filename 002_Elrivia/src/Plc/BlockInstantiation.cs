@@ -264,6 +264,7 @@ namespace Elrivia.Plc
             this.block = block;
             // Copied, so later changes to the caller's object do not move this block.
             this.position = new Position(position);
+            this.position.Changed += OnPositionChanged;
 
             // Create all the connection points.
             foreach (Connector connector in block.Connectors)
