@@ -292,7 +292,7 @@ namespace Elrivia.Plc
                         // height 70 and Y 80, and the bottom edge stays at 150.
                         Height = resizeInitialHeight + (resizeInitialMousePosition.Y - position.Y);
                         // Move up by same amount as reisze, cus we cant change bottom position
-                        this.Position = new Point(resizeInitialPosition.X, resizeInitialPosition.Y - (resizeInitialMousePosition.Y - position.Y));
+                        this.Position = new Point(resizeInitialPosition.X, resizeInitialPosition.Y - (Height - resizeInitialHeight));
                         break;
 
                     case Handles.South:
@@ -309,7 +309,7 @@ namespace Elrivia.Plc
                         Width = resizeInitialWidth - (position.X - resizeInitialMousePosition.X);
                         // Move right by same amount as reisze, cus we cant change right position
                         this.Position = new Point(
-                            resizeInitialPosition.X + (position.X - resizeInitialMousePosition.X), 
+                            resizeInitialPosition.X - (Width - resizeInitialWidth), 
                             resizeInitialPosition.Y);
                         break;
 
@@ -319,8 +319,8 @@ namespace Elrivia.Plc
                         Width = resizeInitialWidth - (position.X - resizeInitialMousePosition.X);
                         Height = resizeInitialHeight + (resizeInitialMousePosition.Y - position.Y);
                         this.Position = new Point(
-                            resizeInitialPosition.X + (position.X - resizeInitialMousePosition.X),
-                            resizeInitialPosition.Y - (resizeInitialMousePosition.Y - position.Y));
+                            resizeInitialPosition.X - (Width - resizeInitialWidth),
+                            resizeInitialPosition.Y - (Height - resizeInitialHeight));
                         break;
 
                     case Handles.NorthEast:
@@ -329,7 +329,7 @@ namespace Elrivia.Plc
                         // Move up by same amount as reisze, cus we cant change up position
                         this.Position = new Point(
                             resizeInitialPosition.X,
-                            resizeInitialPosition.Y - (resizeInitialMousePosition.Y - position.Y));
+                            resizeInitialPosition.Y - (Height - resizeInitialHeight));
                         break;
 
                     case Handles.SouthWest:
@@ -337,7 +337,7 @@ namespace Elrivia.Plc
                         Height = resizeInitialHeight + (position.Y - resizeInitialMousePosition.Y);
                         // Move right by same amount as reisze, cus we cant change right position
                         this.Position = new Point(
-                            resizeInitialPosition.X + (position.X - resizeInitialMousePosition.X),
+                            resizeInitialPosition.X - (Width - resizeInitialWidth),
                             resizeInitialPosition.Y);
                         break;
 
