@@ -356,6 +356,7 @@ namespace Elrivia.Plc
 
             if (block.Block is CompositeBlock)
             {
+                (block.Block as CompositeBlock).RequestSequenceShuffle -= OnRequestSequenceShuffle;
                 (block.Block as CompositeBlock).RequestSequenceShuffle += OnRequestSequenceShuffle;
             }
             else if (block.Block is SimpleBlock)
@@ -385,6 +386,30 @@ namespace Elrivia.Plc
                         Disconnect(net);
                     }
                 }
+            }
+
+            block.ConnectionPoints.Removed -= OnConnectionPointRemoved;
+
+            if (block.Block is CompositeBlock)
+            {
+                bool shared = false;
+                foreach (BlockInstantiation other in subBlocks)
+                {
+                    if (other != block && other.Block == block.Block)
+                    {
+                        shared = true;
+                        break;
+                    }
+                }
+
+                if (!shared)
+                {
+                    (block.Block as CompositeBlock).RequestSequenceShuffle -= OnRequestSequenceShuffle;
+                }
+            }
+            else if (block.Block is SimpleBlock)
+            {
+                block.RequestSequenceShuffle -= OnRequestSequenceShuffle;
             }
         }
 
