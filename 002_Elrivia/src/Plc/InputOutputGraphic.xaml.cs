@@ -117,6 +117,7 @@ namespace Elrivia.Plc
             // count; without one, the raw value is shown in default format.
             if (isConstantBlock)
             {
+                sourceTextBlock.Text = "";
                 RealPropertyView realPropertyView = blockView.Properties[0] as RealPropertyView;
                 bool isHex = realPropertyView.HexValue;
 
@@ -158,6 +159,8 @@ namespace Elrivia.Plc
             }
             else
             {
+                leftValueTextBlock.Text = "";
+                rightValueTextBlock.Text = "";
                 // Assumes at least one property; with none, indexing the first one throws.
                 SelectionPropertyView selectionPropertyView = blockView.Properties[0] as SelectionPropertyView;
                 if (selectionPropertyView != null)
