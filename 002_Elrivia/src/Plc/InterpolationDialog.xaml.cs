@@ -193,8 +193,8 @@ public partial class InterpolationDialog : Window
 		}
 
 		backgroundRectangles[editingRow].Opacity = 0;
-		// Resetting to -1 makes the following LostFocus or Enter skip a second commit of the same
-		// cell.
+		// Resetting to -1 makes a following Enter skip a second commit of the same cell; LostFocus
+		// takes the row from its text box again.
 		editingRow = -1;
 	}
 
@@ -376,18 +376,20 @@ public partial class InterpolationDialog : Window
 
 	private void OnValueTextBoxLostFocus(object sender, RoutedEventArgs eventArguments)
 	{
-		if(editingRow != -1)
+		if(editingRow == -1)
 		{
-			EndValueEdit();
+			editingRow = (int)((TextBox)sender).Tag;
 		}
+		EndValueEdit();
 	}
 
 	private void OnIndexTextBoxLostFocus(object sender, RoutedEventArgs eventArguments)
 	{
-		if(editingRow != -1)
+		if(editingRow == -1)
 		{
-			EndIndexEdit();
+			editingRow = (int)((TextBox)sender).Tag;
 		}
+		EndIndexEdit();
 	}
 	private void OnFlagComboxChanged(object sender, SelectionChangedEventArgs eventArguments)
 	{
