@@ -194,10 +194,14 @@ namespace Elrivia.Plc
         }
 
         private void OnValueTextBoxKeyDown(object sender, KeyEventArgs eventArguments) {
-            // After Return commits a row, editingRow is -1. Further Return presses and the
-            // following LostFocus then do not commit again.
+            // After Return commits a row, editingRow is -1. The next key press in the box starts
+            // a new edit of that row, so text typed afterwards is committed as well.
             if ( editingRow == -1 ) {
-                return;
+                if ( !( sender is TextBox textBox ) ) {
+                    return;
+                }
+                editingRow = (int)textBox.Tag;
+                StartValueEdit();
             }
             if ( eventArguments.Key == Key.Return  ||  eventArguments.Key == Key.Return ) {
                 EndValueEdit();
