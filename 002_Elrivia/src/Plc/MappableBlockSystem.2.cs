@@ -135,7 +135,7 @@ namespace Elrivia.Plc
         }
         /// <summary>
         /// Each link block must be wired on its single pin and carry a non-empty name in its first
-        /// property. Every name must appear on at least one link-from and at least one link-to
+        /// property. Every name must appear on exactly one link-from and at least one link-to
         /// block. One link-from may feed any number of link-to blocks.
         /// </summary>
         private bool CheckLinkBlocksConnected()
@@ -159,7 +159,7 @@ namespace Elrivia.Plc
             foreach (var linkFromBlock in this.linkFromBlocks)
             {
                 string      txName = (linkFromBlock.Properties[0] as StringPropertyInstantiation)?.Value;
-                if (txName == "")
+                if (txName == "" || this.linkFromBlocks.Count(b => (b.Properties[0] as StringPropertyInstantiation)?.Value == txName) > 1)
                 {
                     return false;
                 }
@@ -249,7 +249,8 @@ namespace Elrivia.Plc
 
         /// <summary>
         /// Removes the net driven by the given point and moves its sinks and drawn nets into every
-        /// net that lists the point as a sink. Does nothing if no net is driven by the point.
+        /// net that lists the point as a sink. Does nothing if no net is driven by the point. If no
+        /// net lists the point as a sink, the net is kept, so the check in Create fails.
         /// </summary>
         private void RemoveConnectionPoint( ConnectionPoint connectionPoint)
         {
@@ -267,6 +268,11 @@ namespace Elrivia.Plc
             }
             if (removableNetListEntry == null)
             {
+                return;
+            }
+            if (!this.netList.Any(e => e.InputConnectionPoints.Contains(connectionPoint)))
+            {
+                this.netList.Add(removableNetListEntry);
                 return;
             }
             foreach (var netListEntry in this.netList)
