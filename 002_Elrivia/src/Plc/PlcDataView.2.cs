@@ -577,6 +577,7 @@ namespace Elrivia.Plc
             }
             catch (Exception)
             {
+                return false;
             }
             return true;
         }
