@@ -424,8 +424,7 @@ namespace Elrivia.Plc
             }
             catch (Exception )
             {
-
-
+                return false;
             }
 
             return true;
@@ -811,8 +810,8 @@ namespace Elrivia.Plc
                 BlockDiagramSystemView.NotifyCompilationErrors(invalidBlocks);
             }
 
-            double oldRamPercentageUsed = 0;
-            double oldFlashPercentageUsed = 0;
+            double oldRamPercentageUsed = RamPercentageUsed;
+            double oldFlashPercentageUsed = FlashPercentageUsed;
 
             if (plcContainerMapping.IsProgramValid)
             {
