@@ -665,12 +665,16 @@ namespace Elrivia.Plc
                     }
                     parsedValues.Add(val);
                     ++lineCount;
-                    if (lineCount >= property.Property.MaxRowCount)
+                    if (lineCount > property.Property.MaxRowCount)
                     {
                         throw new FileFormatException(Strings.csvFileSequenceOutOfRange);
                     }
                 }
-                catch (InvalidCastException)
+                catch (FileFormatException)
+                {
+                    throw;
+                }
+                catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException)
                 {
                     throw new FileFormatException(Strings.fileCSVNumberConvertError);
                 }
