@@ -303,9 +303,11 @@ namespace Elrivia.Plc
 				}
 
 				// chosenDecimalPlace and chosenIsHex change only while the Constant row is
-				// handled, so properties processed after it in the same pass are given the
-				// Constant's format settings.
-				propertyView.HexValue = chosenIsHex;
+				// handled, so they are written back only to the Constant property.
+				if (propertyView.Name == "Constant")
+				{
+					propertyView.HexValue = chosenIsHex;
+				}
 				// For block 251, once the constant is hex the combo box value is stored as "0"
 				// instead of the selected item.
 				if (chosenIsHex && uiElement is ComboBox && this.blockID == 251)
@@ -313,7 +315,10 @@ namespace Elrivia.Plc
                     newValue = "0";
 				}
 				propertyView.Value = newValue;
-				propertyView.DecimalValue = chosenDecimalPlace;
+				if (propertyView.Name == "Constant")
+				{
+					propertyView.DecimalValue = chosenDecimalPlace;
+				}
 			}
 
 			//update all connectors
@@ -530,9 +535,11 @@ namespace Elrivia.Plc
 			if (!propertyView.IsValueValid(proposedValue, out errorString))
 			{
 				MainWindow.ShowErrorMessage(errorString, Strings.incorrectValueErrorHeader);
-				// Restores the last accepted stored value, so for a real property the box may show
-				// the unscaled integer.
-				textBox.Text = propertyView.Value;
+				// Restores the last accepted stored value; a real property is shown scaled by
+				// its decimal place.
+				textBox.Text = propertyView is RealPropertyView
+					? (Convert.ToDouble(propertyView.Value) / Math.Pow(10, propertyView.DecimalValue)).ToString()
+					: propertyView.Value;
 			}
 		}
 
@@ -568,7 +575,9 @@ namespace Elrivia.Plc
 			if (!propertyView.IsValueValid(proposedValue, out errorString))
 			{
 				MainWindow.ShowErrorMessage(errorString, Strings.incorrectValueErrorHeader);
-				textBox.Text = propertyView.Value;
+				textBox.Text = propertyView is RealPropertyView
+					? (Convert.ToDouble(propertyView.Value) / Math.Pow(10, propertyView.DecimalValue)).ToString()
+					: propertyView.Value;
 			}
 
 			// Move the focus to the next control after correcting the value.
