@@ -66,7 +66,7 @@ namespace Elrivia.Plc
             {
                 if (value != decimalPlaces)
                 {
-                    if ((decimalPlaces < 0) || (decimalPlaces > MaxDecimalPlaces))
+                    if ((value < 0) || (value > MaxDecimalPlaces))
                     {
                         throw new ApplicationException("Invalid number of decimal places");
                     }
