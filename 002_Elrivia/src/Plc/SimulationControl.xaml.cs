@@ -430,7 +430,7 @@ namespace Elrivia.Plc
 
                 // The binding keeps the box in step with the parameter's Value. The focus and key
                 // handlers below check and round what the user types.
-                var binding = new Binding("Value") { Source = simulationParameter };
+                var binding = new Binding("Value") { Source = simulationParameter, ConverterCulture = CultureInfo.CurrentCulture };
                 parameterTextBox.SetBinding(TextBox.TextProperty, binding);
 
                 parameterTextBox.LostFocus += this.OnParamValueTextBoxLostFocus;
@@ -783,6 +783,36 @@ namespace Elrivia.Plc
             this.outputGrid.RowDefinitions.Add(rowDefinition);
 
             int rowIndex = 1;
+
+            foreach (SimulationLogicOutputView item in this.logicOutputMap.Keys)
+            {
+                item.ValueChanged -= this.OnLogicOutputValueChanged;
+            }
+
+            foreach (SimulationDataOutputView item in this.dataOutputMap.Keys)
+            {
+                item.ValueChanged -= this.OnDataOutputValueChanged;
+            }
+
+            foreach (SimulationWriteParameterBlockValueView item in this.writeParamOutputMap.Keys)
+            {
+                item.ValueChanged -= this.OnWriteParamOutputChanged;
+            }
+
+            foreach (SimulationWriteUserParameterBlockValueView item in this.writeUserParamOutputMap.Keys)
+            {
+                item.ValueChanged -= this.OnWriteUserParamOutputChanged;
+            }
+
+            foreach (SimulationDisplayValueOutputView item in this.displayValueOutputMap.Keys)
+            {
+                item.ValueChanged -= this.OnDisplayValueOutputChanged;
+            }
+
+            foreach (SimulationDisplayValueOutputView item in this.displayDescriptionOutputMap.Keys)
+            {
+                item.DescriptionChanged -= this.OnDisplayDescriptionChanged;
+            }
 
             this.logicOutputMap.Clear();
             this.dataOutputMap.Clear();
@@ -1188,7 +1218,7 @@ namespace Elrivia.Plc
 
                     // Fix minor issue with entering values with infinite precision, i.e. 3.3
                     parameterValue = Math.Round(parameterValue, 1);
-                    textbox.Text = parameterValue.ToString(CultureInfo.InvariantCulture);
+                    textbox.Text = parameterValue.ToString(CultureInfo.CurrentCulture);
                     this.textBoxParameterEditMap[textbox].Value = parameterValue;
                 }
                 catch
@@ -1198,7 +1228,7 @@ namespace Elrivia.Plc
                     MainWindow.ShowErrorMessage(
                         Strings.incorrectValueError,
                         Strings.incorrectValueErrorHeader);
-                    textbox.Text = this.textBoxParameterEditMap[textbox].Value.ToString(CultureInfo.InvariantCulture);
+                    textbox.Text = this.textBoxParameterEditMap[textbox].Value.ToString(CultureInfo.CurrentCulture);
                 }
             }
         }
