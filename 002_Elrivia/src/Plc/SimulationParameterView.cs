@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using DriveSupport;
 using Elrivia.OptiToolsStudio;
@@ -19,6 +20,22 @@ namespace Elrivia.Plc
 
             // Turns each accepted ValueChanged into PropertyChanged, so bindings refresh.
             this.ValueChanged += new PLCParameterChangedEventHandler(PLCParameterValueChanged);
+            views.Add(new WeakReference<SimulationParameterView>(this));
+        }
+
+        private static readonly List<WeakReference<SimulationParameterView>> views = new List<WeakReference<SimulationParameterView>>();
+
+        private static void NotifyP101Views()
+        {
+            views.RemoveAll(r => { SimulationParameterView v; return !r.TryGetTarget(out v); });
+            foreach (WeakReference<SimulationParameterView> r in views.ToArray())
+            {
+                SimulationParameterView v;
+                if (r.TryGetTarget(out v) && v.param == ParameterList.P1_01)
+                {
+                    v.PLCParameterValueChanged(v, EventArgs.Empty);
+                }
+            }
         }
 
         public enum ParameterList { P1_01, P1_09, P1_10};
@@ -192,9 +209,10 @@ namespace Elrivia.Plc
                                 }
                             }
 
-                            // Only this view's listeners are told. Views of other settings get no
-                            // notice of the unit or value change.
+                            // This view's listeners are told, and P1-01 views are told of the
+                            // unit change.
                             this.ValueChanged?.Invoke(this, null);
+                            NotifyP101Views();
                         }
 
                         break;
