@@ -394,8 +394,8 @@ namespace Elrivia.Plc
                 // With P1-09 of 50 and P1-10 of 4 this gives floor(3000 / 4) = 750.
                 this.MotorPoles = (int)Math.Floor((60 * this.param109.Value) / this.param110.Value);
                 // Integer division: 3000 * 1 / 750 = 4; the division is by the derived value,
-                // which is 0 when P1-10 exceeds 60 * P1-09.
-                this.param101.Value = (this.InternalValue * this.DisplayGear) / this.MotorPoles;
+                // or by 60 when that value is 0 (P1-10 exceeds 60 * P1-09).
+                this.param101.Value = (this.InternalValue * this.DisplayGear) / (this.MotorPoles != 0 ? this.MotorPoles : 60);
             }
 
             this.ReloadSimulationParameters();
