@@ -329,6 +329,12 @@ namespace Elrivia.Plc
         {
             TextBox senderBox = sender as TextBox;
             
+            // A box showing the gray placeholder holds no user text to commit.
+            if (senderBox.Foreground == Brushes.LightGray)
+            {
+                return;
+            }
+
             EndEdit(senderBox);
         }
 
