@@ -261,6 +261,7 @@ namespace Elrivia.Plc
         private void OnOkButtonClick(object sender, RoutedEventArgs eventArguments)
         {
             // commit all changes
+            List<KeyValuePair<PropertyView, string>> newValues = new List<KeyValuePair<PropertyView, string>>();
             foreach (UIElement control in controlPropertyMap.Keys)
             {
                 // This stays empty for a control that is neither a TextBox nor a ComboBox, and
@@ -285,15 +286,20 @@ namespace Elrivia.Plc
 
                 PropertyView propertyView = controlPropertyMap[control];
                 string errorTitle;
-                // Validation and commit run control by control. When a later control fails, values
-                // already written for earlier controls remain, and the dialog stays open.
+                // Every control is validated before any value is written. When a control fails,
+                // nothing is written, and the dialog stays open.
                 if (!propertyView.IsValueValid(newValue, out errorTitle))
                 {
                     MainWindow.ShowErrorMessage(errorTitle, Strings.incorrectValueErrorHeader);
                     return;
                 }
 
-                propertyView.Value = newValue;
+                newValues.Add(new KeyValuePair<PropertyView, string>(propertyView, newValue));
+            }
+
+            foreach (KeyValuePair<PropertyView, string> entry in newValues)
+            {
+                entry.Key.Value = entry.Value;
             }
 
             // Setting DialogResult makes OnClosed keep the newly selected parameter number.
