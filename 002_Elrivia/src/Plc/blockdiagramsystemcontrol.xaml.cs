@@ -46,10 +46,11 @@ namespace Elrivia.Plc
                 // Assigning the same system again does nothing, so tabs are not rebuilt.
                 if(value != diagramSystem)
                 {
-                    // Clearing to null leaves the previous system's list and selection handlers
-                    // attached.
+                    // Clearing to null detaches the previous system's list and selection handlers.
                     if(null == value)
                     {
+                        diagramSystem.DiagramListChanged -= this.OnDiagramListChanged;
+                        diagramSystem.SelectionChanged -= this.OnSelectedDiagramChanged;
                         mainTabControl.Items.Clear();
                         diagramTabMap.Clear();
                         diagramSystem = null;
