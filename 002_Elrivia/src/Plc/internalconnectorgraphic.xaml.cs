@@ -106,8 +106,9 @@ namespace Elrivia.Plc
       if (connectorView.IsSimulationRunning) return;
 
       // The first press of a double click has already been reported as a plain press; the second
-      // opens the rename dialog before the model is told of the double click.
-      if (eventArguments.ClickCount == 2)
+      // opens the rename dialog before the model is told of the double click. A non-functional
+      // graphic only reports presses, which the block library uses to start a drag.
+      if (isFunctional && eventArguments.ClickCount == 2)
       {
         OpenChangeNameDialog();
         connectorView.NotifyMouseDoubleClick();
