@@ -160,8 +160,8 @@ namespace Elrivia.Plc
       }
       
       backgroundRectangles[editingRow].Opacity = 0;
-      // Resetting to -1 lets a later LostFocus after Return return early instead of committing a
-      // second time.
+      // Resetting to -1 marks that no row is in edit; a later LostFocus takes the row from its text
+      // box again.
       editingRow = -1;
     }
 
@@ -286,6 +286,8 @@ namespace Elrivia.Plc
     /// </summary>
     private void OnValueTextBoxLostFocus(object sender, RoutedEventArgs eventArguments)
     {
+      // Tag holds the row index, so a value typed after Return is still stored.
+      TextBox valueTextBox = sender as TextBox; if (valueTextBox != null) editingRow = (int)valueTextBox.Tag;
       if (editingRow == -1) return;
       EndValueEdit();
     }
