@@ -306,7 +306,8 @@ namespace Elrivia.Plc
                 // KeyDown handlers below apply the range and rounding rules.
                 Binding bind = new Binding("Value")
                 {
-                    Source = parameter
+                    Source = parameter,
+                    ConverterCulture = CultureInfo.CurrentCulture
                 };
 				newTextBox.SetBinding(TextBox.TextProperty, bind);
 
@@ -713,6 +714,7 @@ namespace Elrivia.Plc
 				{
 					newLabel.Content = SimOutput.Description;
 					this.displayDescriptionOutputMap.Add(SimOutput, newLabel);
+					SimOutput.DescriptionChanged -= this.OnDisplayDescriptionChanged;
 					SimOutput.DescriptionChanged += this.OnDisplayDescriptionChanged;
 				}
 				else
@@ -735,6 +737,7 @@ namespace Elrivia.Plc
 						// its string form.
 						newLabel2.Content = simOutput.Value;
 						this.logicOutputMap.Add(simOutput, newLabel2);
+						simOutput.ValueChanged -= this.OnLogicOutputValueChanged;
 						simOutput.ValueChanged += this.OnLogicOutputValueChanged;
 						break;
 					}
@@ -760,6 +763,7 @@ namespace Elrivia.Plc
 						}
 						newLabel2.Content = simOutput.Value + extraOutputString;
 						this.dataOutputMap.Add(simOutput, newLabel2);
+						simOutput.ValueChanged -= this.OnDataOutputValueChanged;
 						simOutput.ValueChanged += this.OnDataOutputValueChanged;
 						break;
 					}
@@ -767,6 +771,7 @@ namespace Elrivia.Plc
 					{
 						newLabel2.Content = simOutput.Value;
 						this.displayValueOutputMap.Add(simOutput, newLabel2);
+						simOutput.ValueChanged -= this.OnDisplayValueOutputChanged;
 						simOutput.ValueChanged += this.OnDisplayValueOutputChanged;
 						break;
 					}
@@ -774,6 +779,7 @@ namespace Elrivia.Plc
 					{
 						newLabel2.Content = simOutput.Value;
 						this.writeUserParamOutputMap.Add(simOutput, newLabel2);
+						simOutput.ValueChanged -= this.OnWriteUserParamOutputChanged;
 						simOutput.ValueChanged += this.OnWriteUserParamOutputChanged;
 						break;
 					}
@@ -781,6 +787,7 @@ namespace Elrivia.Plc
 					{
 						newLabel2.Content = simOutput.Value;
 						this.writeParamOutputMap.Add(simOutput, newLabel2);
+						simOutput.ValueChanged -= this.OnWriteParamOutputChanged;
 						simOutput.ValueChanged += this.OnWriteParamOutputChanged;
 						break;
 					}
@@ -992,15 +999,15 @@ namespace Elrivia.Plc
 					double newValue = Convert.ToDouble(textBox.Text);
 					newValue = Math.Round(newValue, 1);
 
-					// The box is rewritten in invariant-culture form, so its text matches the
+					// The box is rewritten in current-culture form, so its text matches the
 					// rounded value.
-					textBox.Text = newValue.ToString(CultureInfo.InvariantCulture);
+					textBox.Text = newValue.ToString(CultureInfo.CurrentCulture);
 					this.textBoxParameterEditMap[textBox].Value = newValue;
 				}
 				catch
 				{
 					MainWindow.ShowErrorMessage(Strings.incorrectValueError, Strings.incorrectValueErrorHeader);
-					textBox.Text = this.textBoxParameterEditMap[textBox].Value.ToString(CultureInfo.InvariantCulture);
+					textBox.Text = this.textBoxParameterEditMap[textBox].Value.ToString(CultureInfo.CurrentCulture);
 				}
 			}
 		}
