@@ -1201,6 +1201,8 @@ namespace Elrivia.Scope
                 #region UploadingData
                 case LoggingState.UploadingData:
 
+                    // The timer is held while the upload pumps messages, so no tick re-enters here.
+                    timer?.Stop();
                     nextState = UploadTriggerData();
                     
                     break;
