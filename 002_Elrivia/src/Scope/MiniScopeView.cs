@@ -243,8 +243,13 @@ namespace Elrivia.Scope
         /// constructed from a file
         public void LoadData(LoggedDataTable dataTable)
         {
-            // Each call adds RowChanged and RowDeleted handlers without removing the old ones.
-            // Loading the same table twice makes every row count twice.
+            // Each call replaces the RowChanged and RowDeleted handlers of the previously loaded
+            // table, so every row counts once.
+            if (this.dataTable != null)
+            {
+                this.dataTable.Data.RowChanged -= OnDataTableRowChanged;
+                this.dataTable.Data.RowDeleted -= OnDataTableRowDeleted;
+            }
             this.dataTable = dataTable;
             dataTableMapping.Clear();
 
