@@ -173,7 +173,7 @@ namespace Elrivia.Scope
                 base.GoToPreviousValue();
 
                 // If we have just jumped past the highest value in the sequence, highest value
-                if (CurrentValue < ClampedValues[ClampedValues.Length-1]
+                if (lastValue > ClampedValues[ClampedValues.Length - 1] && CurrentValue < ClampedValues[ClampedValues.Length-1]
                     && Math.Abs(lastValue - ClampedValues[ClampedValues.Length - 1]) < Math.Abs(lastValue - CurrentValue))
                 {
                     CurrentValue = ClampedValues[ClampedValues.Length - 1];
@@ -211,7 +211,7 @@ namespace Elrivia.Scope
 
                 // If we have just jumped past the lowest value in the sequence, back to lowest value
 
-                if (CurrentValue > ClampedValues[0] && Math.Abs(lastValue - ClampedValues[0]) < Math.Abs(lastValue - CurrentValue))
+                if (lastValue < ClampedValues[0] && CurrentValue > ClampedValues[0] && Math.Abs(lastValue - ClampedValues[0]) < Math.Abs(lastValue - CurrentValue))
                 {
                     CurrentValue = ClampedValues[0];
                 }
