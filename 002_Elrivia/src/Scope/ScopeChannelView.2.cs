@@ -326,7 +326,7 @@ namespace Elrivia.Scope
                     continue;
                 }
 
-                if ((tag - time) > (time - previousTag))
+                if (index > 0 && (tag - time) > (time - previousTag))
                 {
                     index--;
                 }
