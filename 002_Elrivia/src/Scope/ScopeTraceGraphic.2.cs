@@ -257,6 +257,10 @@ namespace Elrivia.Scope
                 return;
             }
             traceSelectionLine.Points.Clear();
+            foreach (Point point in points)
+            {
+                traceSelectionLine.Points.Add(point);
+            }
             // Dots are placed from the new points, so they are rebuilt on every data change.
             HighlightDisplayDot(showTraceDot);
             SetVisibility();
@@ -327,6 +331,7 @@ namespace Elrivia.Scope
 
             if (isHighlight == true)
             {
+                traceSelectionLine.Points.Clear();
                 foreach (Point point in channelView.Points)
                 {
                     traceSelectionLine.Points.Add(point);
