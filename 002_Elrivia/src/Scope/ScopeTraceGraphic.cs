@@ -390,11 +390,15 @@ namespace Elrivia.Scope
             // Old dots are always removed first. Turning highlighting off therefore leaves none
             // behind.
             traceDotCanvas.Children.Clear();
+            traceSelectionLine.Points.Clear();
+            foreach (Point point in channelView.Points)
+            {
+                traceSelectionLine.Points.Add(point);
+            }
             if (isHighlight)
             {
                 foreach (Point point in channelView.Points)
                 {
-                    traceSelectionLine.Points.Add(point);
 
                     // Each dot is a vertical segment traceDotWidth long and traceDotWidth thick,
                     // which makes a square centred on the sample. With thickness 2 that is a 3 x 3
