@@ -355,7 +355,12 @@ namespace Elrivia.Scope
         /// constructed from a file
         public void LoadData(LoggedDataTable dataTable)
         {
-            // Handlers are added on every load and never removed, just as in MiniScopeView.
+            // Handlers on the previous table are removed before the new table is attached.
+            if (CurrentTable != null)
+            {
+                CurrentTable.Data.RowChanged -= OnDataTableRowChanged;
+                CurrentTable.Data.RowDeleted -= OnDataTableRowDeleted;
+            }
             CurrentTable = dataTable;
             dataTableMapping.Clear();
 
