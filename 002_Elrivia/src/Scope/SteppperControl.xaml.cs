@@ -118,13 +118,17 @@ namespace Elrivia.Scope
                         // ... then we have nothing to do!
                         return;
 
+                    // Stop listening to the previous model, if any
+                    if (null != stepperModel)
+                        stepperModel.ValueChanged -= OnStepperModelValueChanged;
+
                     // Assign the new reference for cache
                     stepperModel = value;
 
                     // Enable the user control
                     valueTextBox.IsEnabled = true;
-                    // Setting a different model does not unsubscribe from the previous one, so the
-                    // old model can still push its value into this control.
+                    // Setting a different model first unsubscribes from the previous one, so only the
+                    // current model pushes its value into this control.
                     leftHandButton.IsEnabled = true;
                     rightHandButton.IsEnabled = true;
 
