@@ -49,6 +49,7 @@ namespace Elrivia.Scope
                     // Initialise all values based on the loggingController value
                     // Update the GUi controls next
                     LogFolderTextBox.Text = loggingControllerView.LogFileName;
+                    double storedTriggerLevel = loggingControllerView.TriggerLevel;
                     triggerModeComboBox.SelectedIndex = (int)loggingControllerView.TriggerMode;
                     triggerEventComboBox.SelectedIndex = GetIndexOfTriggerEvent(loggingControllerView.TriggerEvent);
                     triggerTripCodeComboBox.SelectedIndex = GetIndexOfTripCode(loggingControllerView.TripCode);
@@ -82,7 +83,7 @@ namespace Elrivia.Scope
                     // Selecting the Level event rebuilds the trigger level stepper with a value of
                     // 0 and pushes that into the view, so the values read at the top have to be
                     // restored here.
-                    triggerLevelStepperModel.Value = loggingControllerView.TriggerLevel;
+                    triggerLevelStepperModel.Value = storedTriggerLevel;
                     preTriggerStepperModel.Value = loggingControllerView.PreTriggerPercentage;
                     if (loggingControllerView.TriggerItemDefinition == null)
                     {
