@@ -77,7 +77,7 @@ public class NodeReader
 			{
 			double
 				value = 0;
-			if(!Double.TryParse(GetStringAttribute(node,attributeName),out value)) throw new
+			if(!Double.TryParse(GetStringAttribute(node,attributeName),System.Globalization.NumberStyles.Float|System.Globalization.NumberStyles.AllowThousands,System.Globalization.CultureInfo.InvariantCulture,out value)) throw new
 				Exception("Attribute <"+attributeName+"> in <"+node.Name+"> is not an double");
 			return value;
 			}
@@ -87,7 +87,7 @@ public class NodeReader
 			{
 			float
 				value = 0;
-			if(!float.TryParse(GetStringAttribute(node,attributeName),out value)) throw new
+			if(!float.TryParse(GetStringAttribute(node,attributeName),System.Globalization.NumberStyles.Float|System.Globalization.NumberStyles.AllowThousands,System.Globalization.CultureInfo.InvariantCulture,out value)) throw new
 				Exception("Attribute <"+attributeName+"> in <"+node.Name+"> is not an float");
 			return value;
 			}
@@ -431,7 +431,7 @@ public class NodeReader
 			{
 			double
 				value = 0;
-			if(!Double.TryParse(GetStringFromSingleChildNode(node,childNodeName),out value))
+			if(!Double.TryParse(GetStringFromSingleChildNode(node,childNodeName),System.Globalization.NumberStyles.Float|System.Globalization.NumberStyles.AllowThousands,System.Globalization.CultureInfo.InvariantCulture,out value))
 					{
 					throw new
 						Exception("Node <"+node.Name+"> is not a double node");
@@ -444,7 +444,7 @@ public class NodeReader
 			{
 			float
 				value = 0;
-			if(!float.TryParse(GetStringFromSingleChildNode(node,childNodeName),out value))
+			if(!float.TryParse(GetStringFromSingleChildNode(node,childNodeName),System.Globalization.NumberStyles.Float|System.Globalization.NumberStyles.AllowThousands,System.Globalization.CultureInfo.InvariantCulture,out value))
 					{
 					throw new
 						Exception("Node <"+node.Name+"> is not a float node");
@@ -496,7 +496,7 @@ public class NodeReader
 			{
 			double
 				value = 0;
-			if(!Double.TryParse(GetStringFromNode(node),out value))
+			if(!Double.TryParse(GetStringFromNode(node),System.Globalization.NumberStyles.Float|System.Globalization.NumberStyles.AllowThousands,System.Globalization.CultureInfo.InvariantCulture,out value))
 					{
 					throw new
 						Exception("Node <"+node.Name+"> is not an double node");
@@ -510,7 +510,7 @@ public class NodeReader
 			{
 			float
 				value = 0;
-			if(!float.TryParse(GetStringFromNode(node),out value))
+			if(!float.TryParse(GetStringFromNode(node),System.Globalization.NumberStyles.Float|System.Globalization.NumberStyles.AllowThousands,System.Globalization.CultureInfo.InvariantCulture,out value))
 					{
 					throw new
 						Exception("Node <"+node.Name+"> is not an float node");
