@@ -86,8 +86,18 @@ namespace ENET
                 return file;
             }
             // HW_Version in the file is hex, while the module value is compared as an int, so
-            // "411" matches 1041. A non-hex value throws here.
-            if (Convert.ToInt32(file.Details.HW_Version, 16) != EnetDevice.HardwareVersion)
+            // "411" matches 1041. A non-hex value counts as a hardware version mismatch.
+            int fileHwVersion;
+            try
+            {
+                fileHwVersion = Convert.ToInt32(file.Details.HW_Version, 16);
+            }
+            catch (Exception)
+            {
+                status = FileStatus.IncorrectHardwareVersion;
+                return file;
+            }
+            if (fileHwVersion != EnetDevice.HardwareVersion)
             {
                 status = FileStatus.IncorrectHardwareVersion;
                 return file;
