@@ -16,7 +16,7 @@ namespace ENET
         /// <summary>
         /// Shared by every TFTP upload, so only one TFTP transfer can be waited on at a time.
         /// OnFinished and OnError both set it, so exactly one of them must fire per transfer or
-        /// UploadAsync blocks forever.
+        /// UploadAsync never completes.
         /// </summary>
         static readonly AutoResetEvent TransferFinishedEvent = new AutoResetEvent(false);
         private static object _progressObject = null;
@@ -142,7 +142,7 @@ namespace ENET
                 transfer.Start(stream);
 
                 // Wait for the transfer to finish.
-                TransferFinishedEvent.WaitOne();
+                await Task.Run(() => TransferFinishedEvent.WaitOne());
                 // Disposed only after a finish or error event has released the wait above.
                 transfer.Dispose();
             }
