@@ -54,6 +54,22 @@ namespace Tests.Monitor
             Assert.False(panel.DriveIsStopping);
         }
 
+        [Fact]
+        public void TargetSpeedIsRefusedOnceTheMonitorIsDisabled()
+        {
+            var actualDrive = Tests.Drive.DriveModelTests.ScanDrive();
+            var panel = new DriveControlPanelView(new Elrivia.Monitor.Drive(actualDrive));
+            actualDrive.IsMonitorEnable = true;
+            panel.IsLocalControlSelected = true;
+            panel.StartSelected();
+            panel.EnterTargetMotorSpeed(20);
+
+            actualDrive.IsMonitorEnable = false;
+            Assert.False(panel.CanEnterTargetMotorSpeed);
+            Assert.Throws<System.InvalidOperationException>(() => panel.EnterTargetMotorSpeed(30));
+            Assert.Equal(20, panel.TargetMotorSpeed);
+        }
+
         // The monitor's optional columns: each change of the user's choice is saved with the
         // settings (a new Settings reads what the next start reads) and comes back for the next
         // online drive of the type.
