@@ -68,6 +68,14 @@ namespace Elrivia.Parameters
             }
             set
             {
+                if (parameterTableView != null)
+                {
+                    parameterTableView.GroupsChanged -= OnGroupsChanged;
+                    foreach (ParameterView param in parameterTableView.AllParameters)
+                    {
+                        param.PropertyChanged -= OnParameterValueChanged;
+                    }
+                }
                 parameterTableView = value;
                 // A null view empties the header and content grids.
                 if (parameterTableView == null)
@@ -118,6 +126,10 @@ namespace Elrivia.Parameters
         void OnGroupSelectionChanged(object sender,
                                      SelectionChangedEventArgs eventArguments)
         {
+            if (parameterTableView == null)
+            {
+                return;
+            }
             TabItem selectedTab = (TabItem)groupTabControl.SelectedItem;
             Grid tabHeaderGrid = selectedTab.Header as Grid;
             // The header Grid is built in LoadParameterTable with the Rectangle at index 0 and the
