@@ -1052,7 +1052,7 @@ namespace Elrivia.Parameters
                                 {
                                     if (userDef)
                                     {
-                                        paraDefValue += subListParameter.UserDefaultValue;
+                                        paraDefValue += subListParameter.UserDefaultDisplayValue;
                                     }
                                     else
                                     {
