@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Elrivia.Plc
 {
@@ -135,7 +136,7 @@ namespace Elrivia.Plc
         /// <summary>
         /// Only pin 0 of each link block is checked. An empty Id fails. Both directions are
         /// checked: every LinkFrom Id needs some LinkTo and every LinkTo Id needs some LinkFrom.
-        /// Several LinkTo blocks may share one LinkFrom's Id.
+        /// Several LinkTo blocks may share one LinkFrom's Id, but no two LinkFrom blocks may.
         /// </summary>
         private bool CheckLinkBlocksConnected()
         {
@@ -157,7 +158,7 @@ namespace Elrivia.Plc
             foreach (BlockInstantiation bi1 in linkFromBlocks)
             {
                 string id1 = (bi1.Properties[0] as StringPropertyInstantiation)?.Value;
-                if (id1 == "")
+                if (id1 == "" || linkFromBlocks.Count(b => (b.Properties[0] as StringPropertyInstantiation)?.Value == id1) > 1)
                     return false;
 
                 bool found = false;
@@ -247,7 +248,8 @@ namespace Elrivia.Plc
         /// Splices out the entry whose output is connectionPoint. Every entry that lists that point
         /// as an input drops it, takes over the spliced entry's inputs, and adds its drawn wires.
         /// The surviving entry keeps its own output, so the chain collapses toward the real driving
-        /// pin. If no entry is driven by the point, nothing changes.
+        /// pin. If no entry is driven by the point, nothing changes. If no entry lists the point as
+        /// an input, the entry is kept, so the check in Create fails.
         /// </summary>
         private void RemoveConnectionPoint(ConnectionPoint connectionPoint)
         {
@@ -266,6 +268,11 @@ namespace Elrivia.Plc
 
             if (nethListEntryToRemove == null)
                 return;
+            if (!netList.Any(nle => nle.InputConnectionPoints.Contains(connectionPoint)))
+            {
+                netList.Add(nethListEntryToRemove);
+                return;
+            }
 
             foreach (NetListEntry nle in netList)
             {
