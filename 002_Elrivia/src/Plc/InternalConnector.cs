@@ -20,6 +20,7 @@ namespace Elrivia.Plc
             // Direction here is the copied external direction, so this line turns it round.
             Direction = Direction == SignalDirection.Input ? SignalDirection.Output : SignalDirection.Input;
 
+            position.Changed += OnPositionChanged;
             ConnectionPoint = new ConnectionPoint(this, 0);
             // Tests the external direction. An external input becomes an inner output, so its pin
             // sits on the right edge at half height: (4, 2) for the 4 by 4 box.
