@@ -103,5 +103,54 @@ namespace Tests.Plc
             Assert.Empty(diagram.Nets);
             Assert.False(second.ConnectionPoints[0].IsConnected);
         }
+
+        [Fact]
+        public void EditingTheStartPositionInPlaceMovesTheConnectionPoints()
+        {
+            var not = MakeBlock("NOT", 4, BlockType.Function,
+                new Connector("In", SignalDirection.Input, SignalType.Logic),
+                new Connector("Out", SignalDirection.Output, SignalType.Logic));
+            var block = new BlockInstantiation(not, new Position(10, 20));
+            int relativeX = block.ConnectionPoints[0].RelativePosition.X;
+            int moves = 0;
+            block.Moved += (moved, position) => moves++;
+
+            block.Position.X = 30;
+
+            Assert.Equal(30 + relativeX, block.ConnectionPoints[0].Position.X);
+            Assert.Equal(1, moves);
+
+            // A composite's internal connector follows the same rule.
+            var connector = new InternalConnector(new Connector("In", SignalDirection.Input, SignalType.Logic));
+            connector.Position.Y = 8;
+            Assert.Equal(8 + connector.ConnectionPoint.RelativePosition.Y, connector.ConnectionPoint.Position.Y);
+        }
+
+        [Fact]
+        public void ShuffleRequestsAreForwardedOnceAndStopWhenTheBlockIsRemoved()
+        {
+            var diagram = new CompositeBlock("Main");
+            var not = MakeBlock("NOT", 4, BlockType.Function, new Connector("In", SignalDirection.Input, SignalType.Logic));
+            int requests = 0;
+            diagram.RequestSequenceShuffle += (block, number) => requests++;
+
+            BlockInstantiation simple = Place(diagram, not, 0, 0);
+            diagram.SubBlocks.Remove(simple);
+            simple.ShuffleSequenceNumber(1);
+            Assert.Equal(0, requests);
+
+            // Two instances of one composite forward a request from inside it once.
+            var inner = new CompositeBlock("Inner");
+            BlockInstantiation nested = Place(inner, not, 0, 0);
+            BlockInstantiation first = Place(diagram, inner, 0, 0);
+            Place(diagram, inner, 0, 20);
+            nested.ShuffleSequenceNumber(1);
+            Assert.Equal(1, requests);
+
+            // Removing one instance keeps the other forwarding.
+            diagram.SubBlocks.Remove(first);
+            nested.ShuffleSequenceNumber(1);
+            Assert.Equal(2, requests);
+        }
     }
 }

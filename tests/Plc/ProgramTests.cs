@@ -92,6 +92,23 @@ namespace Tests.Plc
             Assert.False(new MappableBlockSystem(system).IsFullyConnected);
         }
 
+        [Fact]
+        public void DuplicateLinkSourceOrUnwiredCompositeInputLeavesProgramUnfinished()
+        {
+            BlockDiagramSystem system = BuildProgram(out _);
+            CompositeBlock main = system.Blocks[0];
+            // A second LinkFrom "A" would give the LinkTo two drivers.
+            BlockInstantiation second = Place(main, Find(20), 50, 20);
+            SetLabel(second, "A");
+            main.Connect(Pin(Place(main, Find(1), 30, 20), 0), Pin(second, 0));
+            Assert.False(new MappableBlockSystem(system).IsFullyConnected);
+
+            // With the input block gone, the composite's input is wired inside only.
+            system = BuildProgram(out _);
+            system.Blocks[0].SubBlocks.Remove(system.Blocks[0].SubBlocks[0]);
+            Assert.False(new MappableBlockSystem(system).IsFullyConnected);
+        }
+
         private static string ToXml(BlockDiagramSystem system)
         {
             var stored = new StorableBlockSystem();

@@ -34,6 +34,18 @@ namespace Tests.Plc
             Assert.Equal("2,10,20,5,7,100,0,U", table.TableAsString);
         }
 
+        [Fact]
+        public void DecimalPlacesOutsideTheAllowedRangeAreRefused()
+        {
+            var real = new RealPropertyInstantiation(new RealProperty("Gain", 1) { MaxDecimalPlaces = 2 });
+
+            real.DecimalPlaces = 2;
+
+            Assert.Throws<ApplicationException>(() => real.DecimalPlaces = 3);
+            Assert.Throws<ApplicationException>(() => real.DecimalPlaces = -1);
+            Assert.Equal(2, real.DecimalPlaces);
+        }
+
         [Theory]
         [InlineData("3,1,2")]        // too few fields for three rows
         [InlineData("2,1,x,9,0,U")]  // a value that is not a number
