@@ -64,5 +64,28 @@ namespace Tests.Shell
                 System.IO.File.Delete(path);
             }
         }
+
+        [Fact]
+        public void NodeReaderReadsPeriodDecimalsUnderACommaCulture()
+        {
+            var document = new XmlDocument();
+            document.LoadXml("<scale gain=\"1.5\" offset=\"0.25\"><step>2.5</step><limit>1.75</limit></scale>");
+            XmlNode root = document.DocumentElement;
+            System.Globalization.CultureInfo saved = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(1.5, NodeReader.GetDoubleAttribute(root, "gain"));
+                Assert.Equal(2.5, NodeReader.GetDoubleFromSingleChildNode(root, "step"));
+                Assert.Equal(2.5, NodeReader.GetDoubleFromNode(root.FirstChild));
+                Assert.Equal(0.25f, NodeReader.GetFloatAttribute(root, "offset"));
+                Assert.Equal(1.75f, NodeReader.GetFloatFromSingleChildNode(root, "limit"));
+                Assert.Equal(1.75f, NodeReader.GetFloatFromNode(root.LastChild));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = saved;
+            }
+        }
     }
 }
