@@ -43,8 +43,8 @@ namespace Elrivia.Plc {
                 connectorView.Moved += OnMoved;
                 connectorView.NameChanged += OnNameChanged;
             } else {
-                // A non-functional graphic still supports a double-click rename, but button
-                // releases are never forwarded to the view.
+                // A non-functional graphic only forwards presses to the view; it offers no rename,
+                // and button releases are never forwarded.
                 connectorCanvas.MouseLeftButtonDown += OnMouseLeftButtonDown;
                 mainCanvas.Margin = new Thickness();
             }
@@ -77,8 +77,8 @@ namespace Elrivia.Plc {
                 return;
             } 
             // The first press of a double-click arrives with ClickCount 1 and has already been
-            // reported as a press. Only the second press opens the dialog.
-            if ( eventArguments.ClickCount == 2 ) {
+            // reported as a press. Only the second press of a functional graphic opens the dialog.
+            if ( isFunctional && eventArguments.ClickCount == 2 ) {
                 OpenChangeNameDialog();
                 connectorView.NotifyMouseDoubleClick();
                 return;
