@@ -274,6 +274,11 @@ namespace Elrivia.Plc
         /// <param name="eventArguments">Event arguments.</param>
         private void OnTextBoxLostFocus(object sender, System.Windows.RoutedEventArgs eventArguments)
         {
+            // A box showing the gray placeholder holds no user text to commit.
+            if ((sender as TextBox).Foreground == Brushes.LightGray)
+            {
+                return;
+            }
             this.EndEdit(sender as TextBox);
         }
 
