@@ -212,8 +212,9 @@ namespace Elrivia.Plc
         /// <param name="eventArguments">Event arguments.</param>
         private void OnOkButtonClick(object sender, RoutedEventArgs eventArguments)
         {
-            // Values are validated and stored control by control. On the first invalid one the
-            // dialog stays open, and values stored before it remain in their views.
+            // Every value is validated before any is stored. On the first invalid one the dialog
+            // stays open, and nothing is stored.
+            List<KeyValuePair<PropertyView, string>> newValues = new List<KeyValuePair<PropertyView, string>>();
             foreach (UIElement editControl in this.controlPropertyMap.Keys)
             {
                 string newValue = "";
@@ -237,7 +238,11 @@ namespace Elrivia.Plc
                     MainWindow.ShowErrorMessage(errorText, Strings.incorrectValueErrorHeader, null);
                     return;
                 }
-                property.Value = newValue;
+                newValues.Add(new KeyValuePair<PropertyView, string>(property, newValue));
+            }
+            foreach (KeyValuePair<PropertyView, string> entry in newValues)
+            {
+                entry.Key.Value = entry.Value;
             }
             this.DialogResult = true;
             this.Close();
