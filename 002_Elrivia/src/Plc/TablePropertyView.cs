@@ -273,7 +273,7 @@ namespace Elrivia.Plc
                         throw new FileFormatException(Strings.csvFileSequenceOutOfRange);
                     }
                 }
-                catch (FormatException)
+                catch (Exception e) when (e is FormatException || e is OverflowException)
                 {
                     throw new FileFormatException(Strings.fileCSVNumberConvertError);
                 }
