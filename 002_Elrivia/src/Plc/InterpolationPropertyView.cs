@@ -287,7 +287,7 @@ namespace Elrivia.Plc
                         throw new System.IO.FileFormatException(Strings.csvFileSequenceOutOfRange);
                     }
                 }
-                catch (FormatException)
+                catch (Exception e) when (e is FormatException || e is OverflowException)
                 {
                     throw new System.IO.FileFormatException(Strings.fileCSVNumberConvertError);
                 }
