@@ -323,9 +323,17 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
                             return;
                         case Enet_FileSelection.FileStatus.IncorrectHardwareVersion:
                             // HW_Version is a hex string, and parsing then reformatting normalises
-                            // it, e.g. "0a" -> 10 -> "A". A null file shows 0.
+                            // it, e.g. "0a" -> 10 -> "A". A null file shows 0, a non-hex value as it is.
+                            string fileHwVersion = file?.Details.HW_Version;
+                            try
+                            {
+                                fileHwVersion = Convert.ToInt32(fileHwVersion, 16).ToString("X");
+                            }
+                            catch
+                            {
+                            }
                             MainWindow.ShowErrorMessage(String.Format(Strings.FwWiz_IncorrectHardwareVersion,
-                                Convert.ToInt32(file?.Details.HW_Version, 16).ToString("X"),
+                                fileHwVersion,
                                 currentDevice.HardwareVersion.ToString("X")), "", Window.GetWindow(this));
                             return;
                         case Enet_FileSelection.FileStatus.IncorrectHardwareType:
