@@ -83,6 +83,21 @@ namespace Tests.Enet
         }
 
         [Fact]
+        public void FileWithNonHexHardwareVersionIsRefusedAndTheOthersStillListed()
+        {
+            using var folder = new UpgaFolder();
+            folder.Write("newer.upga", "1.30 1 50");
+            var nonHex = folder.Write("nonhex.upga", "1.40 1 60", hw: "4G1");
+
+            var module = Module("V1.25 R001 S0042");
+            var files = Enet_FileSelection.EnetFileFilter(module, folder.Path);
+
+            Assert.Equal(new[] { "newer.upga" }, files.Select(f => Path.GetFileName(f.filename)));
+            Enet_FileSelection.CheckFileIsOk(module, nonHex, out var status);
+            Assert.Equal(Enet_FileSelection.FileStatus.IncorrectHardwareVersion, status);
+        }
+
+        [Fact]
         public void ModuleWithoutSvnIsComparedByVersion()
         {
             using var folder = new UpgaFolder();
