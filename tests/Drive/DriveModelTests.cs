@@ -111,5 +111,17 @@ namespace Tests.Drive
             stepper.SetStringValue("-");
             Assert.Equal(5, stepper.Value);
         }
+
+        [Fact]
+        public void NonLinearStepperStepsOnIntoTheWiderRangeBeyondItsValues()
+        {
+            var stepper = new NonLinearDoubleStepperControlModel(1, 10, false, -100, 100, new[] { 1.0, 2.0, 5.0 }, 1);
+
+            stepper.GoToPreviousValue();
+            Assert.Equal(-10, stepper.Value);
+            stepper.Value = 5;
+            stepper.GoToNextValue();
+            Assert.Equal(10, stepper.Value);
+        }
     }
 }
