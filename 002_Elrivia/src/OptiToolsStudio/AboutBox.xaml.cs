@@ -31,7 +31,7 @@ namespace Elrivia.OptiToolsStudio
             CompanyTextBlock.Text = Branding.useDefaultAssemblyDetails ? Strings.AssemblyCompany : BrandingStrings.companyName;
             CopyrightTextBlock.Text = Branding.useDefaultAssemblyDetails ? Strings.AssemblyCopyright : BrandingStrings.companyCopyRight;
 
-            // The licence line and the version are filled by the constructor in AboutBox.2.xaml.cs.
+            // The licence line and the version are filled by the constructor in AboutBox.VersionAndLinks.cs.
         }
         #endregion
 
