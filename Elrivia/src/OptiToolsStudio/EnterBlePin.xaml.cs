@@ -77,7 +77,7 @@ namespace Elrivia.OptiToolsStudio {
             // Both buttons are disabled while the adapter is being written, and are re-enabled on
             // every path that returns.
             ConnectBtn.IsEnabled = CancelBtn.IsEnabled = false;
-            var q = new WaitCursor();
+            var waitCursor = new WaitCursor();
             switch (pinConf)
             {
                 case PinConfig.Entering:
@@ -88,35 +88,35 @@ namespace Elrivia.OptiToolsStudio {
                 case PinConfig.Creating: //set new pin
                     if (string.IsNullOrEmpty(PinCodeTextBox.Text))
                     {
-                        q.Dispose();
+                        waitCursor.Dispose();
                         ConnectBtn.IsEnabled = CancelBtn.IsEnabled = true;
                         return;
                     }
-                    if (!int.TryParse(PinCodeTextBox.Text.Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out var s))
+                    if (!int.TryParse(PinCodeTextBox.Text.Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out var newPin))
                     {
-                        q.Dispose();
+                        waitCursor.Dispose();
                         ConnectBtn.IsEnabled = CancelBtn.IsEnabled = true;
                         return;
                     }
                     // A PIN of 0 is rejected, because ErasePinCode sends 0 to erase the PIN.
-                    if (s == 0)
+                    if (newPin == 0)
                     {
-                        q.Dispose();
+                        waitCursor.Dispose();
                         ConnectBtn.IsEnabled = CancelBtn.IsEnabled = true;
                         return;
                     }
-                    string message = driveSystem.SelectedDrive.Drive.SetBLEPinCode(s, true, out var commsError);
+                    string message = driveSystem.SelectedDrive.Drive.SetBLEPinCode(newPin, true, out var commsError);
                     // After a comms error the message is shown and the window still closes,
                     // without setting DialogResult.
                     if(commsError)
                     {
-                        q.Dispose();
+                        waitCursor.Dispose();
                         MainWindow.ShowErrorMessage(message, "", this);
                     }
                     else
                     {
-                        PinCode = s.ToString("D6");
-                        q.Dispose();
+                        PinCode = newPin.ToString("D6");
+                        waitCursor.Dispose();
                         MainWindow.ShowInformationMessage(message, "", this);
                         DialogResult = true;
                         // The adapter is disconnected only after a successful set.
@@ -124,11 +124,11 @@ namespace Elrivia.OptiToolsStudio {
                     }                    
                     break;
                 default:
-                    q.Dispose();
+                    waitCursor.Dispose();
                     throw new ArgumentOutOfRangeException();
             }
             ConnectBtn.IsEnabled = CancelBtn.IsEnabled = true;
-            q.Dispose();
+            waitCursor.Dispose();
             Close();
         }
         #endregion
@@ -160,14 +160,14 @@ namespace Elrivia.OptiToolsStudio {
             // When entering, 4 to 6 characters enable OK. A new or changed PIN needs exactly 6.
             if (PinCodeTextBox.Text.Length == 6 || (PinCodeTextBox.Text.Length >= 4 ) && pinConf == PinConfig.Entering)
             {
-                if (int.TryParse(PinCodeTextBox.Text.Trim(), NumberStyles.None, CultureInfo.InvariantCulture, out var pinNear))
+                if (int.TryParse(PinCodeTextBox.Text.Trim(), NumberStyles.None, CultureInfo.InvariantCulture, out var pin))
                 {
 
                     switch (pinConf)
                     {
                         case PinConfig.Changing:
                         case PinConfig.Creating: //set new pin
-                            if(pinNear != 000000)
+                            if(pin != 000000)
                             {
                                 ConnectBtn.IsEnabled = true;
                                 return;

@@ -26,7 +26,7 @@ namespace Elrivia.OptiToolsStudio {
         #region Event Handlers
         private void EraseButton_OnClick(object sender, RoutedEventArgs e)
         {
-            var q = new WaitCursor();
+            var waitCursor = new WaitCursor();
             // A PIN of 0 is what erases the adapter's PIN.
             string message = driveSystemView.SelectedDrive.Drive.SetBLEPinCode(0, true, out var commsError);
             if (commsError)
@@ -40,7 +40,7 @@ namespace Elrivia.OptiToolsStudio {
                 DialogResult = true;
             }
             driveSystemView.BLEDisconnectDevice();
-            q.Dispose();
+            waitCursor.Dispose();
             Close();
         }
 
