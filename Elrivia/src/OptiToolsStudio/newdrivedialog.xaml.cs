@@ -166,7 +166,7 @@ namespace Elrivia.OptiToolsStudio
         /// </summary>
         private void PopulateDriveTypeList()
         {
-            var variable = from DriveDefinition type in this.availableDrives
+            var driveIds = from DriveDefinition type in this.availableDrives
                            select type.driveID;
 
             var driverSubTypeCode = from DriveDefinition type in this.availableDrives
@@ -192,38 +192,38 @@ namespace Elrivia.OptiToolsStudio
 
                         if (isCopyParameter)
                         {
-                            int t = 0;
+                            int typeCode = 0;
                             // When copyFromE3ToE2Limit is zero, the last two branches below are
                             // enabled and a 242 source is matched as well.
                             bool limit = Branding.copyFromE3ToE2Limit == 0;
                             foreach (string driverSubType in driverSubTypeCode)
                             {
-                                t = DriveSupport.DriveSupport.ParseHexValue(driverSubType);
+                                typeCode = DriveSupport.DriveSupport.ParseHexValue(driverSubType);
                                 // The first two branches take a source code below 16: an exact
                                 // match gives e3, and a 242 code whose high byte equals the source
                                 // gives e2. For example, source 0x05 finds 0x05F2 as e2.
-                                if (t == selectedDrive.DriveTypeCode
+                                if (typeCode == selectedDrive.DriveTypeCode
                                     && selectedDrive.DriveTypeCode < 16
                                     )
                                 {
                                     e3 = index;
                                 }
-                                else if (((t & 0xFF00) >> 8) == selectedDrive.DriveTypeCode
+                                else if (((typeCode & 0xFF00) >> 8) == selectedDrive.DriveTypeCode
                                     && selectedDrive.DriveTypeCode < 16
-                                    && (t & 61695) == 242)
+                                    && (typeCode & 61695) == 242)
                                 {
                                     e2 = index;
                                 }
                                 else if (((selectedDrive.DriveTypeCode & 61695) == 242)
                                     && limit
-                                    && t == (selectedDrive.DriveTypeCode & 0xFF00) >> 8
-                                    && t < 16)
+                                    && typeCode == (selectedDrive.DriveTypeCode & 0xFF00) >> 8
+                                    && typeCode < 16)
                                 {
                                     e3 = index;
                                 }
                                 else if (((selectedDrive.DriveTypeCode & 61695) == 242)
                                     && limit
-                                    && t == selectedDrive.DriveTypeCode)
+                                    && typeCode == selectedDrive.DriveTypeCode)
                                 {
                                     e2 = index;
                                 }
@@ -235,8 +235,8 @@ namespace Elrivia.OptiToolsStudio
                             // type alone.
                             if (e3 >= 0 && e2 >= 0 && isCopyParameter)
                             {
-                                driveTypes.Add(variable.ToList()[e2]);
-                                driveTypes.Add(variable.ToList()[e3]);
+                                driveTypes.Add(driveIds.ToList()[e2]);
+                                driveTypes.Add(driveIds.ToList()[e3]);
                                 copyFlag = true;
                             }
                         }
@@ -260,7 +260,7 @@ namespace Elrivia.OptiToolsStudio
 
             if (copyFlag == false)
             {
-                foreach (string type in variable)
+                foreach (string type in driveIds)
                 {
                     // When copying, only the source drive's own type is offered, and the loop
                     // stops at its first match.
@@ -330,14 +330,14 @@ namespace Elrivia.OptiToolsStudio
                 }
             }
 
-            var variable = from DriveDefinition version in this.availableDrives
+            var firmwareVersions = from DriveDefinition version in this.availableDrives
                            where version.driveID == this.typeComboBox.SelectedValue.ToString()
                            && version.firmwareVersion * 100 >= limit
                            select version.firmwareVersion;
 
             driveVersion = new List<decimal>();
 
-            foreach (decimal version in variable)
+            foreach (decimal version in firmwareVersions)
             {
                 if (!driveVersion.Contains(version))
                 {
@@ -387,7 +387,7 @@ namespace Elrivia.OptiToolsStudio
         private void PopulateVoltageList()
         {
             decimal latestFirmwareVersion = new decimal();
-            var xx = from DriveDefinition def in this.availableDrives
+            var matchingDefinitions = from DriveDefinition def in this.availableDrives
                      where def.driveID == this.typeComboBox.SelectedValue.ToString()
                          && def.firmwareVersion == Convert.ToDecimal(this.versionComboBox.SelectedValue)
                      select def;
@@ -396,7 +396,7 @@ namespace Elrivia.OptiToolsStudio
             // Among definitions with the same type and version, the one with the highest
             // fileVersion wins. With >=, a later equal one also replaces an earlier one. Only
             // paramSet[0] is used.
-            foreach (DriveDefinition definition in xx)
+            foreach (DriveDefinition definition in matchingDefinitions)
             {
                 if ((decimal)definition.fileVersion >= latestFirmwareVersion)
                 {
@@ -500,12 +500,12 @@ namespace Elrivia.OptiToolsStudio
             // when that left it null.
             if (selectedDriveParam == null)
             {
-                var xx = from DriveDefinition def in this.availableDrives
+                var matchingDefinitions = from DriveDefinition def in this.availableDrives
                          where def.driveID == this.typeComboBox.SelectedValue.ToString()
                              && def.firmwareVersion == Convert.ToDecimal(this.versionComboBox.SelectedValue)
                          select def;
 
-                foreach (DriveDefinition definition in xx)
+                foreach (DriveDefinition definition in matchingDefinitions)
                 {
                     if ((decimal)definition.fileVersion >= latestFirmwareVersion)
                     {
