@@ -203,7 +203,7 @@ namespace Elrivia.OptiToolsStudio
             driveSystemView = new DriveSystemView(driveSupport, toolSelector.PlcToolAvailable || Branding.allowDownloadPLCDataInParameterTool, toolSelector.MonitorToolAvailable, toolSelector.ScopeToolAvailable);
             // Whether LD3GTDVISLT returns anything before updating. When it returns nothing, the
             // update block below runs regardless of the auto-download setting.
-            bool anyDDF2 = driveSupport.LD3GTDVISLT().Any();
+            bool anyDDF = driveSupport.LD3GTDVISLT().Any();
             // The PLC tool is dropped when no PlcData was created, so PLC launch files and the PLC
             // selection fall back to Parameter.
             if (toolSelector.PlcToolAvailable)
@@ -242,7 +242,7 @@ namespace Elrivia.OptiToolsStudio
 
             // The single | evaluates all three plain bools, with the same result as ||. The block
             // runs for auto-download, a new build, or no DDFs.
-            if ( Elrivia.OptiToolsStudio.Properties.Settings.Default.DownloadDDFAuto | upgradeFW | !anyDDF2)
+            if ( Elrivia.OptiToolsStudio.Properties.Settings.Default.DownloadDDFAuto | upgradeFW | !anyDDF)
             {
                 // Failures while querying the server version are swallowed, leaving
                 // AppVersionOnServer as stored.
@@ -289,8 +289,8 @@ namespace Elrivia.OptiToolsStudio
             }
 
             // Re-evaluated after any update; start-up continues only if some DDF now exists.
-            anyDDF2 = driveSupport.LD3GTDVISLT().Any();
-            if (!anyDDF2)
+            anyDDF = driveSupport.LD3GTDVISLT().Any();
+            if (!anyDDF)
             {
                 // Environment.Exit ends the process here; the two calls before it return to this
                 // code.
@@ -1668,15 +1668,15 @@ namespace Elrivia.OptiToolsStudio
             }
 
             // A new ResourceManager is created on every call.
-            var _rm = new ResourceManager(typeof(Strings));
+            var resourceManager = new ResourceManager(typeof(Strings));
             string format = "";
 
             try
             {
-                format = _rm.GetString(resourceKey, currentCultureInfo);
+                format = resourceManager.GetString(resourceKey, currentCultureInfo);
                 if (String.IsNullOrEmpty(format))
                 {
-                    format = _rm.GetString(resourceKey); 
+                    format = resourceManager.GetString(resourceKey); 
                 }
             }
             catch
@@ -1685,13 +1685,13 @@ namespace Elrivia.OptiToolsStudio
             // Branding strings are consulted only when Strings has no value for the key.
             if (String.IsNullOrEmpty(format))
             {
-                _rm = new ResourceManager(typeof(BrandingStrings));
+                resourceManager = new ResourceManager(typeof(BrandingStrings));
                 try
                 {
-                    format = _rm.GetString(resourceKey, currentCultureInfo);
+                    format = resourceManager.GetString(resourceKey, currentCultureInfo);
                     if (String.IsNullOrEmpty(format))
                     {
-                        format = _rm.GetString(resourceKey);
+                        format = resourceManager.GetString(resourceKey);
                     }
                 }
                 catch

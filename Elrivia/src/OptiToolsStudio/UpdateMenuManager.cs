@@ -186,9 +186,9 @@ namespace Elrivia.OptiToolsStudio
             // NewVersionAvailable handler during the check.
             if (CheckForApplicationUpdates(false, out result))
             {
-                UpGradeVersion msgAK = new UpGradeVersion(Update_helper, Manifest) { Owner = Application.Current.MainWindow };
-                msgAK.ShowDialog();
-                continueDDFUpdate = msgAK.IsUpdateFinished;
+                UpGradeVersion upgradeWindow = new UpGradeVersion(Update_helper, Manifest) { Owner = Application.Current.MainWindow };
+                upgradeWindow.ShowDialog();
+                continueDDFUpdate = upgradeWindow.IsUpdateFinished;
             }
             else
             {
