@@ -632,20 +632,20 @@ namespace Elrivia.OptiToolsStudio
 
 
     /// <summary>
-    /// isSerialPortEmpty is true when the selected port appears in AllSerialPorts. Serial-based
+    /// isSerialPortListed is true when the selected port appears in AllSerialPorts. Serial-based
     /// types get a description only in that case, and otherwise fall to the no-comms label.
     /// </summary>
     internal string CommsSettingDescription(bool longVersion)
     {
       string description;
-      var isSerialPortEmpty = System.Array.IndexOf(AllSerialPorts, SerialPort) > -1;
+      var isSerialPortListed = System.Array.IndexOf(AllSerialPorts, SerialPort) > -1;
       var isBTSupported = Branding.BTStandardSupported;
 
-      if (CommsType == CommsType.Bluetooth && isSerialPortEmpty && isBTSupported)
+      if (CommsType == CommsType.Bluetooth && isSerialPortListed && isBTSupported)
       {
         description = BrandingStrings.optiStickBTMenuName + " (" + SerialPort + ")";
       }
-      else if (CommsType == CommsType.Wired && isSerialPortEmpty)
+      else if (CommsType == CommsType.Wired && isSerialPortListed)
       {
         description = Strings.commsTypeWired + " (" + SerialPort + ")";
       }
@@ -653,7 +653,7 @@ namespace Elrivia.OptiToolsStudio
       {
         description = Strings.commsTypeEthernet + " (" + SelectedEthernetIpPeer + ")";
       }
-      else if (CommsType == CommsType.BLED && isSerialPortEmpty)
+      else if (CommsType == CommsType.BLED && isSerialPortListed)
       {
         description = string.Format(Strings.commsTypeBLEDongle, BrandingStrings.optiStickBLEMenuName) + " (" + SerialPort + ")";
       }
