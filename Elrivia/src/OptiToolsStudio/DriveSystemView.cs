@@ -549,9 +549,7 @@ namespace Elrivia.OptiToolsStudio
       }
       var monitorDrive = CreateDefaultDrive();
 
-      var isShowMonitorVirtualDrive = Branding.showMonitorVirtualDrive;
-
-      if (supportsMonitor && isShowMonitorVirtualDrive && monitorDrive != null)
+      if (supportsMonitor && Branding.showMonitorVirtualDrive && monitorDrive != null)
       {
         // IsMonitorMode is raised only while the monitor drive is added and its view built, then
         // lowered again.
@@ -639,9 +637,8 @@ namespace Elrivia.OptiToolsStudio
     {
       string description;
       var isSerialPortListed = System.Array.IndexOf(AllSerialPorts, SerialPort) > -1;
-      var isBTSupported = Branding.BTStandardSupported;
 
-      if (CommsType == CommsType.Bluetooth && isSerialPortListed && isBTSupported)
+      if (CommsType == CommsType.Bluetooth && isSerialPortListed && Branding.BTStandardSupported)
       {
         description = BrandingStrings.optiStickBTMenuName + " (" + SerialPort + ")";
       }

@@ -185,8 +185,7 @@ namespace Elrivia.OptiToolsStudio
             get
             {
                 // True only when the drive has a monitor and the view is in Monitor mode.
-                bool status = this.MonitorIsVisible && this.Mode == ViewMode.Monitor;
-                return status;
+                return this.MonitorIsVisible && this.Mode == ViewMode.Monitor;
             }
         }
 

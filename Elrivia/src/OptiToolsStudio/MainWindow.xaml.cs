@@ -1774,8 +1774,7 @@ namespace Elrivia.OptiToolsStudio
                 }
                 else
                 {
-                    Window mainW = Application.Current.MainWindow;
-                    MainWindow mainWin = mainW as MainWindow;
+                    MainWindow mainWin = Application.Current.MainWindow as MainWindow;
                     if (mainWin != null)
                     {
                         mainWin.Dispatcher?.Invoke(new Action(() =>
