@@ -193,7 +193,7 @@ namespace Elrivia.OptiToolsStudio
 
             // UpdateControlList clears the items, which raises this event with no selection.
             // Otherwise the items are always the ints added there, so the cast holds.
-            if (maxAddressComboBox.SelectedItem != null) //Bug Fix 61: Changing baud rate in communication settings dialog, results in unhandled exception.
+            if (maxAddressComboBox.SelectedItem != null) //Changing baud rate in communication settings dialog, results in unhandled exception.
                 driveSystemView.MaxScanAddress = (int)maxAddressComboBox.SelectedItem;
         }        
 
@@ -596,14 +596,14 @@ namespace Elrivia.OptiToolsStudio
 
 
             // Offline in Monitor mode, a single click selects nothing.
-            if(!driveSystemView.IsOnline && driveSystemView.Mode == ViewMode.Monitor) return; //cannot select when offline; bug fix 82
+            if(!driveSystemView.IsOnline && driveSystemView.Mode == ViewMode.Monitor) return; //cannot select when offline
 
             DriveSelectionItemControl driveControl = sender as DriveSelectionItemControl;
             if (driveControl != null)
             {
                 // Offline in Scope mode, the click only sets the scope drive; SelectedDrive and
                 // the connected flags are left alone.
-                if (!driveSystemView.IsOnline && driveSystemView.Mode == ViewMode.Scope) //Bug Fix 82, can select only scope.
+                if (!driveSystemView.IsOnline && driveSystemView.Mode == ViewMode.Scope) //can select only scope.
                 {
                     driveSystemView.SelectedScopeDrive = driveControl.Drive;
                 }
@@ -734,7 +734,6 @@ namespace Elrivia.OptiToolsStudio
             }
 
             maxAddressComboBox.SelectedItem = driveSystemView.MaxScanAddress;
-            //bug fix 59,60 2013年3月5日
 
             foreach (var child in driveStackPanel.Children)
             {
@@ -1191,7 +1190,7 @@ namespace Elrivia.OptiToolsStudio
                     if (driveView.ScopeViews != null && driveView.ScopeViews.LoggingControllerView.ScopeFunctionEnabled) //When the drive is running.
                     {
                         addDriveButton.IsEnabled = false;
-                        scanButton.IsEnabled = false; //bug fix 76 所有情况.
+                        scanButton.IsEnabled = false;
                         maxAddressComboBox.IsEnabled = false;
                         scanRangeTextBlock.IsEnabled = false;
 
@@ -1214,7 +1213,7 @@ namespace Elrivia.OptiToolsStudio
                     if (driveView.Drive != null && driveView.Drive.IsConnected) //When a single drive(s) has become connected.
                     {
                         addDriveButton.IsEnabled = false;
-                        scanButton.IsEnabled = false; //bug fix 76 所有情况.
+                        scanButton.IsEnabled = false;
                         maxAddressComboBox.IsEnabled = false;
                         scanRangeTextBlock.IsEnabled = false;
 
