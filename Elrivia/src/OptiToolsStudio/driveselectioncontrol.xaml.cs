@@ -1156,7 +1156,7 @@ namespace Elrivia.OptiToolsStudio
             scanButton.IsEnabled = true; //reset the button first
             maxAddressComboBox.IsEnabled = true;
             scanRangeTextBlock.IsEnabled = true;
-            bool flag = true;
+            bool noDriveActive = true;
             
 
             if (driveSystemView.Mode == ViewMode.Monitor)
@@ -1172,11 +1172,11 @@ namespace Elrivia.OptiToolsStudio
                         // One monitored drive is enough to block scanning, switching tools and
                         // changing comms, so the loop stops at the first one.
                         UpdateMainMenu(0);
-                        flag = false;
+                        noDriveActive = false;
                         break;
                     }
                 }
-                if (flag == true)
+                if (noDriveActive == true)
                 {
                     // 61 = 32+16+8+4+1, so every tool read here is enabled except Monitor (2), the
                     // mode already shown. Comms setup stays available.
@@ -1195,11 +1195,11 @@ namespace Elrivia.OptiToolsStudio
                         scanRangeTextBlock.IsEnabled = false;
 
                         UpdateMainMenu(0);
-                        flag = false;
+                        noDriveActive = false;
                         break;
                     }
                 }
-                if (flag == true)
+                if (noDriveActive == true)
                 {
                     // 55 = 32+16+4+2+1, so every tool read here is enabled except Scope (8), the
                     // current mode.
@@ -1218,11 +1218,11 @@ namespace Elrivia.OptiToolsStudio
                         scanRangeTextBlock.IsEnabled = false;
 
                         UpdateMainMenu(0);
-                        flag = false;
+                        noDriveActive = false;
                         break;
                     }
                 }
-                if (flag == true)
+                if (noDriveActive == true)
                 {
                     // 62 = 32+16+8+4+2, so every tool read here is enabled except Parameter (1),
                     // the current mode.
