@@ -1405,10 +1405,10 @@ namespace Elrivia.OptiToolsStudio
       ProgressIndicator.Message = "";
       ProgressIndicator.IsEnabled = true;
 
-      string tempfile;
+      string errorMessage;
       DriveSupport.NFC.NfcErrors errorCode;
 
-      if (driveSupport.B9RAFMOTSCBN(ProgressIndicator, out tempfile, out errorCode))
+      if (driveSupport.B9RAFMOTSCBN(ProgressIndicator, out errorMessage, out errorCode))
       {
         MainWindow.ShowInformationMessage(
             string.Format(Strings.NFCReadSuccess, 
@@ -1417,16 +1417,16 @@ namespace Elrivia.OptiToolsStudio
       else
       {
         // The fallback order is a read failure text, then the decoded NFC code when it is not
-        // Success. A non-empty tempfile is shown as the error itself.
-        if (string.IsNullOrEmpty(tempfile))
+        // Success. A non-empty errorMessage is shown as the error itself.
+        if (string.IsNullOrEmpty(errorMessage))
         {
-          tempfile = string.Format(Strings.ReadOptistickFail, BrandingStrings.optiStickName);
+          errorMessage = string.Format(Strings.ReadOptistickFail, BrandingStrings.optiStickName);
           if (errorCode != DriveSupport.NFC.NfcErrors.Success)
           {
-            tempfile = Resources.StringResources.EnumToString.NfcErrorToString.ParseErrorCode(errorCode);
+            errorMessage = Resources.StringResources.EnumToString.NfcErrorToString.ParseErrorCode(errorCode);
           }
         }
-        MainWindow.ShowErrorMessage(tempfile, "", null);
+        MainWindow.ShowErrorMessage(errorMessage, "", null);
       }
 
       ProgressIndicator.IsEnabled = false;
