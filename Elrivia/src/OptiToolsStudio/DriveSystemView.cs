@@ -1100,9 +1100,8 @@ namespace Elrivia.OptiToolsStudio
     /// </summary>
     internal bool IsNetworkDriveAtAddress1()
     {
-        var ipAdd = drives.Where(drive => drive.DataSource == DriveDataSource.Online)
+        return drives.Where(drive => drive.DataSource == DriveDataSource.Online)
             .Any(drive => drive.Drive.Address == 1);
-        return ipAdd;
     }
 
     void OnDriveCopyParamRequest(DriveView driveView)
