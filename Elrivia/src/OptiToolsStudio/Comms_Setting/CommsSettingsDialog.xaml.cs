@@ -916,7 +916,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
         private void EthernetRefreshButton_OnClick(object sender, RoutedEventArgs e)
         {
             driveSystem.EnetDeviceFound -= DriveSystem_EnetDeviceFound;
-            ethernetRefreshnButton.IsEnabled = false;
+            ethernetRefreshButton.IsEnabled = false;
             EthernetGrid.IsEnabled = false;
             CommunicationTypes.IsEnabled = false;
             bool isOk = true;
@@ -935,7 +935,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
                             System.Windows.Threading.DispatcherPriority.Normal, (Action) (() =>
                             {
                                 driveSystem.EnetDeviceFound -= DriveSystem_EnetDeviceFound;
-                                ethernetRefreshnButton.IsEnabled = true;
+                                ethernetRefreshButton.IsEnabled = true;
                                 CommunicationTypes.IsEnabled = true;
                                 EthernetGrid.IsEnabled = true;
                                 if (!isOk)

@@ -199,20 +199,20 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
 
             // An empty list gets a single placeholder entry, so every returned array has at least
             // one item.
-            var string1 = Strings.commsSetupNoValidPortText;
+            var noValidPortText = Strings.commsSetupNoValidPortText;
             if (bleList.Count == 0)
             {
-                bleList.Add(string1);
+                bleList.Add(noValidPortText);
             }
 
             if (bltList.Count == 0)
             {
-                bltList.Add(string1);
+                bltList.Add(noValidPortText);
             }
 
             if (rs485List.Count == 0)
             {
-                rs485List.Add(string1);
+                rs485List.Add(noValidPortText);
             }
 
             bled = bleList.ToArray();

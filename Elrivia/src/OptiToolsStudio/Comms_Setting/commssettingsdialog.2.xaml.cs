@@ -239,7 +239,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
             }
 
             ethernetLocalIPComboBox.ItemsSource = localIpList;
-            var cuntr = 0;
+            var index = 0;
 
             // Selects the entry whose text matches the stored local address; when none matches,
             // nothing is selected.
@@ -247,11 +247,11 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
             {
                 if (x.ToString() == driveSystem.SelectedEthernetIpLocal)
                 {
-                    ethernetLocalIPComboBox.SelectedIndex = cuntr;
+                    ethernetLocalIPComboBox.SelectedIndex = index;
                     break;
                 }
 
-                cuntr++;
+                index++;
             }
 
             ethernetSelectedModuleIPLabel.Content =  DriveEthernet.IsIpAddressValid(driveSystem.SelectedEthernetIpPeer, out _) ? Strings.commsEthernetSelectedIPLabel + "  " + driveSystem.SelectedEthernetIpPeer : Strings.commsEthernetSelectedIPLabel + "  " + Strings.commsEthernetNoSelectedIP;
@@ -742,10 +742,10 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
             }
             else if (currentCommunicationsType == CommsType.Ethernet)
             {
-                var optiStickItemDisplay = sender as EnetDeviceDisplay;
+                var enetDeviceDisplay = sender as EnetDeviceDisplay;
                 foreach (EnetDeviceDisplay displayItem in ethernetDevicesStackPanel.Children)
                 {
-                    if (displayItem == optiStickItemDisplay)
+                    if (displayItem == enetDeviceDisplay)
                     {
                         if (displayItem != null)
                         {
@@ -823,7 +823,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
             // once.
             driveSystem.EnetDeviceFound -= DriveSystem_EnetDeviceFound;
 
-            ethernetRefreshnButton.IsEnabled = false;
+            ethernetRefreshButton.IsEnabled = false;
             EthernetGrid.IsEnabled = false;
             CommunicationTypes.IsEnabled = false;
 
@@ -847,7 +847,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
                                 new Action(() =>
                                 {
                                     driveSystem.EnetDeviceFound -= DriveSystem_EnetDeviceFound;
-                                    ethernetRefreshnButton.IsEnabled = true;
+                                    ethernetRefreshButton.IsEnabled = true;
                                     CommunicationTypes.IsEnabled = true;
                                     EthernetGrid.IsEnabled = true;
                                 })
