@@ -127,38 +127,38 @@ namespace Elrivia.OptiToolsStudio.Drivers
       this.SewRs485ErrorTextBox.Visibility = Visibility.Hidden;
       this.ObusRs485ErrorTextBox.Visibility = Visibility.Hidden;
       // Unchecked adapters keep NotInstalled, which CheckIfCanLeave ignores.
-      var result1 = DriverInstallStatus.NotInstalled;
-      var result2 = DriverInstallStatus.NotInstalled;
-      var result3 = DriverInstallStatus.NotInstalled;
-      var result4 = DriverInstallStatus.NotInstalled;
+      var bleResult = DriverInstallStatus.NotInstalled;
+      var nfcResult = DriverInstallStatus.NotInstalled;
+      var sewRs485Result = DriverInstallStatus.NotInstalled;
+      var obusRs485Result = DriverInstallStatus.NotInstalled;
       // Installs run one after another on the UI thread, and each waits for its installer to exit.
       // The window does not respond until all have finished.
       if (this.Install_BLED.IsChecked == true)
       {
-        result1 = this.Install_BLEDongle();
+        bleResult = this.Install_BLEDongle();
       }
 
       if (this.Install_NFC.IsChecked == true)
       {
-        result2 = this.Install_NFCReader();
+        nfcResult = this.Install_NFCReader();
       }
 
       if (this.Install_SewRs485.IsChecked == true)
       {
-        result3 = this.Install_SewRs485Dongle();
+        sewRs485Result = this.Install_SewRs485Dongle();
       }
 
       if (this.Install_ObusRs485.IsChecked == true)
       {
-        result4 = this.Install_ObusRs485Converter();
+        obusRs485Result = this.Install_ObusRs485Converter();
       }
 
       // The window closes only when every checked adapter reports Installed. Otherwise it stays
       // open with the per-row errors visible.
-      var canCloseBle = this.CheckIfCanLeave(this.Install_BLED.IsChecked == true, result1);
-      var canCloseNfc = this.CheckIfCanLeave(this.Install_NFC.IsChecked == true, result2);
-      var canCloseSewRs485 = this.CheckIfCanLeave(this.Install_SewRs485.IsChecked == true, result3);
-      var canCloseObusRs485 = this.CheckIfCanLeave(this.Install_ObusRs485.IsChecked == true, result4);
+      var canCloseBle = this.CheckIfCanLeave(this.Install_BLED.IsChecked == true, bleResult);
+      var canCloseNfc = this.CheckIfCanLeave(this.Install_NFC.IsChecked == true, nfcResult);
+      var canCloseSewRs485 = this.CheckIfCanLeave(this.Install_SewRs485.IsChecked == true, sewRs485Result);
+      var canCloseObusRs485 = this.CheckIfCanLeave(this.Install_ObusRs485.IsChecked == true, obusRs485Result);
       if (canCloseBle &
         canCloseNfc &
         canCloseSewRs485 &
