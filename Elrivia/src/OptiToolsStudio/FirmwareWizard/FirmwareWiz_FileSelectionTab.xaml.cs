@@ -22,7 +22,7 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
         /// One-shot timer that starts auto discovery shortly after construction, so the constructor
         /// returns before any scan begins.
         /// </summary>
-        System.Timers.Timer tt;
+        System.Timers.Timer autoStartTimer;
         
         public FwWiz_FileSelectionTab(DriveSystemView driveSystem, Firmware_ENET.Firmware_ENET.DeviceTypeSelection deviceTypeSelection, object selectedDevice)
         {
@@ -48,17 +48,17 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
             #endregion
             // 50 ms delay. Elapsed runs on a thread-pool thread, so every UI change made from
             // StartAutoMode has to go through the dispatcher.
-            tt = new System.Timers.Timer(50);
-            tt.Elapsed += Tt_Elapsed;
+            autoStartTimer = new System.Timers.Timer(50);
+            autoStartTimer.Elapsed += AutoStartTimer_Elapsed;
 
-            tt.Start();
+            autoStartTimer.Start();
         }
 
-        private void Tt_Elapsed(object sender, ElapsedEventArgs e)
+        private void AutoStartTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // System.Timers.Timer repeats by default, so it is stopped here to start discovery
             // only once.
-            tt.Stop();
+            autoStartTimer.Stop();
             StartAutoMode();
         }
 
@@ -155,14 +155,14 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
         {
             if (sender is EnetModuleInfo)
             {
-                EnetModuleInfo temp = sender as EnetModuleInfo;
-                EnetModuleInfo temp1 = this.SelectedDevice as EnetModuleInfo;
-                if (temp1 != null && temp1.IpAddress != temp.IpAddress)
+                EnetModuleInfo foundDevice = sender as EnetModuleInfo;
+                EnetModuleInfo selectedEnetDevice = this.SelectedDevice as EnetModuleInfo;
+                if (selectedEnetDevice != null && selectedEnetDevice.IpAddress != foundDevice.IpAddress)
                 {
                     return;
                 }
-                this.SelectedDevice = temp as EnetModuleInfo;
-                FwWiz_SelectedDeviceChanged?.Invoke(temp, false);
+                this.SelectedDevice = foundDevice as EnetModuleInfo;
+                FwWiz_SelectedDeviceChanged?.Invoke(foundDevice, false);
             }
         }
         /// <summary>

@@ -95,8 +95,8 @@ namespace Elrivia.OptiToolsStudio.Firmware_ENET
 			// The stack is empty on the very first call from the constructor, so there is no
 			// screen to leave.
 			if (Screens.Count == 0) return;
-			object o = Screens[Screens.Count - 1];
-			if (o is FwWiz_DeviceTypeSelect)
+			object currentScreen = Screens[Screens.Count - 1];
+			if (currentScreen is FwWiz_DeviceTypeSelect)
 			{
 				switch (navTransition)
 				{
@@ -110,7 +110,7 @@ namespace Elrivia.OptiToolsStudio.Firmware_ENET
 						break;
 				}
 			}
-			else if (o is FwWiz_DeviceSelection)
+			else if (currentScreen is FwWiz_DeviceSelection)
 			{
 				switch (navTransition)
 				{
@@ -136,7 +136,7 @@ namespace Elrivia.OptiToolsStudio.Firmware_ENET
 						break;
 				}
 			}
-			else if (o is FwWiz_FileSelectionTab)
+			else if (currentScreen is FwWiz_FileSelectionTab)
 			{
 				switch (navTransition)
 				{
@@ -152,7 +152,7 @@ namespace Elrivia.OptiToolsStudio.Firmware_ENET
                         break;
 				}
 			}
-			else if (o is FwWiz_FileReviewTab)
+			else if (currentScreen is FwWiz_FileReviewTab)
 			{
 				switch (navTransition)
 				{
@@ -161,7 +161,7 @@ namespace Elrivia.OptiToolsStudio.Firmware_ENET
 						break;
 				}
 			}
-			else if (o is FwWiz_ProgressTab)
+			else if (currentScreen is FwWiz_ProgressTab)
 			{
 				switch (navTransition)
 				{
@@ -181,7 +181,7 @@ namespace Elrivia.OptiToolsStudio.Firmware_ENET
 						break;
 				}
 			}
-			else if (o is FwWiz_EndScreen)
+			else if (currentScreen is FwWiz_EndScreen)
 			{
 				switch (navTransition)
 				{
@@ -372,22 +372,22 @@ namespace Elrivia.OptiToolsStudio.Firmware_ENET
             // A non-null sender that is not an EnetFileDisplay still enables Next but leaves
             // selectedFile as it was.
             NavButtons.NextBtnIsEnabled = sender != null;
-            var tmp = sender as EnetFileDisplay;
-            if(tmp != null)
-                selectedFile = tmp;
+            var fileDisplay = sender as EnetFileDisplay;
+            if(fileDisplay != null)
+                selectedFile = fileDisplay;
             else if (sender == null)
                 selectedFile = null;
         }
 
         private void OnTransferComplete(object sender, EventArgs e)
         {
-            var tmp = sender as Enet_Transfer_Progress;
-            if (tmp != null)
+            var progress = sender as Enet_Transfer_Progress;
+            if (progress != null)
             {
-                transferProgress = tmp;
+                transferProgress = progress;
                 // A failure offers only Back and Cancel. A success moves straight on to the end
                 // screen. Any other status leaves the buttons as they are.
-                switch (tmp.TransferStatus)
+                switch (progress.TransferStatus)
                 {
                     case Enet_Transfer_Progress.EnTransferStatus.Error:
                         NavButtonController.SetState(NavigationButtonsControllerStates.back_null_Cancel);
