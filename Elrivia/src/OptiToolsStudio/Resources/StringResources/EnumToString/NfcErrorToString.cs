@@ -20,7 +20,7 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources.EnumToString
         {
             // Every case except None and NoReaderFound puts this branded stick name into {0} of
             // its message.
-            string opticklString = BrandingStrings.optiStickBLEMenuName;
+            string optistickName = BrandingStrings.optiStickBLEMenuName;
             
             switch (errorCode)
             {
@@ -35,37 +35,37 @@ namespace Elrivia.OptiToolsStudio.Resources.StringResources.EnumToString
                 case NfcErrors.CouldNotReadData:
                     // A message that refers to {1} or higher throws FormatException, since only
                     // one argument is passed.
-                    return String.Format(Strings.NfcError_CouldNotReadData, opticklString);
+                    return String.Format(Strings.NfcError_CouldNotReadData, optistickName);
 
                 case NfcErrors.InvalidData:
-                    return String.Format(Strings.NfcError_InvalidData, opticklString);
+                    return String.Format(Strings.NfcError_InvalidData, optistickName);
 
                 case NfcErrors.CouldNotWriteData:
-                    return String.Format(Strings.NfcError_CouldNotWriteData, opticklString);
+                    return String.Format(Strings.NfcError_CouldNotWriteData, optistickName);
 
                 case NfcErrors.NoPayloadData:
-                    return String.Format(Strings.NfcError_NoPayloadData, opticklString);
+                    return String.Format(Strings.NfcError_NoPayloadData, optistickName);
 
                 case NfcErrors.IncorrectEraseParam:
-                    return String.Format(Strings.NfcError_IncorrectEraseParameter, opticklString);
+                    return String.Format(Strings.NfcError_IncorrectEraseParameter, optistickName);
 
                 case NfcErrors.NoOptistickPresent:
-                    return String.Format(Strings.NfcError_NoOptistickPresent, opticklString);
+                    return String.Format(Strings.NfcError_NoOptistickPresent, optistickName);
 
                 case NfcErrors.CouldNotConnectToTag:
-                    return String.Format(Strings.NfcError_CouldNotConnectToTag, opticklString);
+                    return String.Format(Strings.NfcError_CouldNotConnectToTag, optistickName);
 
                 case NfcErrors.ReadFailureError:
-                    return String.Format(Strings.NfcError_ReadFailureError, opticklString);
+                    return String.Format(Strings.NfcError_ReadFailureError, optistickName);
 
                 case NfcErrors.WriteFailureError:
-                    return String.Format(Strings.NfcError_WriteFailureError, opticklString);
+                    return String.Format(Strings.NfcError_WriteFailureError, optistickName);
 
                 case NfcErrors.OptistickFormatError:
-                    return String.Format(Strings.NfcError_OptistickFormatError, opticklString);
+                    return String.Format(Strings.NfcError_OptistickFormatError, optistickName);
 
                 case NfcErrors.InvalidDriveType:
-                    return String.Format(Strings.NfcError_InvalidDriveType, opticklString);
+                    return String.Format(Strings.NfcError_InvalidDriveType, optistickName);
 
                 default:
                     // Throws only under a debugger, so an NfcErrors value without a case shows up
