@@ -1283,15 +1283,15 @@ namespace Elrivia.Monitor
 							{
 								// The width is taken from whatever key sits at enumeration
 								// position colCounter + 2 of the saved dictionary.
-								int tt = 0, key = 0;
+								int keyPosition = 0, key = 0;
 								foreach (int i in savedColumnWidths.Keys)
 								{
-									if (tt == colCounter + 2)
+									if (keyPosition == colCounter + 2)
 									{
 										key = i;
 										break; // Leave foreach (int i in savedColumnWidths.Keys)
 									}
-									tt++;
+									keyPosition++;
 								}
 								monitorDrivesGrid.ColumnDefinitions.Add(new ColumnDefinition
 								{
@@ -1643,8 +1643,8 @@ namespace Elrivia.Monitor
 					this.localCheckboxes[driveIndex].IsEnabled = drive.DriveControlPanelView.CanSelectLocalControl && drive.DriveControlPanelView.CanSetLocalControl;
 					this.localCheckboxes[driveIndex].IsChecked = drive.DriveControlPanelView.IsLocalControlSelected;
 					this.targetTextBoxes[driveIndex].IsEnabled = drive.DriveControlPanelView.CanEnterTargetMotorSpeed;
-					string val = "{0:F" + drive.DriveControlPanelView.MotorSpeedDecimalPlaces.ToString() + "}";
-					this.targetTextBoxes[driveIndex].Text = string.Format(val, drive.DriveControlPanelView.TargetMotorSpeed);
+					string decimalFormat = "{0:F" + drive.DriveControlPanelView.MotorSpeedDecimalPlaces.ToString() + "}";
+					this.targetTextBoxes[driveIndex].Text = string.Format(decimalFormat, drive.DriveControlPanelView.TargetMotorSpeed);
 					this.startButtons[driveIndex].IsEnabled = drive.DriveControlPanelView.CanSelectStart;
 					this.stopButtons[driveIndex].IsEnabled = drive.DriveControlPanelView.CanSelectStop;
 
@@ -1801,9 +1801,9 @@ namespace Elrivia.Monitor
 			// Branding.DriveMonitorDigitalParamIndex; nothing is sent to the drive.
 			if (!this.driveViews[driveIndex].DriveControlPanelView.CanSetLocalControl)
 			{
-				string i = Branding.DriveMonitorDigitalParamIndex.ToString();
+				string digInParam = Branding.DriveMonitorDigitalParamIndex.ToString();
 				MainWindow.ShowInformationMessage(
-				  string.Format(Strings.DriveMonitorDigitalInputIsZero, i), "");
+				  string.Format(Strings.DriveMonitorDigitalInputIsZero, digInParam), "");
 				return;
 			}
 
@@ -1817,9 +1817,9 @@ namespace Elrivia.Monitor
 			int driveIndex = this.stopButtons.IndexOf(btn);
 			if (!this.driveViews[driveIndex].DriveControlPanelView.CanSetLocalControl)
 			{
-				string i = Branding.DriveMonitorDigitalParamIndex.ToString();
+				string digInParam = Branding.DriveMonitorDigitalParamIndex.ToString();
 				MainWindow.ShowInformationMessage(
-				  string.Format(Strings.DriveMonitorDigitalInputIsZero, i), "");
+				  string.Format(Strings.DriveMonitorDigitalInputIsZero, digInParam), "");
 				return;
 			}
 
@@ -1889,9 +1889,9 @@ namespace Elrivia.Monitor
 		// Save new column width and update others to total width of grid when one column size changes
 		private void OnCanvasSizeChanged(object sender, SizeChangedEventArgs e)
 		{
-			var setSize = sender as Canvas;
+			var headerCanvas = sender as Canvas;
 
-			if (setSize != null)
+			if (headerCanvas != null)
 			{
 
 				if (e.PreviousSize.Width == 0)
@@ -1904,28 +1904,28 @@ namespace Elrivia.Monitor
 					return;       // We can ignore the rest of it if the width did not change
 				}
 
-				if ((int)setSize.Tag == -1)
+				if ((int)headerCanvas.Tag == -1)
 				{
 					return;       // Skip blank columns
 				}
 
-				if (setSize.Tag == null)
+				if (headerCanvas.Tag == null)
 				{
 					return;       // Colummns skip if they don't have an assigned tag
 				}
 
 				// Save the new width
-				if (savedColumnWidths.Keys.ToList().Contains((int)setSize.Tag))
+				if (savedColumnWidths.Keys.ToList().Contains((int)headerCanvas.Tag))
 				{
-					this.savedColumnWidths[(int)setSize.Tag] = new GridLength(setSize.ActualWidth);
+					this.savedColumnWidths[(int)headerCanvas.Tag] = new GridLength(headerCanvas.ActualWidth);
 				}
 
 				// Writing the header's width to its column keeps a splitter drag as a fixed pixel
 				// width. Only tags that were already saved are updated above.
-				if (GetSelectedColumn((int)setSize.Tag) != null)
+				if (GetSelectedColumn((int)headerCanvas.Tag) != null)
 				{
-					double columnWidth = setSize.ActualWidth;
-					GetSelectedColumn((int)setSize.Tag).Width = new GridLength(columnWidth);
+					double columnWidth = headerCanvas.ActualWidth;
+					GetSelectedColumn((int)headerCanvas.Tag).Width = new GridLength(columnWidth);
 				}
 
 				// The blank column absorbs the change: widening a column by 20 px shrinks a 100 px
