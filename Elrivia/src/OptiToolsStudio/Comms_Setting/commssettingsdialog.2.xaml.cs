@@ -318,8 +318,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
         /// <returns>If cannot connect, returns true.</returns>
         private bool Connect(string pinCode, ref WaitCursor curs, ref string optistickName)
         {
-            CommsType tempComms = currentCommunicationsType;
-            switch (tempComms)
+            switch (currentCommunicationsType)
             {
                 case CommsType.Bluetooth:
                     communicationsAllSerialPorts[0] = driveSystem.ConvertRs485FriendlyNameToComPort(BTComPorts.SelectedItem as string);
