@@ -200,8 +200,7 @@ namespace Elrivia.OptiToolsStudio.Drivers
       // A successful install leaves the row's note hidden. Any other status makes the note visible
       // with the mapped text.
       this.BLEDongleErrorTextBox.Visibility = Visibility.Visible;
-      var errorString = GetErrorString(result);
-      this.BLEDongleErrorTextBox.Text = errorString;
+      this.BLEDongleErrorTextBox.Text = GetErrorString(result);
       return result;
     }
 
@@ -218,8 +217,7 @@ namespace Elrivia.OptiToolsStudio.Drivers
       }
 
       this.SewRs485ErrorTextBox.Visibility = Visibility.Visible;
-      var errorString = GetErrorString(result);
-      this.SewRs485ErrorTextBox.Text = errorString;
+      this.SewRs485ErrorTextBox.Text = GetErrorString(result);
       return result;
     }
 
@@ -236,8 +234,7 @@ namespace Elrivia.OptiToolsStudio.Drivers
       }
 
       this.ObusRs485ErrorTextBox.Visibility = Visibility.Visible;
-      var errorString = GetErrorString(result);
-      this.ObusRs485ErrorTextBox.Text = errorString;
+      this.ObusRs485ErrorTextBox.Text = GetErrorString(result);
       return result;
     }
 
@@ -254,8 +251,7 @@ namespace Elrivia.OptiToolsStudio.Drivers
       }
 
       this.NFCErrorTextBox.Visibility = Visibility.Visible;
-      var errorString = GetErrorString(result);
-      this.NFCErrorTextBox.Text = errorString;
+      this.NFCErrorTextBox.Text = GetErrorString(result);
       return result;
     }
 
