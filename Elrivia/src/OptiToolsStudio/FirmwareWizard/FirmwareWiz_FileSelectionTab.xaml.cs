@@ -77,8 +77,7 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
             #region Discovery Procedure
             if (SelectedDeviceType == Firmware_ENET.Firmware_ENET.DeviceTypeSelection.Ethernet)
             {
-                object o = SelectedDevice;
-                EnetModuleInfo currentDevice = o as EnetModuleInfo;
+                EnetModuleInfo currentDevice = SelectedDevice as EnetModuleInfo;
                 if (currentDevice == null)
                 {
                     return;
@@ -170,8 +169,7 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
         /// </summary>
         private void EnetFileDiscovery()
         {
-            object o = SelectedDevice;
-            EnetModuleInfo currentDevice = o as EnetModuleInfo;
+            EnetModuleInfo currentDevice = SelectedDevice as EnetModuleInfo;
             if (currentDevice != null)
             {
                 Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>

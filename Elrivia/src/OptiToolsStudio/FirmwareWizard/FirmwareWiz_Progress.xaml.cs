@@ -25,8 +25,6 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
         /// </summary>
         public FwWiz_ProgressTab(Firmware_ENET.Firmware_ENET.DeviceTypeSelection selectedDeviceType, object selectedDevice, object selectedFile, string userName, string password)
         {
-            string userNameMethod = userName;
-            string passwordMethod = password;
             InitializeComponent();
             if (selectedDeviceType == Firmware_ENET.Firmware_ENET.DeviceTypeSelection.Ethernet)
             {
@@ -58,10 +56,10 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
                         {
                             case 0:
                             case 1:
-                                driveProgramming = new ENET_Program(currentDevice.IpAddress, userNameMethod, passwordMethod, EnTransferProtocol.TFTP);
+                                driveProgramming = new ENET_Program(currentDevice.IpAddress, userName, password, EnTransferProtocol.TFTP);
                                 break;
                             default:
-                                driveProgramming = new ENET_Program(currentDevice.IpAddress, userNameMethod, passwordMethod, EnTransferProtocol.FTP);
+                                driveProgramming = new ENET_Program(currentDevice.IpAddress, userName, password, EnTransferProtocol.FTP);
                                 break;
                         }
                         // Subscribed before the transfer starts so that the first updates are not
@@ -98,8 +96,7 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
         /// </summary>
         private void EnetFileNumberHandler(Enet_Transfer_Progress progress)
         {
-            int fileNumber = progress.FileNumber;
-            switch (fileNumber)
+            switch (progress.FileNumber)
             {
                 case -1:
                     switch (progress.TransferStatus)

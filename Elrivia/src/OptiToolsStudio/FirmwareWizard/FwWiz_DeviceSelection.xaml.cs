@@ -89,8 +89,7 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
                         }
                     }).ContinueWith(t1 =>
                     {
-                        var dispatcher = Application.Current.Dispatcher;
-                        dispatcher?.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                        Application.Current.Dispatcher?.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                         {
                             ScanFinished?.Invoke(null, null);
                             DriveSystem.EnetDeviceFound -= OnAvailableModulesChanged;
@@ -160,8 +159,7 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
                 // The device may be reported while the scan is running on the worker thread, so
                 // the list update is posted to the dispatcher. The sender must be an
                 // EnetModuleInfo or the cast throws.
-                var disp = Application.Current.Dispatcher;
-                disp?.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                Application.Current.Dispatcher?.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
                     //Create the display for the device so it will be shown on the optiOptiT Studio
                     ENET.EnetModuleInfo deviceInfo = (ENET.EnetModuleInfo)sender;

@@ -47,10 +47,8 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
                     if (enetFile!= null)
                     {
                         // Both displays are read-only here; their check boxes are hidden.
-                        var deviceDisplay = new EnetDeviceDisplay(enetDevice, true) {deviceCheckBox = {Visibility = Visibility.Hidden}};
-                        DeviceDisplay.Content = deviceDisplay;
-                        var fileDisply = new EnetFileDisplay(enetFile){ fileCheckBox = { Visibility = Visibility.Hidden } };
-                        FileDisplay.Content = fileDisply;
+                        DeviceDisplay.Content = new EnetDeviceDisplay(enetDevice, true) {deviceCheckBox = {Visibility = Visibility.Hidden}};
+                        FileDisplay.Content = new EnetFileDisplay(enetFile){ fileCheckBox = { Visibility = Visibility.Hidden } };
                         // Release notes are stored as Base64 of UTF-8 text. If the value is null
                         // or not valid Base64 the conversion throws, the button is hidden, and
                         // releaseNotes stays null.

@@ -346,8 +346,7 @@ namespace Elrivia.OptiToolsStudio.Firmware_ENET
             // The selected device type arrives boxed as the sender.
             if (sender is DeviceTypeSelection)
             {
-                DeviceTypeSelection tmp = (DeviceTypeSelection)sender;
-                selectedDeviceType = tmp;
+                selectedDeviceType = (DeviceTypeSelection)sender;
             }
         }
 
