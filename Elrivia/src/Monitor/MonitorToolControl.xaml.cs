@@ -403,8 +403,6 @@ namespace Elrivia.Monitor
 			var userVariableColumnCellView = cellView as UserVariableCellView;
 			if (userVariableColumnCellView != null)
 			{
-				var userVariableColumnCell = userVariableColumnCellView;
-
 				var comboBox = new ComboBox();
 				if (arrowColumn)
 				{
@@ -417,7 +415,7 @@ namespace Elrivia.Monitor
 				}
 
 				// Add a combo box item for each property of the drive
-				foreach (string property in userVariableColumnCell.Selector.AvailableIdentifiers)
+				foreach (string property in userVariableColumnCellView.Selector.AvailableIdentifiers)
 				{
 					var comboBoxItem = new ComboBoxItem
 					{
@@ -426,12 +424,12 @@ namespace Elrivia.Monitor
 					};
 					comboBox.Items.Add(comboBoxItem);
 
-					if (property == userVariableColumnCell.Selector.SelectedIdentifier)
+					if (property == userVariableColumnCellView.Selector.SelectedIdentifier)
 						comboBox.SelectedItem = comboBoxItem;
 				}
 				comboBox.Background = Brushes.Transparent;
 
-				this.comboBoxesToSelectors[comboBox] = userVariableColumnCell.Selector;
+				this.comboBoxesToSelectors[comboBox] = userVariableColumnCellView.Selector;
 
 				// The handler is attached after SelectedItem has been set, so restoring the
 				// current selection while building does not write back to the selector.
