@@ -652,7 +652,7 @@ namespace Elrivia.OptiToolsStudio.Comms_Setting
 
             BleDeviceInformation deviceInfo = null;
 
-            if ((sender as OptiStickProperty) is OptiStickProperty typeCore && currentCommunicationsType == CommsType.BLES)
+            if (sender is OptiStickProperty typeCore && currentCommunicationsType == CommsType.BLES)
             {
                 deviceInfo = new BleDeviceInformation(typeCore);
             }

@@ -160,7 +160,7 @@ namespace Elrivia.OptiToolsStudio.FirmwareWizard
                 {
                     return;
                 }
-                this.SelectedDevice = foundDevice as EnetModuleInfo;
+                this.SelectedDevice = foundDevice;
                 FwWiz_SelectedDeviceChanged?.Invoke(foundDevice, false);
             }
         }
