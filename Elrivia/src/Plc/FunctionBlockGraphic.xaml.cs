@@ -188,12 +188,12 @@ namespace Elrivia.Plc
 			blockCanvas.SetValue(Canvas.TopProperty, TopBorderHeight);
 
 			// define geometry of found rectangle
-			foundRectangle.Width = blockView.Width + 10;
+			foundRectangle.Width = blockView.Width + 2 * FoundRectangleMargin;
 			// Grows the body by 5 on every side. For example, a 100 x 60 block gives a 110 x 70
 			// rectangle at (11, 5).
-			foundRectangle.Height = blockView.Height + 10;
-			foundRectangle.SetValue(Canvas.LeftProperty, ConnectionLength - 5);
-			foundRectangle.SetValue(Canvas.TopProperty, TopBorderHeight - 5);
+			foundRectangle.Height = blockView.Height + 2 * FoundRectangleMargin;
+			foundRectangle.SetValue(Canvas.LeftProperty, ConnectionLength - FoundRectangleMargin);
+			foundRectangle.SetValue(Canvas.TopProperty, TopBorderHeight - FoundRectangleMargin);
 			foundRectangle.Visibility = blockView.ShowFound ? Visibility.Visible : Visibility.Hidden;
 
 			// define main block rectangle
