@@ -205,11 +205,11 @@ namespace Elrivia.Plc
 			PathFigure headerFigure = new PathFigure();
 			// The header is inset by 1 so it sits inside the 1 px stroke of mainBlockRectangle.
 			// The arcs use radius 5 to match that rectangle's rounded corners.
-			headerFigure.StartPoint = new Point(1, 5);
+			headerFigure.StartPoint = new Point(1, Radius);
 			headerFigure.Segments.Add(
 				new ArcSegment(
-					new Point(5, 1),
-					new Size(5, 5),
+					new Point(Radius, 1),
+					new Size(Radius, Radius),
 					90d,
 					false,
 					SweepDirection.Clockwise,
@@ -218,12 +218,12 @@ namespace Elrivia.Plc
 			// width 100 it runs from x = 5 to x = 94.
 			headerFigure.Segments.Add(
 				new LineSegment(
-					new Point(blockView.Width - 5 - 1, 1),
+					new Point(blockView.Width - Radius - 1, 1),
 					true));
 			headerFigure.Segments.Add(
 				new ArcSegment(
-					new Point(blockView.Width - 1, 5),
-					new Size(5, 5),
+					new Point(blockView.Width - 1, Radius),
+					new Size(Radius, Radius),
 					90d,
 					false,
 					SweepDirection.Clockwise,
@@ -240,7 +240,7 @@ namespace Elrivia.Plc
 					true));
 			headerFigure.Segments.Add(
 				new LineSegment(
-					new Point(1, 5),
+					new Point(1, Radius),
 					true));
 			headerFigure.IsClosed = true;
 			headerGeometry.Figures.Add(headerFigure);
