@@ -450,16 +450,16 @@ namespace Elrivia.Plc
 
             // Recomputed on every key, so the flag reflects only the selected comment boxes at
             // this moment.
-            bool tempVal = false;
+            bool textEditInProgress = false;
             foreach (CommentBoxView commentBoxView in SelectionManager.SelectedCommentBoxes)
             {
                 if (commentBoxView.IsTextEditInProgress)
                 {
-                    tempVal = true;
+                    textEditInProgress = true;
                     break;
                 }
             }
-            IsCommentBoxEdited = tempVal;
+            IsCommentBoxEdited = textEditInProgress;
 
             Point offset = new Point();
             if (key == Key.Left)
