@@ -262,10 +262,10 @@ public partial class InterpolationDialog : Window
 		bool toClose = true;
 		// Rows must have strictly ascending indexes: with indexes 0, 10, 10 the third row fails
 		// because 10 <= 10.
-		int num = interpolationView.GetIndexNumber(0);
+		int previousIndex = interpolationView.GetIndexNumber(0);
 		for(int i = 1; i < interpolationView.RowCount; i++)
 		{
-			if(interpolationView.GetIndexNumber(i) <= num)
+			if(interpolationView.GetIndexNumber(i) <= previousIndex)
 			{
 				toClose = false;
 				MainWindow.ShowErrorMessage(Strings.plcInterpolationIndexNotInOrder, "");
@@ -273,7 +273,7 @@ public partial class InterpolationDialog : Window
 			}
 			else
 			{
-				num = interpolationView.GetIndexNumber(i);
+				previousIndex = interpolationView.GetIndexNumber(i);
 			}
 		}
 		// This check runs even after an order error, so both messages can appear one after the
