@@ -144,8 +144,8 @@ namespace Elrivia.Plc
                             // The stored value is a scaled integer: 12345 with 2 decimals is
                             // divided by 10^2 and shown with "F2" as "123.45".
                             value = Convert.ToDouble(realPropertyView.Value) / Math.Pow(10, Convert.ToInt16(selectionPropertyView.Value));
-                            string setDecimalDisplayRule = "F" + Convert.ToInt16(selectionPropertyView.Value);
-                            convertedText = value.ToString(setDecimalDisplayRule);
+                            string decimalFormat = "F" + Convert.ToInt16(selectionPropertyView.Value);
+                            convertedText = value.ToString(decimalFormat);
                         }
                     }
                     else
@@ -358,8 +358,8 @@ namespace Elrivia.Plc
                                 else
                                 {
                                     value = Convert.ToDouble(realPropertyView.Value) / Math.Pow(10, Convert.ToInt16(selectionPropertyView.Value));
-                                    string setDecimalDisplayRule = "F" + Convert.ToInt16(selectionPropertyView.Value);
-                                    convertedText = value.ToString(setDecimalDisplayRule);
+                                    string decimalFormat = "F" + Convert.ToInt16(selectionPropertyView.Value);
+                                    convertedText = value.ToString(decimalFormat);
                                 }
                             }
                             else
