@@ -283,8 +283,7 @@ namespace Elrivia.Plc {
       //And finally create a fixed page and add our canvas to it. Note the size of the fixed page MUST be
       //96 dpi, whereas all other dimensions are in 'real' dpi. The appropriate resizing will be performed
       //when the fixed page is printed.
-      var fixedPage = new FixedPage {Width = pageSize.Width, Height = pageSize.Height, Children = {canvas}};
-      return fixedPage;
+      return new FixedPage {Width = pageSize.Width, Height = pageSize.Height, Children = {canvas}};
     }
 
     /// <summary>
