@@ -165,14 +165,14 @@ namespace Elrivia.Plc
             simulationParameters.Add(param110);
             foreach (PlcContainerFunctionBlock containerFunctionBlock in container.Blocks)
             {
-                PlcEntryWrapper TempBasicPlc = containerFunctionBlock.Wrapper;
-                switch (TempBasicPlc.BlockType)
+                PlcEntryWrapper entryWrapper = containerFunctionBlock.Wrapper;
+                switch (entryWrapper.BlockType)
                 {
                     case plcEntryType.ConstantInput:
                         // Input entries with id 251 get no input view.
-                        if (TempBasicPlc.PlcEntry.id != 251)
+                        if (entryWrapper.PlcEntry.id != 251)
                         {
-                            PlcRegisterEntryWrapper registerWrapper = TempBasicPlc.RegisterWrapper;
+                            PlcRegisterEntryWrapper registerWrapper = entryWrapper.RegisterWrapper;
                             if (registerWrapper.isData)
                             {
                                 bool isIncluded = false;
@@ -210,7 +210,7 @@ namespace Elrivia.Plc
                         }
                         break;
                     case plcEntryType.DataInput:
-                        PlcRegisterEntryWrapper registerWrapper2 = TempBasicPlc.RegisterWrapper;
+                        PlcRegisterEntryWrapper registerWrapper2 = entryWrapper.RegisterWrapper;
                         if (registerWrapper2.isData)
                         {
                             bool isIncluded = false;
