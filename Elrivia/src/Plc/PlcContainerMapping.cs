@@ -85,9 +85,9 @@ namespace Elrivia.Plc
                 {
                     if (connectionPoint.ConnectionPoint.IsIntentionallyUnconnected)
                     {
-                        PlcContainerFunctionBlock container1 = mappableBlockToContainerMap[connectionPoint.Block];
-                        plcPin wrapper1 = connectionPointMap[connectionPoint];
-                        container.DisablePin(container1, wrapper1);
+                        PlcContainerFunctionBlock block = mappableBlockToContainerMap[connectionPoint.Block];
+                        plcPin pin = connectionPointMap[connectionPoint];
+                        container.DisablePin(block, pin);
                     }
                 }
             }
@@ -95,13 +95,13 @@ namespace Elrivia.Plc
             {
                 // Makes one V3ADLK call per receiving pin. A net driving three inputs gives three
                 // calls with the same source block and pin.
-                foreach (MappableConnectionPoint connectionPoint2 in mappableNet.InputConnectionPoints)
+                foreach (MappableConnectionPoint inputConnectionPoint in mappableNet.InputConnectionPoints)
                 {
-                    PlcContainerFunctionBlock container2 = mappableBlockToContainerMap[mappableNet.OutputConnectionPoint.Block];
-                    plcPin wrapper2 = connectionPointMap[mappableNet.OutputConnectionPoint];
-                    PlcContainerFunctionBlock container3 = mappableBlockToContainerMap[connectionPoint2.Block];
-                    plcPin wrapper3 = connectionPointMap[connectionPoint2];
-                    container.V3ADLK(container2, wrapper2, container3, wrapper3);
+                    PlcContainerFunctionBlock sourceBlock = mappableBlockToContainerMap[mappableNet.OutputConnectionPoint.Block];
+                    plcPin sourcePin = connectionPointMap[mappableNet.OutputConnectionPoint];
+                    PlcContainerFunctionBlock targetBlock = mappableBlockToContainerMap[inputConnectionPoint.Block];
+                    plcPin targetPin = connectionPointMap[inputConnectionPoint];
+                    container.V3ADLK(sourceBlock, sourcePin, targetBlock, targetPin);
                 }
             }
 
@@ -192,8 +192,8 @@ namespace Elrivia.Plc
                     RealPropertyInstantiation real = blockInstantiation.Properties[0] as RealPropertyInstantiation;
                     if (blockInstantiation.Properties.Count > 1)
                     {
-                        SelectionPropertyInstantiation preal = blockInstantiation.Properties[1] as SelectionPropertyInstantiation;
-                        entryWrapper.RegisterWrapper = new PlcRegisterEntryWrapper((int)real.Value, Convert.ToInt16(preal.Value));
+                        SelectionPropertyInstantiation decimalsProperty = blockInstantiation.Properties[1] as SelectionPropertyInstantiation;
+                        entryWrapper.RegisterWrapper = new PlcRegisterEntryWrapper((int)real.Value, Convert.ToInt16(decimalsProperty.Value));
                     }
                     else
                         entryWrapper.RegisterWrapper = new PlcRegisterEntryWrapper((int)real.Value, 0);
