@@ -45,14 +45,14 @@ namespace Elrivia.Plc
             try
             {
                 CultureInfo culture = CultureInfo.CurrentCulture;
-                double num = Convert.ToDouble(valueString, (IFormatProvider)culture);
-                if (this.property.Property.HasMinRange && num * Math.Pow(10, this.property.Property.DecimalPlace) < this.property.Property.MinRange)
+                double number = Convert.ToDouble(valueString, (IFormatProvider)culture);
+                if (this.property.Property.HasMinRange && number * Math.Pow(10, this.property.Property.DecimalPlace) < this.property.Property.MinRange)
                 {
                     // The limit is shown back in display units, MinRange / 10^DecimalPlace.
                     errorMsg = string.Format(Strings.plcPropertyOverLowerLimit, (object)this.property.Property.Description, (object)(this.property.Property.MinRange / Math.Pow(10, this.property.Property.DecimalPlace)));
                     return false;
                 }
-                if (this.property.Property.HasMaxRange && num * Math.Pow(10, this.property.Property.DecimalPlace) > this.property.Property.MaxRange)
+                if (this.property.Property.HasMaxRange && number * Math.Pow(10, this.property.Property.DecimalPlace) > this.property.Property.MaxRange)
                 {
                     errorMsg = string.Format(Strings.plcPropertyOverUpperLimit, (object)this.property.Property.Description, (object)(this.property.Property.MaxRange / Math.Pow(10, this.property.Property.DecimalPlace)));
                     return false;
@@ -91,8 +91,8 @@ namespace Elrivia.Plc
             }
             set
             {
-                string str;
-                if (!this.IsValueValid(value, out str))
+                string errorMsg;
+                if (!this.IsValueValid(value, out errorMsg))
                 {
                     throw new ApplicationException("Value is not valid");
                 }

@@ -54,8 +54,8 @@ namespace Elrivia.Plc
             set
             {
                 // The error message is discarded; an invalid value throws instead of being stored.
-                string str;
-                if (!this.IsValueValid(value, out str))
+                string errorMsg;
+                if (!this.IsValueValid(value, out errorMsg))
                 {
                     throw new ApplicationException("Value is not valid");
                 }

@@ -165,24 +165,24 @@ namespace Elrivia.Plc
             range = new double[2];
             try
             {
-                decimal num = Convert.ToDecimal(value);
-                bool flag = false;
-                int valueAndSignFlagFromReadUserParamBlock = this.container.GetDecimalValueAndSignFlagFromReadUserParamBlock(this.name, ref flag);
+                decimal number = Convert.ToDecimal(value);
+                bool signed = false;
+                int decimalPlaces = this.container.GetDecimalValueAndSignFlagFromReadUserParamBlock(this.name, ref signed);
                 // Signed blocks allow -32768..32767 and unsigned 0..65535, both divided by
                 // 10^decimals; with 1 decimal and signed that is -3276.8..3276.7.
-                double num2 = flag ? 32767.0 / Math.Pow(10, (double)valueAndSignFlagFromReadUserParamBlock) : (65535.0 / Math.Pow(10, (double)valueAndSignFlagFromReadUserParamBlock));
-                double num3 = flag ? -32768.0 / Math.Pow(10, (double)valueAndSignFlagFromReadUserParamBlock) : 0.0;
-                if (num > (decimal)num2)
+                double maxValue = signed ? 32767.0 / Math.Pow(10, (double)decimalPlaces) : (65535.0 / Math.Pow(10, (double)decimalPlaces));
+                double minValue = signed ? -32768.0 / Math.Pow(10, (double)decimalPlaces) : 0.0;
+                if (number > (decimal)maxValue)
                 {
-                    range[0] = num3;
-                    range[1] = num2;
+                    range[0] = minValue;
+                    range[1] = maxValue;
                     errorIndex = 2;
                     return false;
                 }
-                if (num < (decimal)num3)
+                if (number < (decimal)minValue)
                 {
-                    range[0] = num3;
-                    range[1] = num2;
+                    range[0] = minValue;
+                    range[1] = maxValue;
                     errorIndex = 2;
                     return false;
                 }
@@ -203,17 +203,17 @@ namespace Elrivia.Plc
             }
             set
             {
-                int num = 0;
-                double[] array = new double[2];
+                int errorIndex = 0;
+                double[] range = new double[2];
                 // Invalid text is ignored without an error, so the previous value stays in place.
-                if (!this.IsValueValid(value, out num, out array))
+                if (!this.IsValueValid(value, out errorIndex, out range))
                 {
                     return;
                 }
                 try
                 {
-                    decimal num2 = System.Convert.ToDecimal(value);
-                    this.container.SetValueForReadUserParamBlock(this.name, num2);
+                    decimal newValue = System.Convert.ToDecimal(value);
+                    this.container.SetValueForReadUserParamBlock(this.name, newValue);
                 }
                 catch
                 {
@@ -251,15 +251,15 @@ namespace Elrivia.Plc
             range = new int[2];
             try
             {
-                int num = Convert.ToInt32(value);
-                if (num > 65535)
+                int number = Convert.ToInt32(value);
+                if (number > 65535)
                 {
                     range[0] = -32768;
                     range[1] = 65535;
                     errorIndex = 2;
                     return false;
                 }
-                if (num < -32768)
+                if (number < -32768)
                 {
                     range[0] = -32768;
                     range[1] = 65535;
@@ -283,9 +283,9 @@ namespace Elrivia.Plc
             }
             set
             {
-                int num = 0;
-                int[] array = new int[2];
-                if (!this.IsValueValid(value, out num, out array))
+                int errorIndex = 0;
+                int[] range = new int[2];
+                if (!this.IsValueValid(value, out errorIndex, out range))
                 {
                     return;
                 }
@@ -317,15 +317,15 @@ namespace Elrivia.Plc
             range = new int[2];
             try
             {
-                int num = Convert.ToInt32(value);
-                if (num >= 100)
+                int number = Convert.ToInt32(value);
+                if (number >= 100)
                 {
                     range[0] = 0;
                     range[1] = 99;
                     errorIndex = 2;
                     return false;
                 }
-                if (num < 0)
+                if (number < 0)
                 {
                     range[0] = 0;
                     range[1] = 99;
@@ -349,16 +349,16 @@ namespace Elrivia.Plc
             }
             set
             {
-                int num = 0;
-                int[] array = new int[2];
-                if (!this.IsValueValid(value, out num, out array))
+                int errorIndex = 0;
+                int[] range = new int[2];
+                if (!this.IsValueValid(value, out errorIndex, out range))
                 {
                     // Unlike the read-block views, an invalid trip code throws instead of being
                     // ignored.
                     throw new ApplicationException("Invalid value");
                 }
-                short num2 = Convert.ToInt16(value);
-                this.container.SetTripCodeBlockValue((int)num2);
+                short tripCode = Convert.ToInt16(value);
+                this.container.SetTripCodeBlockValue((int)tripCode);
             }
         }
 

@@ -60,18 +60,18 @@ namespace Elrivia.Plc
                 {
                     throw new ApplicationException("Invalid value");
                 }
-                decimal num = new decimal();
+                decimal newValue = new decimal();
                 try
                 {
-                    num = System.Convert.ToDecimal(value);
+                    newValue = System.Convert.ToDecimal(value);
                 }
                 catch
                 {
-                    num = new decimal();
+                    newValue = new decimal();
                 }
                 // The value goes through the read-block setter, so reading Value back returns what
                 // was just stored.
-                this.container.SetValueForReadUserParamBlock(this.name, num);
+                this.container.SetValueForReadUserParamBlock(this.name, newValue);
                 if (this.ValueChanged != null)
                 {
                     // Raised only after the container holds the new value; the original string is

@@ -186,20 +186,20 @@ namespace Elrivia.Plc
         {
             if ((row < 0) || (row >= RowCount))
                 throw new ApplicationException("Row out of range");
-            int num;
+            int number;
             try
             {
                 // Convert.ToInt32 accepts surrounding whitespace and returns 0 for a null string,
                 // so null is stored as 0 when 0 is in range.
-                num = Convert.ToInt32(value);
+                number = Convert.ToInt32(value);
             }
             catch
             {
                 throw new ApplicationException("Not a valid integer");
             }
-            if ((num < minValue) || (num > maxValue)) 
+            if ((number < minValue) || (number > maxValue)) 
                 throw new ApplicationException("Value out of range");
-            values[row] = num;
+            values[row] = number;
         }
 
         /// <summary>
