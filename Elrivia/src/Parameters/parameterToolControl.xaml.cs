@@ -2669,7 +2669,7 @@ namespace Elrivia.Parameters
             int address;
             // The lowest address is preselected. drives[0] needs a non-empty range, so MinAddress
             // must not be above MaxAddress or this throws.
-            address = (int) drives[0];
+            address = drives[0];
 
             DriveAddressSelectionDialog selectDialog = new DriveAddressSelectionDialog(drives, address);
             result = selectDialog.ShowDialog();
@@ -2677,7 +2677,7 @@ namespace Elrivia.Parameters
             // Process result
             if (result == true)
             {
-                address = (int) selectDialog.Address;
+                address = selectDialog.Address;
             }
             else
             {
@@ -2767,7 +2767,7 @@ namespace Elrivia.Parameters
 
             // The lowest address is preselected, which needs MinAddress no greater than
             // MaxAddress.
-            int address = (int)driveAddresses[0];
+            int address = driveAddresses[0];
 
             ParamCloneWindow d = new ParamCloneWindow(driveAddresses, address)
             {

@@ -299,7 +299,7 @@ namespace Elrivia.Scope
                                 // refilled. Their time-tag queues are left as they are, so GetData
                                 // should not be mixed with this path.
                                 channels[i].Clear();
-                                foreach (var item in drive.ScopeProperty.GetTriggerData((int)i))
+                                foreach (var item in drive.ScopeProperty.GetTriggerData(i))
                                 {
                                     if (!ChannelIndexIsSpeed[i])
                                     {
@@ -315,7 +315,7 @@ namespace Elrivia.Scope
                                                 // Index 160 over protocol "P2" is rescaled to volts.
                                                 // For example, raw 2048 on a 400 V drive gives
                                                 // 2048*400/4096 = 200.
-                                                SetData(i, (int)(item * GetRatedVoltage(drive.DriveCode) / 4096));
+                                                SetData(i, item * GetRatedVoltage(drive.DriveCode) / 4096);
                                             }
                                             else
                                             {
@@ -338,7 +338,7 @@ namespace Elrivia.Scope
                                                     }
                                                     else
                                                     {
-                                                        SetData(i, (int)item);
+                                                        SetData(i, item);
                                                     }
                                                 }
                                                 
@@ -349,7 +349,7 @@ namespace Elrivia.Scope
                                     }
                                     else
                                     {
-                                        int speed = CalculateRealSpeed((int)item, DrivePolePairs, DriveBaseSpeed, ChannelIndexSpeedInRpm[i], ChannelIndex[i]);
+                                        int speed = CalculateRealSpeed(item, DrivePolePairs, DriveBaseSpeed, ChannelIndexSpeedInRpm[i], ChannelIndex[i]);
                                         SetData(i, speed);
                                     }
                                 }

@@ -258,7 +258,7 @@ namespace Elrivia.Scope
         {
             // Capturing the mouse keeps MouseMove and MouseLeftButtonUp arriving during a drag,
             // even after the pointer leaves the narrow selection line.
-            Mouse.Capture((UIElement)traceSelectionLine);
+            Mouse.Capture(traceSelectionLine);
             MouseLeftButtonDown?.Invoke(this, sender, eventArguments);
         }
 
