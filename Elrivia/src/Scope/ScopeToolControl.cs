@@ -1897,10 +1897,10 @@ namespace Elrivia.Scope
             }
         }
 
-        private bool GetDefaultFileName(out string description)
+        private bool GetDefaultFileName(out string defaultFileName)
         {
             DriveView drive = null;
-            description = "";
+            defaultFileName = "";
 
             if (driveSystem != null)
             {
@@ -1913,20 +1913,20 @@ namespace Elrivia.Scope
                 {
                     // The default name is built from the drive's DefaultFilename and address. For
                     // example "X" at address 3 gives "X_Adr3_" followed by scopeDefaultFileName.
-                    description = drive.Drive.DefaultFilename;
-                    description += "_Adr" + drive.Drive.Address.ToString();
-                    description += "_" + Strings.scopeDefaultFileName;
+                    defaultFileName = drive.Drive.DefaultFilename;
+                    defaultFileName += "_Adr" + drive.Drive.Address.ToString();
+                    defaultFileName += "_" + Strings.scopeDefaultFileName;
                 }
                 else
                 {
-                    description = Strings.scopeDefaultFileName;
+                    defaultFileName = Strings.scopeDefaultFileName;
                     // The out value is still filled on failure, but every caller stops on false.
                     return false;
                 }
             }
             else
             {
-                description = Strings.scopeDefaultFileName;
+                defaultFileName = Strings.scopeDefaultFileName;
                 return false;
             }
 
