@@ -627,7 +627,7 @@ namespace Elrivia.Parameters
             return tableRow;
         }
 
-        private TableRow CreateTableDataRow(Parameter parameter, bool evenRow, bool displayDefaults, bool isGroup0, bool type)
+        private TableRow CreateTableDataRow(Parameter parameter, bool evenRow, bool displayDefaults, bool isGroup0, bool fileType)
         {
             TableRow tableRow = new TableRow();
             if (evenRow)
@@ -663,7 +663,7 @@ namespace Elrivia.Parameters
             {
                 valueString = (parameter as RangeParameter).GetDisplayCurrent() + " " + (parameter as RangeParameter).Units;
 
-                if(type == true)
+                if(fileType == true)
                 {
                     // Each line break inside the display value gets the units added before it, so
                     // every line shows its units. The RTF output then turns the break into "\r\t".
@@ -713,7 +713,7 @@ namespace Elrivia.Parameters
                     {
                         valueString += (subParam as RangeParameter).GetDisplayCurrent() + " " + (subParam as RangeParameter).Units;
 
-                        if (type == true)
+                        if (fileType == true)
                         {
                             valueString = valueString.Replace("\r\n", " " + (subParam as RangeParameter).Units + "\r\t");
                             valueString += " / ";
@@ -729,7 +729,7 @@ namespace Elrivia.Parameters
                     else if (subParam is ListParameter)
                     {
                         valueString += (subParam as ListParameter).DisplayValue;
-                        if (type == true)
+                        if (fileType == true)
                         {
                             valueString += " / ";
                         }
@@ -741,7 +741,7 @@ namespace Elrivia.Parameters
                     }
                 }
 
-                if (type == true)
+                if (fileType == true)
                 {
                     // Drops the three-character " / " left by the last sub parameter, so "5 Hz /
                     // On / " becomes "5 Hz / On". The other branch drops the two-character "\r\n"
@@ -768,7 +768,7 @@ namespace Elrivia.Parameters
             string parameterDescMain;
             if (parameter is CompositeParameter)
             {
-                if (type == true)
+                if (fileType == true)
                 {
                     // Sub parameter descriptions are joined by '@'. The file shows them on one
                     // line separated by " / ", print shows them on separate lines.
@@ -804,7 +804,7 @@ namespace Elrivia.Parameters
             return tableRow;
         }
 
-        private TableRow CreateTableDataRowForDiffParams(Parameter parameter, bool evenRow, bool displayDefaults, bool isGroup0, bool type, bool userDef)
+        private TableRow CreateTableDataRowForDiffParams(Parameter parameter, bool evenRow, bool displayDefaults, bool isGroup0, bool fileType, bool userDef)
         {
             TableRow tableRow = new TableRow();
             if (evenRow)
@@ -837,7 +837,7 @@ namespace Elrivia.Parameters
             {
                 valueString = (parameter as RangeParameter).GetDisplayCurrent() + " " + (parameter as RangeParameter).Units;
 
-                if (type == true)
+                if (fileType == true)
                 {
                     valueString = valueString.Replace("\r\n", " " + (parameter as RangeParameter).Units + "\r\t");
                 }
@@ -878,7 +878,7 @@ namespace Elrivia.Parameters
                     {
                         valueString += (subParam as RangeParameter).GetDisplayCurrent() + " " + (subParam as RangeParameter).Units;
 
-                        if (type == true)
+                        if (fileType == true)
                         {
                             valueString = valueString.Replace("\r\n", " " + (subParam as RangeParameter).Units + "\r\t");
                             valueString += " / ";
@@ -894,7 +894,7 @@ namespace Elrivia.Parameters
                     else if (subParam is ListParameter)
                     {
                         valueString += (subParam as ListParameter).DisplayValue;
-                        if (type == true)
+                        if (fileType == true)
                         {
                             valueString += " / ";
                         }
@@ -906,7 +906,7 @@ namespace Elrivia.Parameters
                     }
                 }
 
-                if (type == true)
+                if (fileType == true)
                 {
                     // Trims the trailing separator exactly as in CreateTableDataRow: three
                     // characters for " / ", two for "\r\n".
@@ -950,7 +950,7 @@ namespace Elrivia.Parameters
                     defaultString = (parameter as RangeParameter).GetDisplayDef() + " " + (parameter as RangeParameter).Units;
                 }
 
-                if (type == true)
+                if (fileType == true)
                 {
                     defaultString = defaultString.Replace("\r\n", " " + (parameter as RangeParameter).Units + "\r\t");
                 }
@@ -986,7 +986,7 @@ namespace Elrivia.Parameters
                             defaultString += (subParam as RangeParameter).GetDisplayDef() + " " + (subParam as RangeParameter).Units;
                         }
 
-                        if (type == true)
+                        if (fileType == true)
                         {
                             defaultString = defaultString.Replace("\r\n", " " + (subParam as RangeParameter).Units + "\r\t");
                             defaultString += " / ";
@@ -1008,7 +1008,7 @@ namespace Elrivia.Parameters
                             defaultString += (subParam as ListParameter).DefaultValue;
                         }
 
-                        if (type == true)
+                        if (fileType == true)
                         {
                             defaultString += " / ";
                         }
@@ -1019,7 +1019,7 @@ namespace Elrivia.Parameters
                     }
                 }
 
-                if (type == true)
+                if (fileType == true)
                 {
                     defaultString = defaultString.Remove(defaultString.Length - 3, 3);
                 }
@@ -1036,7 +1036,7 @@ namespace Elrivia.Parameters
             string parameterDescMain;
             if (parameter is CompositeParameter)
             {
-                if (type == true)
+                if (fileType == true)
                 {
                     parameterDescMain = parameter.ShortDescription.Replace("@", " / ");
                 }
