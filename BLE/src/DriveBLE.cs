@@ -90,7 +90,7 @@ namespace BLE
         }
 
         private async void OnAdvertisementReceived(
-            BluetoothLEAdvertisementWatcher eventArgs,
+            BluetoothLEAdvertisementWatcher sender,
             BluetoothLEAdvertisementReceivedEventArgs AdvertisementReceivedEventArgs)
 
         {
@@ -230,8 +230,8 @@ namespace BLE
             if (ret != ConnectionStatus.PairingRequired) return ret;
 
             PrintMsg("Asked for pin");
-            var deviceInfo = await BluetoothLEDevice.FromIdAsync(selectedDevice.DeviceID);
-            var devinfo = deviceInfo.DeviceInformation;
+            var device = await BluetoothLEDevice.FromIdAsync(selectedDevice.DeviceID);
+            var devinfo = device.DeviceInformation;
 
             var pairingKind = DevicePairingKinds.None;
             if (devinfo.Pairing.CanPair)
@@ -304,8 +304,8 @@ namespace BLE
             // A new handler is added on every setup call, each on the device object just fetched.
             currentBleDevice.ConnectionStatusChanged += (sender, consts) =>
             {
-                var x = sender.DeviceInformation;
-                PrintMsg($"Change to: {consts} ({x.Name} - {x.Kind} - {x.Id}");
+                var info = sender.DeviceInformation;
+                PrintMsg($"Change to: {consts} ({info.Name} - {info.Kind} - {info.Id}");
                 switch (consts)
                 {
                     case BluetoothConnectionStatus.Disconnected:
