@@ -324,8 +324,8 @@ namespace ENET
 
         private void PrintDebug(string debug)
         {
-            var x = DateTime.UtcNow.ToString("MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
-            Debug.WriteLine($"{x} {debug}");
+            var timestamp = DateTime.UtcNow.ToString("MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+            Debug.WriteLine($"{timestamp} {debug}");
         }
     }
 }

@@ -32,10 +32,10 @@ namespace ENET
             var filesList = new List<EnetFile>();
             foreach (var file in files)
             {
-                var f = CheckFileIsOk(EnetDevice, file, out var status);
+                var enetFile = CheckFileIsOk(EnetDevice, file, out var status);
                 if (status == FileStatus.Ok || status == FileStatus.FirmwareOlderThanCurrent)
                 {
-                    filesList.Add(f);
+                    filesList.Add(enetFile);
                 }
             }
             // Reversing after an ascending sort gives descending SVN. OrderBy is stable, so files

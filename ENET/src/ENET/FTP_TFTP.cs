@@ -243,10 +243,10 @@ namespace ENET
             EthernetHandshakeData handshake = null;
             // The reply from connecting. A device that wants a hashed login sends JSON here; any
             // other reply fails to parse and leaves handshake null.
-            var m = HandshakeReply; // It's the last FTP reply we recieved on a connect attempt!
+            var reply = HandshakeReply; // It's the last FTP reply we recieved on a connect attempt!
             try
             {
-                handshake = Newtonsoft.Json.JsonConvert.DeserializeObject<EthernetHandshakeData>(m.Message);
+                handshake = Newtonsoft.Json.JsonConvert.DeserializeObject<EthernetHandshakeData>(reply.Message);
             }
             catch { }
 
