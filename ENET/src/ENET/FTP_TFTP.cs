@@ -158,11 +158,10 @@ namespace ENET
                         return;
                     }
 
-                    FluentFTP.FtpClient ftp = (FluentFTP.FtpClient)client;
                     try
                     {
-                        await ftp.DisconnectAsync();
-                        ftp.Dispose();
+                        await ftpClient.DisconnectAsync();
+                        ftpClient.Dispose();
                     }
                     // Ignore errors while disconnecting and disposing
                     catch { }
