@@ -693,8 +693,7 @@ namespace BLE
 
         public byte[] SendData(string message, bool longWait = false)
         {
-            var ret = SendData(Encoding.ASCII.GetBytes(message), longWait);
-            return ret;
+            return SendData(Encoding.ASCII.GetBytes(message), longWait);
         }
 
 

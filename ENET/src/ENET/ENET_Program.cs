@@ -72,10 +72,7 @@ namespace ENET
             // from the background task are not observed.
             if (waitForResult)
             {
-                var asyncTask =
-                    Task.Run(async () => { await ProgrammingTransfer(filename); });
-
-                asyncTask.Wait();
+                Task.Run(async () => { await ProgrammingTransfer(filename); }).Wait();
             }
             else
             {

@@ -50,14 +50,12 @@ namespace ENET
                     {
                         // .upgas content is supplied as XML text by the OpenEthernetFile delegate,
                         // which must be assigned before such a file is opened.
-                        var f = new StringReader(OpenEthernetFile(filename));
-                        Details = GetFlashDataFromReader(XmlReader.Create(f, settings));
+                        Details = GetFlashDataFromReader(XmlReader.Create(new StringReader(OpenEthernetFile(filename)), settings));
                     }
                     break;
                 case ".upga":
                     {
-                        var reader = XmlReader.Create(File.OpenRead(file), settings);
-                        Details = GetFlashDataFromReader(reader);
+                        Details = GetFlashDataFromReader(XmlReader.Create(File.OpenRead(file), settings));
                     }
                     break;
             }
@@ -73,8 +71,7 @@ namespace ENET
                 }
                 // The first field is scaled by 100 and truncated, so "1.23" becomes 123, matching
                 // EnetModuleInfo.Version.
-                var a = float.Parse(versions[0], NumberStyles.Any, new CultureInfo("en")) * 100;
-                APP_Version = (int)a;
+                APP_Version = (int)(float.Parse(versions[0], NumberStyles.Any, new CultureInfo("en")) * 100);
 
                 APP_Revision = int.Parse(versions[1]);
                 SVN = int.Parse(versions[2]);
@@ -88,8 +85,7 @@ namespace ENET
         private FLASH GetFlashDataFromReader(XmlReader reader)
         {
             var ser = new XmlSerializer(typeof(FLASH));
-            var flash = (FLASH)ser.Deserialize(reader);
-            return flash;
+            return (FLASH)ser.Deserialize(reader);
         }
     }
 }

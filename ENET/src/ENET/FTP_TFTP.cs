@@ -181,8 +181,7 @@ namespace ENET
                 try
                 {
                     // Percent of the total, e.g. 512 of 2048 bytes gives 25.
-                    float progress2 = (float)tftpProgress.TransferredBytes / (float)tftpProgress.TotalBytes;
-                    progress.Progress = progress2 * 100;
+                    progress.Progress = (float)tftpProgress.TransferredBytes / (float)tftpProgress.TotalBytes * 100;
 
                     progress.TransferStatus = Enet_Transfer_Progress.EnTransferStatus.Inprogress;
                     progress.IssueUpdate();
