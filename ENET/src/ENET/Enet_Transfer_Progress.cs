@@ -61,7 +61,7 @@ namespace ENET //ReSharper disable once CheckNamespace
             Feedback = null;
             TransferStatus = EnTransferStatus.Idle;
             TransferDescription = null;
-            ETA = new TimeSpan(0);
+            ETA = TimeSpan.Zero;
             TransferSpeed = null;
         }
     }
