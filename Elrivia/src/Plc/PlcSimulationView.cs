@@ -259,22 +259,6 @@ namespace Elrivia.Plc
             // PropertyChanged for both Value and Unit. Any other subscriber receives null as the
             // EventArgs.
             ValueChanged += PLCParameterValueChanged;
-            views.Add(new WeakReference<SimulationParameterView>(this));
-        }
-
-        private static readonly List<WeakReference<SimulationParameterView>> views = new List<WeakReference<SimulationParameterView>>();
-
-        private static void NotifyP101Views()
-        {
-            views.RemoveAll(r => { SimulationParameterView v; return !r.TryGetTarget(out v); });
-            foreach (WeakReference<SimulationParameterView> r in views.ToArray())
-            {
-                SimulationParameterView v;
-                if (r.TryGetTarget(out v) && v.param == ParameterList.P1_01)
-                {
-                    v.PLCParameterValueChanged(v, EventArgs.Empty);
-                }
-            }
         }
 
         public string Name
@@ -430,7 +414,6 @@ namespace Elrivia.Plc
                             {
                                 ValueChanged.Invoke(this, null);
                             }
-                            NotifyP101Views();
                         }	
                         break;
 						

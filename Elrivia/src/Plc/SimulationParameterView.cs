@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using DriveSupport;
 using Elrivia.OptiToolsStudio;
@@ -20,22 +19,6 @@ namespace Elrivia.Plc
 
             // Turns each accepted ValueChanged into PropertyChanged, so bindings refresh.
             this.ValueChanged += new PLCParameterChangedEventHandler(PLCParameterValueChanged);
-            views.Add(new WeakReference<SimulationParameterView>(this));
-        }
-
-        private static readonly List<WeakReference<SimulationParameterView>> views = new List<WeakReference<SimulationParameterView>>();
-
-        private static void NotifyP101Views()
-        {
-            views.RemoveAll(r => { SimulationParameterView v; return !r.TryGetTarget(out v); });
-            foreach (WeakReference<SimulationParameterView> r in views.ToArray())
-            {
-                SimulationParameterView v;
-                if (r.TryGetTarget(out v) && v.param == ParameterList.P1_01)
-                {
-                    v.PLCParameterValueChanged(v, EventArgs.Empty);
-                }
-            }
         }
 
         public enum ParameterList { P1_01, P1_09, P1_10};
@@ -209,10 +192,9 @@ namespace Elrivia.Plc
                                 }
                             }
 
-                            // This view's listeners are told, and P1-01 views are told of the
-                            // unit change.
+                            // Only this view's listeners are told; SimulationView tells its
+                            // P1-01 view of the unit change.
                             this.ValueChanged?.Invoke(this, null);
-                            NotifyP101Views();
                         }
 
                         break;
@@ -226,7 +208,7 @@ namespace Elrivia.Plc
         /// <summary>
         /// Reports both Value and Unit as changed. It does nothing when nothing is bound.
         /// </summary>
-        private void PLCParameterValueChanged(object sender, EventArgs eventArguments)
+        internal void PLCParameterValueChanged(object sender, EventArgs eventArguments)
         {
             if (this.PropertyChanged == null)
             {

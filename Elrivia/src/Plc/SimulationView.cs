@@ -398,6 +398,8 @@ namespace Elrivia.Plc
                 this.param101.Value = (this.InternalValue * this.DisplayGear) / (this.MotorPoles != 0 ? this.MotorPoles : 60);
             }
 
+            // P1-10 sets the P1-01 unit (Hz or rpm), which P1-01 reports even when its value stays.
+            this.param101.PLCParameterValueChanged(this, EventArgs.Empty);
             this.ReloadSimulationParameters();
         }
 
