@@ -70,6 +70,25 @@ namespace Tests.Monitor
             Assert.Equal(20, panel.TargetMotorSpeed);
         }
 
+        // The user table is made anew on each change of the choice: the cells it drops no longer
+        // hear the drive, the new ones do.
+        [Fact]
+        public void CellsDroppedFromTheUserTableNoLongerFollowTheDrive()
+        {
+            var actualDrive = Tests.Drive.DriveModelTests.ScanDrive();
+            var drive = new Elrivia.Monitor.Drive(actualDrive);
+            var table = new UserVariablesTableView(drive);
+            int droppedUpdates = 0, keptUpdates = 0;
+            table.GetCells().Last().ValueUpdated += () => droppedUpdates++;
+            var chosen = table.GetUserValidVariables;
+            chosen.Add(drive.Definition.GetOptionalVariables().First(variable => !chosen.GetSelected().Contains(variable)));
+            table.GetCells().Last().ValueUpdated += () => keptUpdates++;
+
+            actualDrive.RaiseMonitorDataChanged();
+            Assert.Equal(0, droppedUpdates);
+            Assert.Equal(1, keptUpdates);
+        }
+
         // The monitor's optional columns: each change of the user's choice is saved with the
         // settings (a new Settings reads what the next start reads) and comes back for the next
         // online drive of the type.

@@ -158,7 +158,7 @@ namespace Elrivia.Monitor {
 
         #region Methods
 
-        private void ReactToDriveStateUpdated()
+        internal void ReactToDriveStateUpdated()
         {
             // Raised on every drive state update, whether or not this cell's value changed.
             this.ValueUpdated?.Invoke();

@@ -88,6 +88,7 @@ namespace Elrivia.Monitor {
             }
 
             this.cells.Remove(cell);
+            this.Drive.StateUpdated -= cell.ReactToDriveStateUpdated;
             this.RaiseCellRemoved(cell);
         }
 
