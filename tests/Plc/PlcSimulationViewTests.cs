@@ -1,4 +1,5 @@
 using System.Linq;
+using DriveSupport;
 using Elrivia.Plc;
 using Xunit;
 
@@ -38,6 +39,10 @@ namespace Tests.Plc
             ((SimulationDataInputView)view.SimulationInputs.First()).Value = 12.5;
             Assert.Equal(125, Register("AO1").getValue());
             Assert.Equal(12.5, ((SimulationDataOutputView)outputs[0]).Value);
+            // 0.29 x 100 is 28.999... in binary: a register of two decimals still takes 29.
+            var hundredths = new PlcRegisterEntryWrapper(new plcRegister { name = "AI2", data = true, resolution = 2, maximum = 100 });
+            new SimulationDataInputView(hundredths).Value = 0.29;
+            Assert.Equal(29, hundredths.getValue());
             running.State = true;
             Assert.True(((SimulationLogicOutputView)outputs[2]).Value);
             // A read-parameter box takes the whole range it accepts, 32768..65535 included.

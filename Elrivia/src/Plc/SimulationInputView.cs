@@ -72,9 +72,9 @@ namespace Elrivia.Plc
                 if (value != this.inputValue)
                 {
                     this.inputValue = value;
-                    // The cast truncates toward zero: with Resolution 2, 12.349 becomes register
-                    // 1234 and -1.239 becomes -123.
-                    this.register.setValue((int)(this.inputValue * Math.Pow(10, this.register.Resolution)));
+                    // Rounded to the nearest register step: with Resolution 2, 12.349 becomes
+                    // register 1235 and 0.29 (28.999... once scaled) becomes 29.
+                    this.register.setValue((int)Math.Round(this.inputValue * Math.Pow(10, this.register.Resolution)));
                 }
             }
         }
