@@ -332,9 +332,10 @@ public void RemoveDiagram(BlockDiagramView diagram)
     // exist.
     if (diagram.DiagramType != DiagramType.Sheet)
         throw new ApplicationException("Can only remove sheet diagrams");
-    // OnTopLevelBlockRemoved does the view cleanup through the Removed event. This path saves no
-    // undo state.
+    // OnTopLevelBlockRemoved does the view cleanup through the Removed event. The undo state is
+    // saved after that has run, as AddDiagram does.
     DiagramSystem.RemoveBlock(diagram.CompositeBlock);
+    undoRedoManager.SaveState(DiagramSystem);
 }
 
 /// <summary>
