@@ -222,7 +222,7 @@ namespace Elrivia.Plc
             {
                 // Only Left is set, so the sign sits at the top-right corner, outside the body.
                 this.signCanvas.SetValue(Canvas.LeftProperty, blockView.Width);
-                this.signTextBlock.Text = blockView.Sign == SignState.Unsigned ? "S" : "U";
+                this.signTextBlock.Text = blockView.Sign == SignState.Signed ? "S" : "U";
             }
             else
             {
@@ -582,7 +582,7 @@ namespace Elrivia.Plc
         // Code for changing the sign
         private void OnSignChanged(BlockView block, SignState sign)
         {
-            this.signTextBlock.Text = sign == SignState.Unsigned ? "S" : "U";
+            this.signTextBlock.Text = sign == SignState.Signed ? "S" : "U";
         }
 
         // Code for changing the sequence number
