@@ -650,6 +650,7 @@ namespace BLE
             {
                 try
                 {
+                    _response = "";
                     var keepStream = CryptographicBuffer.CreateFromByteArray(new[] { TestChar });
                     var result = await selectedCharacteristic.WriteValueWithResultAsync(keepStream,
                         GattWriteOption.WriteWithoutResponse);
@@ -674,10 +675,9 @@ namespace BLE
                 }
                 if (!string.IsNullOrEmpty(_response))
                 {
-                    // The buffer is not cleared before the test write, so leftover text from an
-                    // earlier exchange is parsed as hex here. Any non-hex text throws outside the
-                    // try block and fails the Wait.
-                    returnByte = byte.Parse(_response, NumberStyles.HexNumber);
+                    // The buffer is cleared before the test write, so only this exchange's reply
+                    // is parsed here. Text that is not one hex byte gives 0, as no reply does.
+                    byte.TryParse(_response, NumberStyles.HexNumber, null, out returnByte);
                 }
             }).Wait();
             return returnByte;
@@ -707,10 +707,9 @@ namespace BLE
 
                 var stream = CryptographicBuffer.CreateFromByteArray(driveData);
                 _response = "";
-                // This returns null rather than an empty array. SendFirmware then reads Length on
-                // that null.
+                // With no characteristic there is no reply: the empty array, as at the end.
                 if (selectedCharacteristic == null)
-                    return null;
+                    return new byte[0];
 
                 var result = await selectedCharacteristic.WriteValueWithResultAsync(stream);
                 if (result.Status == GattCommunicationStatus.Success)
