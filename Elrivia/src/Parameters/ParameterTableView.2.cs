@@ -19,13 +19,9 @@ namespace Elrivia.Parameters
       /// </summary>
       public enum DriveDefault
       {
-         /// <summary>
-         /// UserDefaultOffline has the same value as FactoryDefaultOffline, so at run time the two
-         /// cannot be told apart. Any test against one also matches the other.
-         /// </summary>
          FactoryDefaultOffline = 0,
          FactoryDefaultOnline = 1,
-         UserDefaultOffline = 0,
+         UserDefaultOffline = 3,
          UserDefaultOnline = 2
       }
 
@@ -266,15 +262,15 @@ namespace Elrivia.Parameters
          Boolean isBulkVisibilitySet = true;
          var previousDriveAddress = this.drive.Address;
 
-         // Value 0 covers both offline members, so neither of them calls the drive. For 1 and 2
-         // the value is passed to the drive as an integer.
-         if ( index != DriveDefault.FactoryDefaultOffline )
+         // The offline members do not call the drive. For 1 and 2 the value is passed to the drive
+         // as an integer.
+         if ( index == DriveDefault.FactoryDefaultOnline || index == DriveDefault.UserDefaultOnline )
          {
             isBulkVisibilitySet = this.drive.B0STDTDM2DE(previousDriveAddress, (Int32)index);
          }
 
-         // This branch handles values 0 and 1. A failed drive call skips both branches, so nothing
-         // is restored locally.
+         // This branch handles the factory defaults, the next the user defaults. A failed drive
+         // call skips both branches, so nothing is restored locally.
          if ( isBulkVisibilitySet
               && (index == DriveDefault.FactoryDefaultOffline
               ||  index == DriveDefault.FactoryDefaultOnline))
@@ -282,7 +278,7 @@ namespace Elrivia.Parameters
             this.drive.V0REDTS();
          }
          else if ( isBulkVisibilitySet
-                   && (  index == DriveDefault.FactoryDefaultOffline
+                   && (  index == DriveDefault.UserDefaultOffline
                       || index == DriveDefault.UserDefaultOnline))
          {
             this.drive.V0RSURDFS();
